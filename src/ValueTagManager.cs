@@ -1,0 +1,310 @@
+using System;
+using System.Web;
+using System.Data;
+using System.Data.SqlClient;
+using System.Collections.Generic;
+
+namespace altaTec
+{
+    public class ValueTagManager
+    {
+        private InstanceManager instance;
+
+        private DataRow businessDataRow;
+        private DataRow dataRow;
+
+        private Dictionary<string, string> values;
+
+        public ValueTagManager(InstanceManager instance)
+        {
+            this.instance = instance;
+        }
+
+        public DataRow BusinessDataRow
+        {
+            set
+            {
+                this.businessDataRow = value;
+            }
+        }
+        public DataRow DataRow
+        {
+            set
+            {
+                this.dataRow = value;
+            }
+        }
+
+        public void AddValue(string key, string value)
+        {
+            if (values == null)
+            {
+                values = new Dictionary<string, string>();
+            }
+            if (!values.ContainsKey(key))
+            {
+                values.Add(key, value);
+            }
+            else
+            {
+                values[key] = value;
+            }
+        }
+
+        public string GetValue(string key, string dft)
+        {
+            string value;
+            value = dft;
+            if (values != null && !values.TryGetValue(key, out value))
+            {
+                value = dft;
+            }
+            return value;
+        }
+
+        public string ReplaceExpression(string expression, string defaultFunction)
+        {
+            int i, len;
+            Int16 inx = 0;
+            string[] context = { "", "", "", "", "", "" };
+            string pian;
+            string fun;
+
+            len = expression.Length;
+            expression += " ";
+            inx = 0;
+            if (len == 0)
+            {
+                return "";
+            }
+            for (i = 0; i < len; i++)
+            {
+                pian = expression.Substring(i, 2);
+                if (pian == "<#")
+                {
+                    inx++;
+                    i++;
+                }
+                else if (pian == "#>")
+                {
+                    inx--;
+                    if (defaultFunction != "" && context[inx + 1].IndexOf(".") == -1)
+                    {
+                        fun = defaultFunction + "." + context[inx + 1];
+                    }
+                    else
+                    {
+                        fun = context[inx + 1];
+                    }
+                    context[inx] += ReplaceTag(fun);
+                    context[inx + 1] = "";
+                    i++;
+                }
+                else
+                {
+                    context[inx] += pian.Substring(0, 1);
+                }
+            }//for
+            return context[0];
+        }
+        public string ReplaceTag(string param)
+        {
+            int x;
+            string fun;
+            string vb = "";
+            string en;
+            object result = null;
+            x = param.IndexOf(".");
+            if (x != -1)
+            {
+                fun = param.Substring(0, x).ToUpper();
+                param = param.Substring(x + 1);
+            }
+            else
+            {
+                fun = param.ToUpper();
+            }
+            switch (fun)
+            {
+                case "系统当年":
+                    vb = DateTime.Today.Year.ToString();
+                    break;
+                case "系统当日":
+                    vb = DateTime.Today.ToString("yyyy-MM-dd");
+                    break;
+                case "系统当月":
+                    vb = DateTime.Today.Month.ToString();
+                    break;
+                case "系统时间":
+                    vb = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                    break;
+                case "系统姓名":
+                    vb = instance.Context.Session["usercnname"].ToString();
+                    break;
+                case "DATETIME":
+                    vb = DateTime.Now.ToString(param);
+                    break;
+                case "PRIMARYKEY":
+                    vb = instance.Program.PrimaryKey;
+                    break;
+                case "VAR":    // 模块内部临时变量 变量字符串以,隔开
+                    vb = "";
+                    en = instance.GetStateValue("vr");
+                    if (en != "")
+                    {
+                        vb = StringHelper.GetParamValue(en, param);
+
+                    }
+                    break;
+                case "GETDEPTID":
+                    string[] ps = param.Split(',');    //第一个是综合部门  第二个参数是人员id
+                    if (ps[1] == "")
+                    {
+                        vb = "";
+                    }
+                    else
+                    {
+                        if (ps[0] == "")
+                        {
+                            result = instance.SystemDbOperator.ExecuteScalar("select suoshukeshi_id from com_yhb where id='" + ps[1].Replace("'", "''") + "'");
+                        }
+                        else
+                        {
+                            result = instance.SystemDbOperator.ExecuteScalar("select keshi_id from com_yhb_zz where zzdm='" + ps[0].Replace("'", "''") + "' and renyuan_id='" + ps[1].Replace("'", "''") + "'");
+                        }
+                        if (result != null)
+                        {
+                            vb = result.ToString();
+                        }
+                        else
+                        {
+                            vb = "";
+                        }
+                    }
+                    break;
+                case "OR":
+                    {
+                        ps = param.Split(',');
+                        for (int psinx = 0; psinx < ps.Length; psinx++)
+                        {
+                            vb = ps[psinx];
+                            if (vb != "")
+                            {
+                                break;
+                            }
+                        }
+
+                        break;
+                    }
+                case "SQL":
+                    result = instance.BusinessDbOperator.ExecuteScalar(param);
+                    if (result != null)
+                    {
+                        vb = result.ToString();
+                    }
+                    else
+                    {
+                        vb = "";
+                    }
+                    break;
+                case "SESSION":
+                    if (param.Contains(","))
+                    {
+                        en = StringHelper.GetRightString(param, ",");
+                        param = StringHelper.GetLeftString(param, ",");
+                    }
+                    else
+                    {
+                        en = "";
+                    }
+                    if (instance.Context.Session[param] == null)
+                    {
+                        vb = en;
+                    }
+                    else
+                    {
+                        vb = instance.Context.Session[param].ToString();
+                    }
+
+
+                    break;
+                case "ORGID":
+                    vb = instance.Context.Session[param] == null ? "0" : instance.Context.Session[param].ToString();
+                    break;
+
+                case "STATE":
+                    vb = instance.GetStateValue(param);
+                    break;
+                case "CFG":
+                    vb = DataManager.GetConfigValue(param);
+                    break;
+                case "REQUEST":
+                    vb = instance.Context.Request[param].ToString();
+                    break;
+                case "RECORDID":
+                    vb = instance.PrimaryKeyValue;
+                    break;
+                case "ELEVALID":
+                    if(instance.controlValues==null){
+                    vb = instance.EditControls[instance.EditControlIDIndex[param]].Value;
+                    }else{
+                        if(instance.controlValues.ContainsKey(param)){
+                            vb=instance.controlValues[param];
+                        }else{
+                            vb="";
+                        }
+                    }
+                    break;
+                case "COLVAL":
+                    vb = businessDataRow == null ? "" : businessDataRow[param].ToString();
+                    break;
+                case "SEARCH":
+                    vb = GetValue("search", "1=1");
+                    break;
+                //如果该条程序允许授权检索（isqueryauth)那么以授权人的id为条件值 否则以登陆的userid为条件值
+                case "QUERYAUTH":
+                    if (instance.QueryAuthUserID != "")
+                    {
+                        vb = instance.QueryAuthUserID;
+                    }
+                    else
+                    {
+                        vb = instance.CurrentUserID;
+                    }
+                    break;
+                //系统变量包含系统内部定义的系统当年 系统当月 等 以及com_xtbl中预定义的信息 
+                // 这里要求系统中定义的系统变量与信息标识不能同名
+                case "检索条件":
+                    break;
+                case "CONNAM":
+                    break;
+                case "VBS":
+                    break;
+                case "VBSEXE":
+                    break;
+                case "ELEVAL":
+                    break;
+                case "ELEID":
+                    break;
+                case "ELE":
+                    break;
+                case "PARVAL":
+                    break;
+                case "WWWROOT":
+                    break;
+                default:
+                    result = instance.SystemDbOperator.ExecuteScalar("Select BLM From COM_XTBL where MS='" + fun.Replace("'", "''") + "'");
+                    if (result != null)
+                    {
+                        en = result.ToString();
+                        if (instance.Context.Session[en] != null)
+                        {
+                            vb = instance.Context.Session[en].ToString();
+                        }
+                    }
+                    break;
+            }
+            return vb;
+        }
+    }
+}
