@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using altaTec.Registration.User;
 using System.Data;
 using System.Web;
 using System.Text;

@@ -1581,16 +1581,7 @@ namespace altaTec
 
 		public string GetNewID()
 		{
-			DataTable dt;
-			if (SystemDbOperator.DbType == eDatabaseTypes.MsSql)
-			{
-				dt = SystemDbOperator.ExecuteProcedureTable("GetID", new object[0]);
-			}
-			else
-			{
-				dt = SystemDbOperator.ExecuteTable("select COMID.NEXTVAL from DUAL");
-			}
-			return dt.Rows[0][0].ToString();
+			return SystemDataManager.GetNewID();
 		}
 
 		private void GetPrintSetting()
