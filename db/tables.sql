@@ -10,7 +10,7 @@
 
 -- Ids: GetNewID() (procedure GetID) and "next value for seq_id" (XT_TASKS_DONE, XT_LCRW_SQL).
 -- Starts at 1000 so that hand-made test ids (< 1000) never clash.
-create sequence seq_id as bigint start with 1000 increment by 1;
+create sequence seq_id as bigint start with 100000 increment by 1;
 GO
 
 -- ---------------------------------------------------------------- menus

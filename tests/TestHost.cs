@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -39,6 +41,11 @@ namespace altaTec.Tests
             return base.GetKnownRequestHeader(index);
         }
 
+        public override string MapPath(string virtualPath)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, virtualPath.TrimStart('/'));
+        }
+
         public override byte[] GetPreloadedEntityBody()
         {
             return body;
@@ -55,6 +62,19 @@ namespace altaTec.Tests
         /// <summary>
         /// A request for page?query (POST when form is given), signed in as the user.
         /// </summary>
+        // Mono's System.Web swaps in a configuration system that reads web.config of a hosted application;
+        // the tests are not hosted, so their App.config is put back after each request is made.
+        private static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly object appConfig;
+
+        static TestHost()
+        {
+            appConfig = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
+            // the application's folder and virtual path, as a host sets them; System.Web reads web.config there
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+        }
+
         public static HttpContext Context(string query = "", string form = null, string userId = "1", string userCnName = "管理员", string page = "default.aspx")
         {
             var context = new HttpContext(new TestWorkerRequest(page, query, form, new StringWriter()));
@@ -63,6 +83,7 @@ namespace altaTec.Tests
             context.Session["userid"] = userId;
             context.Session["usercnname"] = userCnName;
             HttpContext.Current = context;
+            configSystem.SetValue(null, appConfig);
             return context;
         }
     }
