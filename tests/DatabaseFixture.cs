@@ -4,6 +4,9 @@ using System.IO;
 using SqlServerStandIn;
 using Xunit;
 
+// the tests share one database and System.Web's process-wide state: they run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace altaTec.Tests
 {
     /// <summary>
@@ -13,6 +16,7 @@ namespace altaTec.Tests
     {
         public DatabaseFixture()
         {
+            TestHost.Context();
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "db")))
             {
