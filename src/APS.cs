@@ -28,7 +28,7 @@ namespace altaTec
             string r = "";
             if (index != -1)
             {
-                index = json.IndexOf("\"",index) + 1;
+                index = json.IndexOf("\"",index + name.Length + 1) + 1;
                 tail = json.IndexOf("\"",index);
                 if (tail > index)
                 {

@@ -236,9 +236,9 @@ namespace mscfg
             {
                 double targetNewWidth = img.Width;
                 double targetNewHeight = img.Height;
-                // Square or landscape images are scaled by width only. A landscape image that fits
-                // the width but exceeds the height is kept at full size.
-                if (img.Width > img.Height || img.Width == img.Height)
+                // Images at least as wide as the target box, relative to its shape, are scaled by
+                // width, the others by height, so the result fits inside both limits.
+                if (img.Width / targetWidth >= img.Height / targetHeight)
                 {
                     if (img.Width > targetWidth)
                     {
@@ -249,8 +249,7 @@ namespace mscfg
                 }
                 else
                 {
-                    // Portrait images are scaled by height only. Example: 600x1200 with
-                    // targetHeight 300 gives 150x300.
+                    // Scaled by height. Example: 600x1200 with targetHeight 300 gives 150x300.
                     if (img.Height > targetHeight)
                     {
                         targetNewHeight = targetHeight;
