@@ -13,12 +13,15 @@ cp src/bin/Debug/net48/*.dll stubs/SqlServer/bin/Debug/net48/*.dll example/bin/
 
 # the connection string "system" of example/web.config; demo data: the base test data (tests/data/base.sql)
 cs=$(sed -n 's/.*name="system".*connectionString="\([^"]*\)".*/\1/p' example/web.config)
-csharp -r:example/bin/SqlServerStandIn.dll -e "
+# (csharp exits 0 even when the script throws: anything it prints is an error)
+if csharp -r:example/bin/SqlServerStandIn.dll -e "
 SqlServerStandIn.SqlScript.CreateDatabase(\"$cs\", true);
-foreach (string f in new[] { \"db/tables.sql\", \"db/procedures.sql\", \"tests/data/base.sql\" }) SqlServerStandIn.SqlScript.Run(\"$cs\", f);"
+foreach (string f in new[] { \"db/tables.sql\", \"db/procedures.sql\", \"tests/data/base.sql\" }) SqlServerStandIn.SqlScript.Run(\"$cs\", f);" 2>&1 | grep .
+then
+    exit 1
+fi
 
-rm -f /tmp/enterprise-example.sock
-fastcgi-mono-server4 /applications=/:"$PWD/example" /socket=unix:/tmp/enterprise-example.sock &
+fastcgi-mono-server4 /applications=/:"$PWD/example" /socket=tcp:127.0.0.1:9080 &
 fastcgi=$!
 trap 'kill $fastcgi' EXIT
 echo "open http://127.0.0.1:8080/Default.ashx?menu=100&bg=500"
