@@ -126,6 +126,7 @@ namespace altaTec
                 originalValue = null;
             }
             ext_properies = configurationRow["extAttr"].ToString();
+            properies = ext_properies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Where(p => p.IndexOf(":") != -1).ToDictionary(p => StringHelper.GetLeftString(p, ":"), p => StringHelper.GetRightString(p, ":"));
             items = null;
         }
 
@@ -635,7 +636,7 @@ namespace altaTec
                 return GetParamValue("itemssql", null);
             }
             index = index + 6;
-            return GetDataFieldCondition.Substring(index, GetDataFieldCondition.IndexOf(";") - index);
+            return GetDataFieldCondition.Substring(index, GetDataFieldCondition.IndexOf(";", index) - index);
         }
         public string GetValueDataSql()
         {
@@ -935,8 +936,8 @@ namespace altaTec
                 }
                 else
                 {
-                    controlValue = innerTable.Rows[0][0].ToString();
-                    controlText = innerTable.Rows[0][1].ToString();
+                    controlValue = innerTable.Rows[0][1].ToString();
+                    controlText = innerTable.Rows[0][0].ToString();
                 }
             }
         }//End GetValue
@@ -1864,7 +1865,7 @@ namespace altaTec
                 }
                 template = textareaTemplate;
             }
-            return template.Replace("></texteara>"," " + properties + " >"+value+"</texteara>");
+            return template.Replace("></textarea>"," " + properties + " >"+value+"</textarea>");
         }
 
         string GetTableNameFromSQL(string sql)

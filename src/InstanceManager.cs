@@ -69,6 +69,7 @@ namespace altaTec
 		private string currentUserId;
 		private FieldPopedomManager fieldPopedom;
 		private string multiRowEditPrimaryKey = "";
+		private string multiRowKey = "";
 		private string listSqlWhere;
 		private string programId;
 		private string popedomUserId;
@@ -1398,7 +1399,7 @@ namespace altaTec
 
 		public string GetElementValueByID(DbDataReader reader, string elementId)
 		{
-			string fieldName = pm.GetElementRowByID(pm.EditElements, elementId)["DYZD"].ToString();
+			string fieldName = Program.GetElementRowByID(Program.EditElements, elementId)["DYZD"].ToString();
 			fieldName = fieldName.Substring(fieldName.IndexOf(".") + 1);
 			return reader[fieldName].ToString();
 		}
@@ -1411,7 +1412,7 @@ namespace altaTec
 
 		public bool MeetTheCondition(string condition, string primaryKeyValue)
 		{
-			string sql = "select count(*) from " + pm.ListTableName + " where (" + condition + ") and " + pm.Properties["gjzd"].ToString() + "=?";
+			string sql = "select count(*) from " + Program.ListTableName + " where (" + condition + ") and " + Program.Properties["gjzd"].ToString() + "=?";
 			return BusinessDataManager.ExecuteTable(sql, new object[] { primaryKeyValue }).Rows[0][0].ToString() != "0";
 		}
 
@@ -1433,9 +1434,9 @@ namespace altaTec
 
 		public int DeleteRecord(string recordId)
 		{
-			string sql = "select 1 where exists (select * from " + pm.EditTableName + " where " + pm.PrimaryKey + "=?";
+			string sql = "select 1 where exists (select * from " + Program.EditTableName + " where " + Program.PrimaryKey + "=?";
 			sql = sql + " and (" + GetRoleCondition("delete", CurrentUserID, "1=1") + "))";
-			if (BusinessDataManager.ExecuteNonQuery(sql, new object[] { recordId }) == 0)
+			if (BusinessDataManager.ExecuteTable(sql, new object[] { recordId }).Rows.Count == 0)
 			{
 				return 0;
 			}
@@ -1484,6 +1485,7 @@ namespace altaTec
 							}
 							else
 							{
+								Tag.BusinessDataRow = EditDataRow;
 								compare = Tag.ReplaceExpression(compare, "colval");
 								compare = compare + " and " + foreignKey + "='" + primaryKey + "'";
 							}
@@ -1492,7 +1494,7 @@ namespace altaTec
 					}
 				}
 			}
-			sql = "delete " + pm.EditTableName + " where " + pm.PrimaryKey + "=?";
+			sql = "delete " + Program.EditTableName + " where " + Program.PrimaryKey + "=?";
 			return BusinessDataManager.ExecuteNonQuery(sql, new object[] { recordId });
 		}
 
@@ -1535,11 +1537,11 @@ namespace altaTec
 			{
 				element = elements.Rows[i];
 				fieldName = StringHelper.GetRightString(element["dyzd"].ToString());
-				if (FieldPopedom.FieldPermission(fieldName, element["kjid"].ToString()) != 2)
+				if (fieldName != "" && FieldPopedom.FieldPermission(fieldName, element["kjid"].ToString()) != 2)
 				{
-					if (context.Request.Form[fieldName] != null)
+					if (context.Request.Form[multiRowKey + fieldName] != null)
 					{
-						fieldValue = context.Request.Form[fieldName].ToString();
+						fieldValue = context.Request.Form[multiRowKey + fieldName].ToString();
 					}
 					else
 					{
@@ -1574,9 +1576,16 @@ namespace altaTec
 			return newId;
 		}
 
+		// 多行编辑：每行的控件以该行主键为 MultiProgramKey 提交（字段名前加主键），逐行按 SaveData 保存
 		public string SaveMultiData(string recordIdList)
 		{
-			return "";
+			foreach (string recordId in recordIdList.Split(','))
+			{
+				multiRowKey = recordId;
+				SaveData(recordId);
+			}
+			multiRowKey = "";
+			return recordIdList;
 		}
 
 		public string GetNewID()
@@ -1586,7 +1595,7 @@ namespace altaTec
 
 		private void GetPrintSetting()
 		{
-			string programIds = pm.Properties["GLBJDYCXID"].ToString();
+			string programIds = Program.Properties["GLBJDYCXID"].ToString();
 			recPrint = "";
 			lisPrint = "";
 			if (programIds == "")
@@ -1861,6 +1870,7 @@ namespace altaTec
 								}
 								else
 								{
+									this.Tag.BusinessDataRow = this.EditDataRow;
 									compare = this.Tag.ReplaceExpression(compare, "colval");
 									compare = compare + " and " + foreignKey + "='" + primaryKey + "'";
 								}
@@ -1908,6 +1918,7 @@ namespace altaTec
 							compare = compare + (compare == "" ? "" : " and ") + "(" + mainIdentify + ")";
 						}
 					}
+					this.Tag.BusinessDataRow = this.EditDataRow;
 					compare = this.Tag.ReplaceExpression(compare, "colval");
 					if (this.primaryKeyValue == null)
 					{
@@ -2066,7 +2077,7 @@ namespace altaTec
 
 		public string GetFlowState(string recordId)
 		{
-            return "";
+            return Flow.GetFlowState(recordId);
 		}
 
 		/// <summary>

@@ -27,8 +27,9 @@ namespace altaTec
 		public void SaveAs(string programId, string sourRecordId, string destRecordId)
 		{
 			// Copies each linked detail program's rows from the source record onto the destination
-			// record, with a new primary key per copied row.
-			ProgramManager pm = new ProgramManager(dataManager, programId);
+			// record, with a new primary key per copied row. Sub-programs are listed under the menu id;
+			// as with glcxid below (a menu id read as a program id), menu and program ids are taken as equal.
+			ProgramManager pm = new ProgramManager(dataManager, programId, programId);
 			DataTable dtSubPrograms = pm.Subprograms;
 			DataTable dt = null;
 
@@ -51,14 +52,11 @@ namespace altaTec
 
 					ProgramManager pm1 = new ProgramManager(dataManager, t_cxid);
 					editTableName = pm1.EditTableName;
-                    // The name is appended before the containment check below, so that check also
-                    // matches the current table, not only earlier ones.
-                    allTableName += editTableName;
 					strSql = "select * from " + editTableName + " where " + t_wjzd + "=?";
 					if(t_gltj != "")
 					{
 						// The condition is added only when it names the detail table. Otherwise,
-						// if the table name is already in allTableName, the copy is skipped.
+						// if an earlier row has already copied this table, the copy is skipped.
 						if(t_gltj.IndexOf(editTableName) != -1)
                         {
 							strSql += " and " + t_gltj;
@@ -68,6 +66,7 @@ namespace altaTec
                             isSelect = false;
 						}
 					}
+					allTableName += editTableName;
 					// The query still runs and keys are still reassigned when isSelect is false.
 					// Only the Append is left out.
 					dt = dataManager.ExecuteTable(strSql, new object[]{sourRecordId});
