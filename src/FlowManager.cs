@@ -652,7 +652,7 @@ namespace altaTec
                     cond = " and EXISTS (select * from com_yhb_zz where keshi_id=" + instance.Program.ListTableName + "." + cond + " and renyuan_id=" + userId + ")";
                     break;
                 case "人员姓名":
-                    cond = " and EXISTS (select * from com_yhb where xingming=" + instance.Program.ListTableName + "." + cond + " and renyuan_id=" + userId + ")";
+                    cond = " and EXISTS (select * from com_yhb where xingming=" + instance.Program.ListTableName + "." + cond + " and id=" + userId + ")";
                     break;
                 case "人员ID":
                     cond = " and " + instance.Program.EditTableName + "." + cond + "=" + userId;
@@ -742,16 +742,16 @@ namespace altaTec
             switch (condType)
             {
                 case "单位名称":
-                    condTemp = " and u.id in (select zztable1.renyaun_id from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zzttable1,com_ybh_zz zztable2 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=zztable2.keshi_id and zztable2.keshi_mc=businesstable." + condTemp + ")";
+                    condTemp = " and u.id in (select zztable1.renyuan_id from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zztable1,com_yhb_zz zztable2 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=zztable2.keshi_id and zztable2.keshi_mc=businesstable." + condTemp + ")";
                     break;
                 case "单位ID":
-                    condTemp = " and u.id in (select zztable1.renyaun_id  from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zzttable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=businesstable." + condTemp + ")";
+                    condTemp = " and u.id in (select zztable1.renyuan_id  from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zztable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=businesstable." + condTemp + ")";
                     break;
                 case "人员姓名":
-                    condTemp = " and u.id in (select zztable1.renyaun_id  from " + instance.Program.EditTableName + " businesstable,com_yhb zzttable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.xingming=businesstable." + condTemp + ")";
+                    condTemp = " and u.id in (select zztable1.id  from " + instance.Program.EditTableName + " businesstable,com_yhb zztable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.xingming=businesstable." + condTemp + ")";
                     break;
                 case "人员ID":
-                    condTemp = " and u.id in (select zztable1.renyaun_id  from " + instance.Program.EditTableName + " businesstable,com_yhb zzttable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.renyuan_id=businesstable." + condTemp + ")";
+                    condTemp = " and u.id in (select zztable1.id  from " + instance.Program.EditTableName + " businesstable,com_yhb zztable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.id=businesstable." + condTemp + ")";
                     break;
                 case "自定义":
                     if (condTemp != "")
@@ -838,7 +838,7 @@ namespace altaTec
                 switch (condType)
                 {
                     case "单位名称":
-                        condTemp = " and u.id in (select zztable1.renyuan_id from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zztable1,com_ybh_zz zztable2 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=zztable2.keshi_id and zztable2.keshi_mc=businesstable." + condTemp + ")";
+                        condTemp = " and u.id in (select zztable1.renyuan_id from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zztable1,com_yhb_zz zztable2 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=zztable2.keshi_id and zztable2.keshi_mc=businesstable." + condTemp + ")";
                         break;
                     case "单位ID":
                         condTemp = " and u.id in (select zztable1.renyuan_id  from " + instance.Program.EditTableName + " businesstable,com_yhb_zz zztable1 where businesstable." + instance.Program.PrimaryKey + "='" + recordId + "' and zztable1.keshi_id=businesstable." + condTemp + ")";
@@ -1049,7 +1049,7 @@ namespace altaTec
             bool ret = true; ;
             string nodeState = GetNodeState(state, nodeId);
             bool flag = nodeState.Length == 2;
-            if (flag && operateType == "回退")
+            if (flag && operateType == "退回")
             {
                 ret = false;
             }
@@ -1207,7 +1207,7 @@ namespace altaTec
             string[] shangJi = GetNodeProperty(nodeId, "SJJD").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < shangJi.Length; i++)
             {
-                if (GetNodeState(state, nodeId) == "P")
+                if (GetNodeState(state, shangJi[i]) == "P")
                 {
                     ret = true;
                     break;
@@ -2974,7 +2974,7 @@ namespace altaTec
                     else
                     {
                         rows = XT_LCRW.Select("JSRID='" + sendUserId + "' and JDID=" + CurrentNodeID);
-                        userDesc = rows[0]["BDLRID"].ToString();
+                        userDesc = rows.Length == 0 ? "" : rows[0]["BDLRID"].ToString();
                         if (userDesc != "" && userDesc != sendUserId)
                         {
                             desc = desc + "(代" + GetUserCnName(SysDataManager, userDesc) + ")";
@@ -3391,7 +3391,7 @@ namespace altaTec
                 if (temp.Substring(temp.Length - 1) == "A")
                 {
                     temp = temp.Substring(0, temp.Length - 1);
-                    if (nodes.IndexOf(temp) == -1)
+                    if (("," + nodes + ",").IndexOf("," + temp + ",") == -1)
                     {
                         state = state + " 待" + GetNodeProperty(temp, "JDMC");
                     }
@@ -3434,7 +3434,7 @@ namespace altaTec
                         log.Content = dt.Rows[i][2].ToString();
                         log.Operator = dt.Rows[i][4].ToString();
                         log.Time = dt.Rows[i][1].ToString();
-                        flowLogs.Add(dt.Rows[i][0].ToString(), log);
+                        flowLogs[dt.Rows[i][0].ToString()] = log;
                     }
                 }
                 return flowLogs;
@@ -3509,7 +3509,7 @@ namespace altaTec
                     {
                         dt = instance.BusinessDataManager.DmExecuteTable("select * from XT_LCSL where 1=2");
                         DataRow dr = dt.NewRow();
-                        dr["LCID"] = flowId;
+                        dr["LCID"] = FlowID;
                         dr["JLID"] = recordId;
                         dr["STARTTIME"] = DateTime.Now;
                         dr["MS"] = StringHelper.GetSubString(FlowInstanceDescription, 50);
@@ -3534,6 +3534,7 @@ namespace altaTec
                         flowInstanceInfo.StateValue = "";
                         flowInstanceInfo.StateDescription = "";
                         flowInstanceInfo.BeginOperatorID = instance.CurrentUserID;
+                        flowInstanceInfo.BeginOperatorName = dr["STARTOPERATORCN"].ToString();
                         flowInstanceInfo.BeginTime = dr["STARTTIME"].ToString();
                         flowInstanceInfo.EndOperatorID = "";
                         flowInstanceInfo.EndOperatorName = "";
@@ -3573,7 +3574,7 @@ namespace altaTec
                     {
                         dt = instance.BusinessDataManager.DmExecuteTable("select * from XT_LCSL where 1=2");
                         DataRow dr = dt.NewRow();
-                        dr["LCID"] = flowId;
+                        dr["LCID"] = FlowID;
                         dr["JLID"] = recordId;
                         dr["STARTTIME"] = DateTime.Now;
                         dr["MS"] = StringHelper.GetSubString(FlowInstanceDescription, 50);
@@ -3589,6 +3590,7 @@ namespace altaTec
                         flowInstanceInfo.StateValue = "";
                         flowInstanceInfo.StateDescription = "";
                         flowInstanceInfo.BeginOperatorID = instance.CurrentUserID;
+                        flowInstanceInfo.BeginOperatorName = dr["STARTOPERATORCN"].ToString();
                         flowInstanceInfo.BeginTime = dr["STARTTIME"].ToString();
                         flowInstanceInfo.EndOperatorID = "";
                         flowInstanceInfo.EndOperatorName = "";
