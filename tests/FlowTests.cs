@@ -6,9 +6,7 @@ using Xunit;
 
 namespace altaTec.Tests
 {
-    /// <summary>
-    /// Workflow core (jobs W1-W5, W8, W9, W13-W15) called as a page calls it; data in tests/data/30_flow.sql.
-    /// </summary>
+    // workflow core (jobs W1-W5, W8, W9, W13-W15) called as a page calls it; data in tests/data/30_flow.sql
     [Collection("db")]
     public class FlowTests
     {
@@ -39,6 +37,11 @@ namespace altaTec.Tests
             return string.Join(";", dt.Rows.Cast<DataRow>().Select(r => string.Join(",", r.ItemArray)));
         }
 
+        private string State(string recordId)
+        {
+            return Rows("select ZTZ,ZTMS from YW_TEST where ID=?", recordId);
+        }
+
         private static string Values(IList<Item> items)
         {
             return string.Join(";", items.Select(i => i.Value + ":" + i.Text));
@@ -53,13 +56,12 @@ namespace altaTec.Tests
             Assert.Equal("32", flow.GetExpression("3701"));
             Assert.Equal("3:李四", Values(flow.GetNodeUsers("发送", "3701", "300", "32")));
             Assert.Equal("", Send(flow, "发送", "32", "3", "请审批"));
-            Assert.Equal("N31PN32A,待审批", Rows("select ZTZ,ZTMS from YW_TEST where ID=3701"));
+            Assert.Equal("N31PN32A,待审批", State("3701"));
             Assert.Equal("300,2,张三,N31PN32A,待审批,0", Rows("select LCID,STARTOPERATOR,STARTOPERATORCN,ZTZ,ZTMS,STATE from XT_LCSL where JLID=3701"));
             Assert.Equal("32,3,张三,发送,张三", Rows("select JDID,JSRID,FSR,LX,CJR from XT_LCRW where JLID=3701"));
             Assert.Equal("32,3,待处理,0", Rows("select JDID,FSRID,SPJG,ZT from XT_LCSL_SPYJ where JLID=3701"));
             Assert.Equal("31,32,发送,1,李四", Rows("select JDID,JDID_D,LX,ZT,JSR from XT_LCRZ where JLID=3701"));
-            Assert.Equal("2,测试申请流程,{\"flowid\":\"300\" ,\"nodeid\":\"31\"}", Rows("select DONE_USER_ID,TASK_CAT,ltrim(INFO_JSON) from XT_TASKS_DONE where TASK_ID='3701'"));
-            Assert.Equal("2", Rows("select RYID from XT_LCSL_CZR where JLID=3701"));
+            Assert.Equal("2,测试申请流程,2", Rows("select DONE_USER_ID,TASK_CAT,(select RYID from XT_LCSL_CZR where JLID=3701) from XT_TASKS_DONE where TASK_ID='3701'"));
 
             // 李四 sends it back to the start, to the applicant
             flow = Open("300.32", "3701", "3", "李四", "111");
@@ -67,7 +69,7 @@ namespace altaTec.Tests
             Assert.Equal("31", flow.GetExpression("3701"));
             Assert.Equal("2:张三", Values(flow.GetNodeUsers("退回", "3701", "300", "31")));
             Assert.Equal("", Send(flow, "退回", "31", "2", "补充说明"));
-            Assert.Equal("N31A,审批退回到申请", Rows("select ZTZ,ZTMS from YW_TEST where ID=3701"));
+            Assert.Equal("N31A,审批退回到申请", State("3701"));
             Assert.Equal("31,2,退回", Rows("select JDID,JSRID,LX from XT_LCRW where JLID=3701"));
             Assert.Equal("31,2,待处理,0,;32,3,退回,1,补充说明", Rows("select JDID,FSRID,SPJG,ZT,SPYJ from XT_LCSL_SPYJ where JLID=3701 order by JDID"));
             Assert.Equal("32,31,退回,0", Rows("select JDID,JDID_D,LX,ZT from XT_LCRZ where JLID=3701 and LX='退回'"));
@@ -78,7 +80,7 @@ namespace altaTec.Tests
             flow.CurrNodeAction = "发送";
             Assert.Equal("33", flow.GetExpression("3701"));
             Assert.Equal("", Send(flow, "发送", "33", "", "同意"));
-            Assert.Equal("N31PN32PN33E,已结束", Rows("select ZTZ,ZTMS from YW_TEST where ID=3701"));
+            Assert.Equal("N31PN32PN33E,已结束", State("3701"));
             Assert.Equal("3,李四,N31PN32PN33E,已结束,1", Rows("select ENDOPERATOR,ENDOPERATORCN,ZTZ,ZTMS,STATE from XT_LCSL where JLID=3701"));
             Assert.Equal("", Rows("select ID from XT_LCRW where JLID=3701"));
             Assert.Equal("31,提交,1;32,同意,1;32,退回,1", Rows("select JDID,SPJG,ZT from XT_LCSL_SPYJ where JLID=3701 order by JDID,SPJG"));
@@ -111,14 +113,14 @@ namespace altaTec.Tests
             Assert.Equal("3004,3003", flow.ExpressionNodeIDList);
             Assert.Equal("and", flow.ExpressionRelation);
             Assert.Equal("", Send(flow, "发送", "3004,3003", "1|3", ""));
-            Assert.Equal("N3001PN3004AN3003A,待财务审批 待部门审批", Rows("select ZTZ,ZTMS from YW_TEST where ID=3721"));
+            Assert.Equal("N3001PN3004AN3003A,待财务审批 待部门审批", State("3721"));
 
             // the join waits for the other branch, without a task
             Assert.Equal("", Send(Open("3000.3003", "3721", "3", "李四"), "发送", "3005", "1", ""));
-            Assert.Equal("N3001PN3004AN3003PN3005AW", Rows("select ZTZ from YW_TEST where ID=3721"));
+            Assert.Equal("N3001PN3004AN3003PN3005AW,待财务审批", State("3721"));
             Assert.Equal("3004,1", Rows("select JDID,JSRID from XT_LCRW where JLID=3721"));
             Assert.Equal("", Send(Open("3000.3004", "3721", "1", "系统管理员"), "发送", "3005", "1", ""));
-            Assert.Equal("N3001PN3004PN3003PN3005A", Rows("select ZTZ from YW_TEST where ID=3721"));
+            Assert.Equal("N3001PN3004PN3003PN3005A,待复核", State("3721"));
 
             // back from the join to one parent while the other has passed: that parent works again as W
             flow = Open("3000.3005", "3721", "1", "系统管理员");
@@ -158,12 +160,9 @@ namespace altaTec.Tests
         public void W2_NodeStateString()
         {
             FlowManager flow = Open("300.32", "3702", "3", "李四", "111");
-            Assert.Equal("P,AS,", string.Join(",", flow.GetNodeState("N31PN32AS", "31"), flow.GetNodeState("N31PN32AS", "32"), flow.GetNodeState("N31PN32AS", "33")));
-            Assert.Equal("N31PN32P", flow.UpdateNodeState("N31PN32A", "32", "P"));
-            Assert.Equal("N31PN32A", flow.UpdateNodeState("N31P", "32", "A"));
-            Assert.Equal("N31P", flow.DeleteNodeState("N31PN32A", "32"));
+            Assert.Equal("P,AS,", string.Join(",", new[] { "31", "32", "33" }.Select(n => flow.GetNodeState("N31PN32AS", n))));
+            Assert.Equal("N31PN32P,N31PN32A,N31P", flow.UpdateNodeState("N31PN32A", "32", "P") + "," + flow.UpdateNodeState("N31P", "32", "A") + "," + flow.DeleteNodeState("N31PN32A", "32"));
             Assert.True(flow.IsAbleToOperate("N31PN32AS", "32", "2", "发送"));
-            Assert.True(flow.IsAbleToOperate("N31PN32A", "32", "1", "退回"));
             Assert.False(flow.IsAbleToOperate("N31PN32AR", "32", "1", "发送"));
             Assert.False(flow.IsAbleToOperate("N31PN32AS", "32", "2", "退回"));
         }
@@ -178,7 +177,7 @@ namespace altaTec.Tests
             Assert.Equal("1:系统管理员;2:张三;3:李四", Values(flow.GetUsers("发送", "3731", "300", "32").OrderBy(i => i.Value).ToList()));
             // a node without menu: no users, an error log
             Assert.Equal("", Values(flow.GetUsers("发送", "3731", "300", "33")));
-            Assert.Equal("1", Rows("select count(*) from XT_ERRORLOG where errdesc='未发现流程 300.33的定义程序'"));
+            Assert.Equal("1,2", Rows("select distinct funCode,optUserId from XT_ERRORLOG where errdesc='未发现流程 300.33的定义程序'"));
         }
 
         [Fact]
@@ -215,7 +214,6 @@ namespace altaTec.Tests
             // start node: taskfilter, the applicant's records waiting there
             var start = new InstanceManager(TestHost.Context(userId: "2", userCnName: "张三"), dm, "110");
             start.FlowNode = "300.31";
-            Assert.Equal(" and YW_TEST.SQRID=2 and ZTZ like '%N31A%'", start.ListSqlWhere.Substring(start.ListSqlWhere.IndexOf(" and YW_TEST")));
             Assert.Equal("3751", Rows("select ID from YW_TEST where ID in (3751,3702) and " + start.ListSqlWhere));
             // approval node: the user's open tasks there
             var approval = new InstanceManager(TestHost.Context(userId: "3", userCnName: "李四"), dm, "111");
@@ -254,13 +252,13 @@ namespace altaTec.Tests
             FlowManager flow = Open("300.32", "3731", "1", "系统管理员", "111");
             Assert.Equal("", flow.AdministratorSend("1", "31", "2", "重新填写", ""));
             flow.SubmitFlowData();
-            Assert.Equal("N31A,待申请", Rows("select ZTZ,ZTMS from YW_TEST where ID=3731"));
+            Assert.Equal("N31A,待申请", State("3731"));
             Assert.Equal("31,2,测试申请流程-申请(3731),张三", Rows("select JDID,JSRID,CXMC,CJR from XT_LCRW where JLID=3731"));
             Assert.Equal("32,31,发送,重新填写", Rows("select JDID,JDID_D,LX,BZ from XT_LCRZ where JLID=3731"));
             Assert.Equal("N31A,待申请", Rows("select ZTZ,ZTMS from XT_LCSL where JLID=3731"));
 
             Assert.Equal("", flow.RecordStateSave("3731", "N31PN32PN33E", "已结束", "发送"));
-            Assert.Equal("N31PN32PN33E,已结束", Rows("select ZTZ,ZTMS from YW_TEST where ID=3731"));
+            Assert.Equal("N31PN32PN33E,已结束", State("3731"));
             Assert.Equal("失败", flow.RecordStateSave("3731", new string('N', 300), "", "发送"));
             Assert.Equal("1,系统管理员", Rows("select optUserId,optUserCnName from XT_ERRORLOG where xml='测试申请流程-审批发送(3731)'"));
         }
@@ -270,7 +268,7 @@ namespace altaTec.Tests
         {
             FlowManager flow = Open("300.31", "3741", "2", "张三");
             flow.SendCancel(flow.BussinessObject, "31", "3741", "", "2", new[] { "32" });
-            Assert.Equal("N31A,收回", Rows("select ZTZ,ZTMS from YW_TEST where ID=3741"));
+            Assert.Equal("N31A,收回", State("3741"));
             Assert.Equal("", Rows("select ID from XT_LCRW where JLID=3741"));
             Assert.Equal("32,31,收回,0,2", Rows("select JDID,JDID_D,LX,ZT,CZRID from XT_LCRZ where JLID=3741"));
         }

@@ -1,24 +1,14 @@
--- =====================================================================================
--- Workflow test data (FlowTests), ids 3000-3999; extends base.sql (users 1-4, roles 10-13, program 200, flow 300).
--- role 3900 流程测试 (no rights): 张三 2, 李四 3; handlers and endorsers of flow 3100's filter nodes
--- flow 3000 测试报销流程 (VER 2013, program 200):
---   3001 申请 start (taskfilter, send condition JE>0) -> 3002 判断 decision: JJCD='2' -> 3004, JE>=10000 -> 3003,
---   default 3003; 3003 部门审批 (role 12) and 3004 财务审批 (role 10), both return to 3001 -> 3005 复核 join
---   (role 10; returns to 3003, 3004) -> 3006 结束 (virtual end)
--- flow 3100 规则测试流程: split types 3101 xor, 3102 or, 3103 conditional (JE>=10000 -> 3101, default 3102),
---   3104 other (5); 3105 a decision node that leads to itself (recursion guard); 3111-3117 filter types
---   (GLLX = JQLX): 单位名称 SQSM, 单位ID BMID, 人员姓名 SQR, 人员ID SQRID, 自定义 SQL, 本人 $userid, zzdm '01'
--- records (YW_TEST)
---   3701 flow 300 at the start, no instance: runs to the end and back once
---   3702 flow 300, no name, node 32 waiting (AW), task 3843 of 李四 at 32: send refused by its condition,
---     return by the guard; no instance
---   3711 flow 3100, instance started by 李四 (dept 2), applicant 张三, SQSM holds the department name 财务部
---   3721 flow 3000 at the start, 紧急, 20000: both branches, join, return from the join
---   3731, 3741, 3761 flow 300 at node 32 (instance 3831/3841/3861, task of 李四 3832/3842/3862): admin send,
---     recall, flow data; 3761 also has its pending opinion 3863 and logs 3864 send 31->32, 3865 return 32->31,
---     3866 send 31->32 again
---   3751 flow 300 at the start, no instance: instance created and saved
--- =====================================================================================
+-- Workflow test data (FlowTests), ids 3000-3999, on base.sql's users, program 200 and flow 300.
+-- role 3900 (no rights): 张三 2, 李四 3; handlers and endorsers of flow 3100's filter nodes
+-- flow 3000: 3001 申请 start (taskfilter, JE>0) -> 3002 判断 decision (JJCD='2' -> 3004, JE>=10000 -> 3003,
+--   default 3003) -> 3003 部门审批 (role 12) / 3004 财务审批 (role 10) -> 3005 复核 join (role 10, returns to
+--   3003,3004) -> 3006 结束 (virtual end)
+-- flow 3100: split types 3101 xor, 3102 or, 3103 conditional (JE>=10000 -> 3101, default 3102), 3104 other;
+--   3105 decision leading to itself (recursion guard); 3111-3117 filter types (GLLX = JQLX)
+-- records: 3701 (flow 300, start, no instance), 3702 (no name, node 32 AW, task 3843, no instance),
+--   3711 (flow 3100, started by 李四, SQSM 财务部), 3721 (flow 3000, start, 紧急, 20000),
+--   3731/3741/3761 (flow 300 at 32: instance 38x1, task of 李四 38x2; 3761: opinion 3863, logs 3864-3866
+--   31 sent twice), 3751 (flow 300, start, no instance)
 insert into COM_YHGWDZB (RenYuan_ID, GangWei_ID) values
     (2, 3900),
     (3, 3900);
