@@ -11,12 +11,12 @@ dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
 mkdir -p example/bin
 cp src/bin/Debug/net48/*.dll stubs/SqlServer/bin/Debug/net48/*.dll example/bin/
 
-# the connection string "system" of example/web.config; demo data: the base test data (tests/data/base.sql)
+# the connection string "system" of example/web.config; demo data: the base test data (tests/data/00_base.sql)
 cs=$(sed -n 's/.*name="system".*connectionString="\([^"]*\)".*/\1/p' example/web.config)
 # (csharp exits 0 even when the script throws: anything it prints is an error)
 if csharp -r:example/bin/SqlServerStandIn.dll -e "
 SqlServerStandIn.SqlScript.CreateDatabase(\"$cs\", true);
-foreach (string f in new[] { \"db/tables.sql\", \"db/procedures.sql\", \"tests/data/base.sql\" }) SqlServerStandIn.SqlScript.Run(\"$cs\", f);" 2>&1 | grep .
+foreach (string f in new[] { \"db/tables.sql\", \"db/procedures.sql\", \"tests/data/00_base.sql\" }) SqlServerStandIn.SqlScript.Run(\"$cs\", f);" 2>&1 | grep .
 then
     exit 1
 fi

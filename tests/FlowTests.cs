@@ -299,7 +299,7 @@ namespace altaTec.Tests
             Assert.Equal("31,33", flow.GetNodeProperty("32", "HTJD") + "," + flow.GetNodeProperty("32", "XJJD"));
             Assert.Equal("31:申请;32:审批;33:结束", string.Join(";", flow.NodeDescriptionDictionary.Select(d => d.Key + ":" + d.Value)));
             Assert.Equal("N31PN32AW,待审批", flow.GetFlowState("3702") + "," + flow.StateDescription);
-            Assert.Equal("", flow.Instance.GetFlowState("3702"));
+            Assert.Equal("N31PN32AW", flow.Instance.GetFlowState("3702"));
             Assert.Equal("待审批|已结束|会签中", string.Join("|", flow.GetStateDescription("N31PN32A"), flow.GetStateDescription("N31PN32PN33E"), flow.GetStateDescription("N31PN32AS")));
             Assert.Equal("审批退回到申请 待审批", flow.GetStateDescription("N31AN32A", "31"));
             // a returned-to list names whole nodes: 31 is not in 331

@@ -13,7 +13,7 @@ namespace altaTec.Tests
     [Collection("db")]
     public class HelperTests
     {
-        private const string KnownMd5 = "0cc175b9c0f1b6a831c399e269772661";   // base.sql, opt_user 2
+        private const string KnownMd5 = "0cc175b9c0f1b6a831c399e269772661";   // 00_base.sql, opt_user 2
         private const string NoUserMd5 = "92eb5ffee6ae2fec3ad71c777531578f";  // 50_helpers.sql, no opt_user
 
         [Fact]

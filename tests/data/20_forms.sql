@@ -1,4 +1,4 @@
--- Edit forms (tests/FormTests.cs), ids 2000-2999; base.sql's records are only read.
+-- Edit forms (tests/FormTests.cs), ids 2000-2999; 00_base.sql's records are only read.
 --   menu 2200 = program 2200 on YW_FORM (key ID); sub-program menu 2201 = program 2201 on YW_FORM_MX
 --     (FK ZBID), cascade delete, link condition SL<=<#colval.JE#> (a column of the parent record)
 --   program 2200 controls: 1 MC text, 2 JE text (write: role 10 only), 3 SQID business object 400,

@@ -1,4 +1,4 @@
--- Workflow test data (FlowTests), ids 3000-3999, on base.sql's users, program 200 and flow 300.
+-- Workflow test data (FlowTests), ids 3000-3999, on 00_base.sql's users, program 200 and flow 300.
 -- role 3900 (no rights): 张三 2, 李四 3; handlers and endorsers of flow 3100's filter nodes
 -- flow 3000: 3001 申请 start (taskfilter, JE>0) -> 3002 判断 decision (JJCD='2' -> 3004, JE>=10000 -> 3003,
 --   default 3003) -> 3003 部门审批 (role 12) / 3004 财务审批 (role 10) -> 3005 复核 join (role 10, returns to
