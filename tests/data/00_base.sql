@@ -68,7 +68,7 @@ create table YW_TEST (
     BMID bigint,                 -- 部门 (COM_KSB.KeShi_ID)
     JJCD varchar(10),            -- 紧急程度 1 普通 / 2 紧急
     SQRQ datetime,               -- 申请日期
-    JE int,                      -- 金额
+    JE decimal(18,2),             -- 金额
     SQSM varchar(2000),          -- 申请说明
     SQR varchar(50),             -- 申请人 (name)
     SQRID bigint,                -- 申请人 id (COM_YHB.ID)
