@@ -496,8 +496,8 @@ namespace altaTec
 
 		public void InitState()
 		{
-			SqlOrder = Program.Properties["MRPX"].ToString();
 			State.Clear();
+			SqlOrder = Program.Properties["MRPX"].ToString();
 			CurrentPage = 1;
 		}
 
