@@ -948,8 +948,8 @@ namespace altaTec
 			}
 			else
 			{
-				int rnStart = (currentPage - 1) * pageSize;
-				int rnEnd = currentPage * pageSize + 1;
+				int rnStart = (CurrentPage - 1) * PageSize;
+				int rnEnd = CurrentPage * PageSize + 1;
 				string sql = "select " + Program.ListSqlSelect + " from " + Program.ListTableName + " where " + condition + " " + GetSqlOrderBy() + "";
 				sql = "select * from (select t.*, rownum rn from (" + sql + ") t where rownum<" + rnEnd + ") " + "WHERE rn >" + rnStart + "";
 				return BusinessDataManager.Operator.ExecuteTable(sql);
@@ -975,8 +975,8 @@ namespace altaTec
 			}
 			else
 			{
-				int rnStart = (currentPage - 1) * pageSize;
-				int rnEnd = currentPage * pageSize + 1;
+				int rnStart = (CurrentPage - 1) * PageSize;
+				int rnEnd = CurrentPage * PageSize + 1;
 				sql = "select " + Program.ListSqlSelect + " from " + Program.ListTableName + " where " + condition + " " + GetSqlOrderBy() + "";
 				sql = "select * from (select t.*, rownum rn from (" + sql + ") t where rownum<" + rnEnd + ") " + "WHERE rn >" + rnStart + "";
 				return BusinessDataManager.Operator.ExecuteTable(sql);
@@ -1001,8 +1001,8 @@ namespace altaTec
 			}
 			else
 			{
-				int rnStart = (currentPage - 1) * pageSize;
-				int rnEnd = currentPage * pageSize + 1;
+				int rnStart = (CurrentPage - 1) * PageSize;
+				int rnEnd = CurrentPage * PageSize + 1;
 				string sql = "select " + Program.ListSqlSelect + " from " + Program.ListTableName + " where " + condition + " " + GetSqlOrderBy() + "";
 				sql = "select * from (select t.*, rownum rn from (" + sql + ") t where rownum<" + rnEnd + ") " + "WHERE rn >" + rnStart + "";
 				return BusinessDataManager.Operator.ExecuteTable(sql);
@@ -1269,7 +1269,7 @@ namespace altaTec
 				sql = "select count(*) from " + Program.ListTableName + " where " + ListSqlWhere;
 				SetStateValue("dsel", "1");
 				recordCount = int.Parse(BusinessDbOperator.ExecuteTable(sql).Rows[0][0].ToString());
-				pageCount = (int)(Convert.ToDouble(GetStateValue("spk")) / Convert.ToDouble(PageSize) + 0.9999999);
+				pageCount = (int)(Convert.ToDouble(GetStateValue("spk").Split(',').Length) / Convert.ToDouble(PageSize) + 0.9999999);
 				return;
 			}
 			sql = "select count(*) from " + Program.ListTableName + " where " + ListSqlWhere;
@@ -1279,12 +1279,14 @@ namespace altaTec
 
 		public string GetPrimaryKeyValue(int position)
 		{
-			return "1";
+			DataTable keys = BusinessDbOperator.ExecuteTable("select " + Program.PrimaryKey + " from " + Program.ListTableName + " where " + ListSqlWhere + " " + GetSqlOrderBy());
+			return (position > 0 && position <= keys.Rows.Count) ? keys.Rows[position - 1][0].ToString() : "";
 		}
 
 		public int GetPrimaryKeyPosition(string primaryKeyValue)
 		{
-			return 1;
+			GetMovePrimaryKey(primaryKeyValue, "");
+			return recordPosition;
 		}
 
 		public string GetMovePrimaryKey(string primaryKeyValue, string move)

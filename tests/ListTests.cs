@@ -69,5 +69,57 @@ namespace altaTec.Tests
             Assert.Equal("会议茶歇", rows.Rows[0]["MC"]);
             Assert.Equal(3, sorted.RecordCount);
         }
+
+        [Fact]
+        public void NavigationFollowsTheListOrder()
+        {
+            var context = TestHost.Context();
+            OpenList(context);
+            var list = new InstanceManager(Next(context), new DataManager(), "100");
+            Assert.Equal("1005", list.GetFirstRecordPrimaryKeyValue());
+            Assert.Equal("1002", list.GetMovePrimaryKey("1003", "next"));
+            Assert.Equal(4, list.RecordPosition);
+            Assert.Equal("1004", list.GetMovePrimaryKey("1003", "prev"));
+            Assert.Equal(2, list.RecordPosition);
+            Assert.Equal("1001", list.GetMovePrimaryKey("1001", "next"));
+            Assert.Equal(5, list.RecordPosition);
+            Assert.Equal("1004", list.GetPrimaryKeyValue(2));
+            Assert.Equal("", list.GetPrimaryKeyValue(6));
+            Assert.Equal(3, list.GetPrimaryKeyPosition("1003"));
+        }
+
+        [Fact]
+        public void SelectedRowsAreListedAndCounted()
+        {
+            var context = TestHost.Context();
+            var list = OpenList(context);
+            list.SetStateValue("dsel", "1");
+            list.SetStateValue("spk", "1001,1003,1004");
+            list = new InstanceManager(Next(context), new DataManager(), "100");
+            list.PageSize = 2;
+            Assert.Equal("1004,1003", Keys(list.GetMulitRecordDataTable()));
+            Assert.Equal(2, list.PageCount);
+            // the count stays the one of the whole list
+            Assert.Equal(5, list.RecordCount);
+        }
+
+        [Fact]
+        public void UnpagedTablesUseTheListCondition()
+        {
+            var context = TestHost.Context();
+            OpenList(context).QueryCondition = "JJCD='1'";
+            var list = new InstanceManager(Next(context), new DataManager(), "100");
+            Assert.Equal("1005,1003,1001", Keys(list.GetAllRecordDataTable("list")));
+            DataTable edit = list.GetAllRecordDataTable("edit");
+            Assert.Equal("1005,1003,1001", Keys(edit));
+            Assert.True(edit.Columns.Contains("SQSM"));
+            Assert.Equal("1005,1003,1001", Keys(list.GetListConfigurationTable()));
+            Assert.Equal("1005,1003,1001", Keys(list.GetMulitEditDataTable()));
+            list.PrimaryKeyValue = "1003";
+            Assert.Equal("车辆申请", list.GetListDataTableByPrimaryKey().Rows[0]["MC"]);
+            list.QueryCondition = "";
+            DataTable stat = new InstanceManager(Next(context), new DataManager(), "100").GetGroupStatDataTable(new GroupStat { statColumns = new[] { "金额" } }, "紧急程度", "sum");
+            Assert.Equal("1:1700,2:900", string.Join(",", stat.Rows.Cast<DataRow>().Select(r => r["JJCD"] + ":" + r["JE"])));
+        }
     }
 }
