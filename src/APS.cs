@@ -540,7 +540,7 @@ namespace altaTec
             {
                 if (listElements == null)
                 {
-                    listElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where lbxs=1 and cxid=? order by kjcx", new object[] { id });
+                    listElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where lbxs=1 and cxid=? order by kjcx", new object[] { ID });
                 }
                 return listElements;
             }
@@ -553,7 +553,7 @@ namespace altaTec
             {
                 if (queryElements == null)
                 {
-                    queryElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where cxxs=1 and cxid=? order by kjcx", new object[] { id });
+                    queryElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where cxxs=1 and cxid=? order by kjcx", new object[] { ID });
                 }
                 return queryElements;
             }
@@ -566,7 +566,7 @@ namespace altaTec
             {
                 if (editElements == null)
                 {
-                    editElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where whxs=1 and cxid=? order by KJCX", new object[] { id });
+                    editElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where whxs=1 and cxid=? order by KJCX", new object[] { ID });
                 }
                 return editElements;
             }
@@ -575,7 +575,7 @@ namespace altaTec
         // 获取某个编辑行
         public DataRow GetEditElementByID(string elementId)
         {
-            return systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where whxs=1 and kjid=? and cxid=?", new object[] { elementId, id }).Rows[0];
+            return systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where whxs=1 and kjid=? and cxid=?", new object[] { elementId, ID }).Rows[0];
         }
 
         // 取集合中指定编号的一行
@@ -591,7 +591,7 @@ namespace altaTec
             {
                 if (listQueryElements == null)
                 {
-                    listQueryElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where LBKJCX=1 and cxid=? order by KJCX", new object[] { id });
+                    listQueryElements = systemDataManager.ExecuteTable("select * from COM_ASPSJGL_CB where LBKJCX=1 and cxid=? order by KJCX", new object[] { ID });
                 }
                 return listQueryElements;
             }
@@ -692,6 +692,11 @@ namespace altaTec
         {
             get
             {
+                // 按菜单构造时，编号在读取属性后才有
+                if (id == null && Properties != null)
+                {
+                    id = Properties["id"].ToString();
+                }
                 return id;
             }
         }

@@ -121,5 +121,118 @@ namespace altaTec.Tests
             DataTable stat = new InstanceManager(Next(context), new DataManager(), "100").GetGroupStatDataTable(new GroupStat { statColumns = new[] { "金额" } }, "紧急程度", "sum");
             Assert.Equal("1:1700,2:900", string.Join(",", stat.Rows.Cast<DataRow>().Select(r => r["JJCD"] + ":" + r["JE"])));
         }
+
+        [Fact]
+        public void SearchBuildsTheQueryConditionByFieldKind()
+        {
+            Func<string, string, string> found = (menu, form) =>
+            {
+                var context = TestHost.Context();
+                var list = new InstanceManager(context, new DataManager(), menu);
+                list.InitState();
+                list.DefaultCondition = menu == "100" ? "BMID=1000" : "";
+                var search = new InstanceManager(Next(context, form), new DataManager(), menu);
+                search.Search(search.Program.QueryElements);
+                return Keys(new InstanceManager(Next(context), new DataManager(), menu).GetMulitRecordDataTable());
+            };
+            Assert.Equal("1002", found("100", Form("MC", "会议 采购", "Ysf2", "like")));
+            Assert.Equal("1003,1001", found("100", Form("BH", "LB0001,LB0003", "Ysf1", "=")));
+            Assert.Equal("1004,1002", found("100", Form("BMID", "1000,1", "Ysf3", "=", "JJCD", "2", "Ysf4", "=")));
+            Assert.Equal("1003", found("100", Form("BMID", "1000", "Ysf3", "=", "SQRQ", "2024-04-03", "Ysf5", "=")));
+            Assert.Equal("1004,1003", found("100", Form("SQR", "is null", "Ysf8", "=")));
+            // a value with SQL words is dropped
+            Assert.Equal("1005,1004,1003,1002,1001", found("100", Form("MC", "x' or '1'='1", "Ysf2", "=")));
+            // a date range (kind 21) on menu 1000: from / to (inclusive day)
+            Assert.Equal("1002,1003", found("1000", Form("RQ", "2024-02-01", "RQa", "2024-03-15", "Ysf2", "=")));
+        }
+
+        [Fact]
+        public void SubSearchFiltersByTheRowsOfASubProgram()
+        {
+            var context = TestHost.Context();
+            OpenList(context).QueryCondition = "JJCD='1'";
+            var search = new InstanceManager(Next(context, Form("ysf_201101", "like", "p201MXMC", "轿")), new DataManager(), "100");
+            search.SubSearch(search.Context, "x;201,ZBID,ID,YW_TEST_MX,1");
+            var list = new InstanceManager(Next(context), new DataManager(), "100");
+            Assert.Equal("1=1 and ID in (select ZBID from YW_TEST_MX where 1=1 and MXMC like '%轿%') and JJCD='1'", list.QueryCondition);
+            Assert.Equal("1003", Keys(list.GetMulitRecordDataTable()));
+        }
+
+        [Fact]
+        public void MenuRoleAndDefaultConditionsMakeTheListWhere()
+        {
+            var context = TestHost.Context("", null, "4");
+            var list = new InstanceManager(context, new DataManager(), "100");
+            Assert.Equal("BMID=<#SESSION.deptid,0#>", list.GetMenuCondition());
+            Assert.Equal("BMID=0", list.GetRoleCondition("list", "4", "1=1"));
+            context.Session["deptid"] = "1000";
+            Assert.Equal("BMID=1000", list.GetRoleCondition("list", "4", "1=1"));
+            Assert.Equal("1=2", list.GetRoleCondition("delete", "4", "1=1"));
+            Assert.Equal("SQRID=2", new InstanceManager(TestHost.Context("", null, "2"), new DataManager(), "100").GetRoleCondition("edit", "2", "1=1"));
+            Assert.Equal("1=1", list.GetRoleCondition("list", "1", "1=1"));
+
+            // menu 1000 has a menu condition and no role condition; the second default condition joins it
+            var other = new InstanceManager(TestHost.Context(), new DataManager(), "1000");
+            other.InitState();
+            other.DefaultCondition = other.GetMenuCondition();
+            other.DefaultCondition2 = "RQ<'系统当年-03-01'";
+            Assert.Equal("ID>1001 and RQ<'" + DateTime.Now.Year + "-03-01' ", other.ListSqlWhere);
+            other = new InstanceManager(other.Context, new DataManager(), "1000");
+            other.DefaultCondition = "";
+            Assert.Equal("RQ<'" + DateTime.Now.Year + "-03-01'", other.ListSqlWhere);
+        }
+
+        [Fact]
+        public void FlowNodeListsFilterByTasksOrNodeState()
+        {
+            var start = new InstanceManager(TestHost.Context("", null, "2"), new DataManager(), "110");
+            start.InitState();
+            start.FlowNode = "300.31";
+            Assert.Equal("1=1  and YW_TEST.SQRID=2 and ZTZ like '%N31A%'", start.ListSqlWhere);
+            start.GetMulitRecordDataTable();
+            var approval = new InstanceManager(TestHost.Context("", null, "3"), new DataManager(), "111");
+            approval.InitState();
+            approval.FlowNode = "300.32";
+            Assert.Equal("1=1  and ID in (select jlid from XT_LCRW where jsrid = '3' and lcid=300 and jdid=32 and qtid=0)", approval.ListSqlWhere);
+            approval.GetMulitRecordDataTable();
+        }
+
+        [Fact]
+        public void ProgramDefinitionLoadsByMenuAndById()
+        {
+            var dm = new DataManager();
+            var byMenu = new ProgramManager("100", dm);
+            Assert.Equal(8, byMenu.ListElements.Rows.Count);
+            Assert.Equal("200", byMenu.ID);
+            var program = new ProgramManager(dm, "200", "100");
+            Assert.Equal("ID", program.PrimaryKey);
+            Assert.Equal("YW_TEST", program.ListTableName);
+            Assert.Equal("YW_TEST", program.EditTableName);
+            Assert.Equal("YW_TEST.BH,YW_TEST.MC,YW_TEST.BMID,YW_TEST.JJCD,YW_TEST.SQRQ,YW_TEST.JE,YW_TEST.SQR,YW_TEST.ZTMS,ID", program.ListSqlSelect);
+            Assert.Equal("YW_TEST.BH,YW_TEST.MC,YW_TEST.BMID,YW_TEST.JJCD,YW_TEST.SQRQ,YW_TEST.JE,YW_TEST.SQSM,YW_TEST.SQR,YW_TEST.SQRID,YW_TEST.FJ,ID", program.EditSqlSelect);
+            Assert.Equal(7, program.QueryElements.Rows.Count);
+            Assert.Equal(4, program.ListQueryElements.Rows.Count);
+            Assert.Equal("名称", program.GetEditElementByID("2")["KJMS"]);
+            Assert.Equal("YW_TEST.JE", program.GetElementRowByID(program.ListElements, "6")["DYZD"]);
+            Assert.Equal("列表", new ProgramManager(dm, "1000").EditPageTabName);
+            Assert.Equal("201", program.Subprograms.Rows[0]["GLCXID"].ToString());
+            Assert.Equal("/App_Web/template/test/edit.htm", program.GetTemplatePath("610"));
+            Assert.Equal("/app_web/programs/200/template.htm", program.GetTemplatePath("1"));
+            Assert.Equal(0, new ProgramManager(dm, "200").Subprograms.Rows.Count);
+        }
+
+        [Fact]
+        public void CreateFiledsAddsTheRowIndexColumnOnce()
+        {
+            var dm = new DataManager();
+            var program = new ProgramManager(dm, "1000");
+            // the key is a list column already: not added again
+            Assert.Equal("YW_LIST.ID,YW_LIST.RQ", program.ListSqlSelect);
+            program.CreateFileds();
+            program.CreateFileds();
+            Assert.Equal(3, dm.ExecuteTable("select sysrowindex from YW_LIST").Rows.Count);
+            Assert.Equal("1", dm.ExecuteScalar("select CFGVAL from COM_ASPSJGL_ZB where ID=1000").ToString());
+            new ProgramManager(dm, "1000").CreateFileds();
+        }
     }
 }
