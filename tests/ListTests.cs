@@ -214,7 +214,7 @@ namespace altaTec.Tests
             Assert.Equal(4, program.ListQueryElements.Rows.Count);
             Assert.Equal("名称", program.GetEditElementByID("2")["KJMS"]);
             Assert.Equal("YW_TEST.JE", program.GetElementRowByID(program.ListElements, "6")["DYZD"]);
-            Assert.Equal("列表", new ProgramManager(dm, "1000").EditPageTabName);
+            Assert.Equal("基本信息,明细", program.EditPageTabName);
             Assert.Equal("201", program.Subprograms.Rows[0]["GLCXID"].ToString());
             Assert.Equal("/App_Web/template/test/edit.htm", program.GetTemplatePath("610"));
             Assert.Equal("/app_web/programs/200/template.htm", program.GetTemplatePath("1"));
@@ -233,6 +233,87 @@ namespace altaTec.Tests
             Assert.Equal(3, dm.ExecuteTable("select sysrowindex from YW_LIST").Rows.Count);
             Assert.Equal("1", dm.ExecuteScalar("select CFGVAL from COM_ASPSJGL_ZB where ID=1000").ToString());
             new ProgramManager(dm, "1000").CreateFileds();
+        }
+
+        [Fact]
+        public void ToolbarShowsTheButtonsTheUsersRolesAllow()
+        {
+            var toolbar = new ToolBar(new DataManager());
+            string html = toolbar.GetHtml("500", "查询", "共5条", "/web", "100", "2");
+            Assert.Contains("var buttonsObject={a:{},'b510':'0','b511':'1','b512':'2'}", html);
+            Assert.Contains("<img src='/web/Common6/Images/add.gif'></td><td style='padding:2px;font-size:12px;' id='butdesc_510'>新增</td>", html);
+            Assert.Contains("function button0_onclick(){AddNew();}", html);
+            Assert.Contains("function button2_onclick(){DeleteRecord();}", html);
+            Assert.Contains("function DblFunction() { EditRecord(); }", html);
+            Assert.EndsWith("共5条</td></tr></table></td></tr></table></div>", html);
+            string edit = toolbar.GetHtml("500", "编辑", "", "", "100", "2");
+            Assert.Contains("var buttonsObject={a:{},'b513':'0','b514':'1'}", edit);
+            Assert.Contains("if (allowEdit=='False') { g('TD0').style.display='none';g('TD0s').style.display='none';}", edit);
+            Assert.Contains("function button1_onclick(){FlowSend();}", edit);
+            Assert.Equal("[{\"id\":\"510\",\"desc\":\"新增\"}]", toolbar.GetJson("500", "查询", "100", "4"));
+            Assert.Equal("[{\"id\":\"510\",\"desc\":\"新增\"}]", toolbar.GetJson("500", "查询", "100", ""));
+            Assert.Equal("<div id='em_but_515' class='em_tb_but em_but_515' onclick ='em_but_515_onclick();'>新增明细</div><div id='em_but_516' class='em_tb_but em_but_516' onclick ='em_but_516_onclick();'>删除明细</div>",
+                new ToolBar2(new DataManager()).GetHtml("501", "查询", "", "", "201", "2"));
+        }
+
+        [Fact]
+        public void CachedLookupsReloadOnAMiss()
+        {
+            var dm = new DataManager();
+            DataTable table = DataCaching.GetDataTable(dm, "lists.ksb", "select KeShi_ID from COM_KSB where KeShi_ID<?", 3);
+            Assert.Same(table, DataCaching.GetDataTable(dm, "lists.ksb", "select 1"));
+            Assert.Equal(2, DataCaching.GetDataTable(dm, "lists.ksb.5", 5, "select KeShi_ID from COM_KSB where KeShi_ID<?", 2).Rows.Count + 1);
+            DataCaching.Remove("lists.ksb");
+            Assert.NotSame(table, DataCaching.GetDataTable(dm, "lists.ksb", "select KeShi_ID from COM_KSB"));
+            Assert.Equal("张三", DataCaching.GetUserCnName(dm, "2"));
+            Assert.Equal("财务部", DataCaching.GetOrgName(dm, "2"));
+            dm.ExecuteNonQuery("insert into COM_YHB (ID, Login, XingMing) values (1001, 'zhaoliu', '赵六')");
+            dm.ExecuteNonQuery("insert into COM_KSB (KeShi_ID, KeShiMing) values (1000, '列表部')");
+            try
+            {
+                Assert.Equal("赵六", DataCaching.GetUserCnName(dm, "1001"));
+                Assert.Equal("列表部", DataCaching.GetOrgName(dm, "1000"));
+            }
+            finally
+            {
+                dm.ExecuteNonQuery("delete from COM_YHB where ID=1001");
+                dm.ExecuteNonQuery("delete from COM_KSB where KeShi_ID=1000");
+            }
+            Assert.Equal("", DataCaching.GetUserCnName(dm, "1999"));
+            DataCaching.RemoveAll();
+            Assert.Equal("", DataCaching.GetUserCnName(dm, "1001"));
+        }
+
+        [Fact]
+        public void TagsExpandFromDateSessionRequestStateAndData()
+        {
+            var context = TestHost.Context("k=v", null, "2", "张三");
+            context.Session["deptid"] = "1";
+            var instance = new InstanceManager(context, new DataManager(), "100");
+            instance.InitState();
+            instance.SetStateValue("vr", "a:1;b:2");
+            instance.PrimaryKeyValue = "1003";
+            var row = instance.GetListDataTableByPrimaryKey().Rows[0];
+            instance.Tag.BusinessDataRow = row;
+            DateTime now = DateTime.Now;
+            Assert.Equal(now.Year + "|" + now.ToString("yyyy-MM-dd") + "|" + now.Month + "|" + now.Year + "|张三",
+                instance.Tag.ReplaceExpression("<#系统当年#>|<#系统当日#>|<#系统当月#>|<#DATETIME.yyyy#>|<#系统姓名#>", ""));
+            Assert.StartsWith(now.ToString("yyyy-MM-dd "), instance.Tag.ReplaceTag("系统时间"));
+            Assert.Equal("2|5|0|1|ID desc|1|v|1003|ID|1", instance.Tag.ReplaceExpression("<#SESSION.userid#>|<#SESSION.none,5#>|<#ORGID.none#>|<#ORGID.deptid#>|<#STATE.so#>|<#CFG.SystemID#>|<#REQUEST.k#>|<#RECORDID#>|<#PRIMARYKEY#>|<#VAR.a#>", ""));
+            Assert.Equal("车辆申请|车辆申请|会议茶歇|1|2||x|2|1|2|1=1|", instance.Tag.ReplaceExpression("<#ELEVALID.2#>|<#COLVAL.MC#>|<#SQL.select MC from YW_TEST where ID=1004#>|<#GETDEPTID.,2#>|<#GETDEPTID.01,3#>|<#GETDEPTID.,#>|<#OR.,,x,y#>|<#QUERYAUTH#>|<#系统部门#>|<#系统用户#>|<#SEARCH#>|<#WWWROOT#>", ""));
+            instance.Tag.AddValue("search", "MC is not null");
+            Assert.Equal("MC is not null", instance.Tag.ReplaceTag("SEARCH"));
+            Assert.Equal("1|2", instance.Tag.ReplaceExpression("<#GETDEPTID.,<#SESSION.userid#>#>|<#userid#>", "session"));
+            var other = new InstanceManager(context, new DataManager(), "100") { PopedomUserID = "3" };
+            Assert.Equal("3", other.Tag.ReplaceTag("QUERYAUTH"));
+
+            Assert.Equal("SQRQ>='" + now.Year + "-01-01' and BMID=1 and SQRID=2", instance.ConvertCondition("SQRQ>='系统当年-01-01' and BMID=系统部门 and SQRID=<#SESSION.userid#>"));
+
+            var tags = new TagManager { Context = context, BusinessDataRow = row };
+            Assert.Equal("2|0||2|车辆申请|v|1|0|" + now.Year, tags.ReplaceExpression("<#SESSION.userid#>|<#SESSION.a_list#>|<#SESSION.none#>|<#QUERYAUTH#>|<#COLVAL.MC#>|<#REQUEST.k#>|<#CFG.SystemID#>|<#ORGID.none#>|<#系统当年#>", ""));
+            context.Session["authquery"] = "4";
+            Assert.Equal("4", tags.ReplaceTag("QUERYAUTH"));
+            Assert.Equal("2|1", tags.ReplaceExpression("<#userid#>|<#deptid#>", "ORGID"));
         }
     }
 }

@@ -2,8 +2,7 @@
 --   YW_TEST 1001-1005 in department BMID 1000 (no flow state): the list of menu 100 scoped by BMID=1000
 --     1001 会议室预订 JJCD 1 JE 300, 1002 会议用品采购 2 800, 1003 车辆申请 1 500 (detail 1011 轿车),
 --     1004 会议茶歇 2 100, 1005 培训报名 1 900; SQRQ 2024-04-0N for record 100N
---   menu 1000 -> program 1000 on YW_LIST (key ID, a list column; RQ a date range query element; JSON body
---     in the unquoted-key form GetJsonValue reads;
+--   menu 1000 -> program 1000 on YW_LIST (key ID, a list column; RQ a date range query element;
 --     no default order; menu condition ID>1001); YW_LIST 1001-1003
 create table YW_LIST (ID bigint not null primary key, RQ datetime);
 GO
@@ -13,7 +12,7 @@ insert into YW_LIST (ID, RQ) values (1003, '2024-03-15 00:00:00');
 
 insert into COM_XTCDB (ID, CXID, LCID, JDID, LCJD, CXMC, JSTJ) values (1000, 1000, null, null, null, '列表测试', 'ID>1001');
 insert into COM_ASPSJGL_ZB (ID, GJZD, FWB, CFGVAL, JSON, XML, SJKLJID, DZBJYM, DZDYYM, MRPX, MYHS, GLBJDYCXID, LJGJZD)
-    values (1000, 'ID', 'YW_LIST', 0, 'EditPageTabName:"列表"', null, 0, null, null, null, 2, null, null);
+    values (1000, 'ID', 'YW_LIST', 0, null, null, 0, null, null, null, 2, null, null);
 insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, LBKJCX, DYZD, KJLX, QZZDLX, ZDXS, KJMS, YC, YXWK)
     values (1000, 1, 1, 1, 0, 1, 0, 'YW_LIST.ID', 1, 2, 0, '编号', 0, 1);
 insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, LBKJCX, DYZD, KJLX, QZZDLX, ZDXS, KJMS, YC, YXWK)
