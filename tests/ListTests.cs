@@ -14,9 +14,9 @@ namespace altaTec.Tests
     public class ListTests
     {
         // the next request of the same signed-in user: a new context on the same instance state
-        private static HttpContext Next(HttpContext previous, string form = null, string query = "")
+        private static HttpContext Next(HttpContext previous, string form = null)
         {
-            var context = TestHost.Context(query, form, previous.Session["userid"].ToString());
+            var context = TestHost.Context("", form, previous.Session["userid"].ToString());
             context.Session["inststate"] = previous.Session["inststate"];
             return context;
         }
@@ -68,6 +68,8 @@ namespace altaTec.Tests
             Assert.Equal("1004,1001,1002", Keys(rows));
             Assert.Equal("会议茶歇", rows.Rows[0]["MC"]);
             Assert.Equal(3, sorted.RecordCount);
+            sorted.SetNewSort("JE DESC");
+            Assert.Equal("JE DESC,ID desc", sorted.SqlOrder);
         }
 
         [Fact]
@@ -175,6 +177,9 @@ namespace altaTec.Tests
             var other = new InstanceManager(TestHost.Context(), new DataManager(), "1000");
             other.InitState();
             other.DefaultCondition = other.GetMenuCondition();
+            Assert.Equal(" order by ID", other.GetSqlOrderBy());
+            other.SetNewSort("RQ DESC");
+            Assert.Equal("order by RQ DESC", other.GetSqlOrderBy());
             other.DefaultCondition2 = "RQ<'系统当年-03-01'";
             Assert.Equal("ID>1001 and RQ<'" + DateTime.Now.Year + "-03-01' ", other.ListSqlWhere);
             other = new InstanceManager(other.Context, new DataManager(), "1000");
@@ -261,8 +266,9 @@ namespace altaTec.Tests
         {
             var dm = new DataManager();
             DataTable table = DataCaching.GetDataTable(dm, "lists.ksb", "select KeShi_ID from COM_KSB where KeShi_ID<?", 3);
+            Assert.Equal(2, table.Rows.Count);
             Assert.Same(table, DataCaching.GetDataTable(dm, "lists.ksb", "select 1"));
-            Assert.Equal(2, DataCaching.GetDataTable(dm, "lists.ksb.5", 5, "select KeShi_ID from COM_KSB where KeShi_ID<?", 2).Rows.Count + 1);
+            Assert.Equal(1, DataCaching.GetDataTable(dm, "lists.ksb.5", 5, "select KeShi_ID from COM_KSB where KeShi_ID<?", 2).Rows.Count);
             DataCaching.Remove("lists.ksb");
             Assert.NotSame(table, DataCaching.GetDataTable(dm, "lists.ksb", "select KeShi_ID from COM_KSB"));
             Assert.Equal("张三", DataCaching.GetUserCnName(dm, "2"));
