@@ -121,7 +121,7 @@ namespace altaTec.Tests
             Assert.Equal("车辆申请", list.GetListDataTableByPrimaryKey().Rows[0]["MC"]);
             list.QueryCondition = "";
             DataTable stat = new InstanceManager(Next(context), new DataManager(), "100").GetGroupStatDataTable(new GroupStat { statColumns = new[] { "金额" } }, "紧急程度", "sum");
-            Assert.Equal("1:1700,2:900", string.Join(",", stat.Rows.Cast<DataRow>().Select(r => r["JJCD"] + ":" + r["JE"])));
+            Assert.Equal("1:1700.00,2:900.00", string.Join(",", stat.Rows.Cast<DataRow>().Select(r => r["JJCD"] + ":" + r["JE"])));
         }
 
         [Fact]
