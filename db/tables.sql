@@ -578,3 +578,22 @@ create table XT_DINGTALK_OUTBOX (
     picurl varchar(500)
 );
 GO
+
+-- 邮件发件箱 (MessagingManager.EmailSend), read by the mail gateway
+create table XT_EMAIL_OUTBOX (
+    SENDTO varchar(4000),        -- receivers' logins, ','-separated
+    TITLE varchar(400),
+    CONTENT text
+);
+GO
+
+-- 短信发件箱 (MessagingManager.SmsSend), read by the SMS gateway: one row per receiver with a phone
+create table XT_SMS_OUTBOX (
+    PHONE varchar(50),           -- COM_YHB.Phone
+    RECEIVER varchar(50),        -- receiver's name
+    SMSCONTENT text,
+    SIGNATURE varchar(50),
+    USERNAME varchar(50),        -- sender
+    USERID bigint                -- sender id
+);
+GO

@@ -2488,7 +2488,7 @@ namespace altaTec
                 hqdr["sp"] = hqResult;
                 hqdr["jd1"] = CurrentNodeID;
                 hqdr["jlid"] = recordId;
-                hqdr["ryid"] = instance.CurrentUserID;
+                hqdr["ryid"] = instance.PopedomUserID;
                 hqdr["jd2"] = GetNodeProperty(CurrentNodeID, "XJJD").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0]; ;
                 hqdr["fromid"] = 0;
                 hqdr["nt"] = 4;
@@ -2684,6 +2684,10 @@ namespace altaTec
                 else if (GetNodeProperty(nodeId, "XJJD") != "")
                 {
                     throw new Exception("发送失败！(节点ID" + nodeId + "没有接收待办的用户)");
+                }
+                else
+                {
+                    users2 = users2 + "|";
                 }
             }
 

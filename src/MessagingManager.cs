@@ -30,6 +30,9 @@ namespace altaTec
         /// <param name="userId"></param>
         public void SmsSend(string smsContent, string sendTo, string signature, string userName, string userId)
         {
+            DataSet dataSet = new DataSet();
+            SmsSend2016(dataSet, smsContent, sendTo, signature, userName, userId);
+            dataManager.Save(dataSet);
         }
 
         /// <summary>
@@ -43,6 +46,24 @@ namespace altaTec
         /// <param name="userId"></param>
         public void SmsSend2016(DataSet dataSet, string smsContent, string sendTo, string signature, string userName, string userId)
         {
+            // 短信发件箱：每个有手机的接收者一行
+            DataTable outbox = GetDataSetTable(dataSet, "XT_Sms_Outbox");
+            string[] userIds = sendTo.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string id in userIds)
+            {
+                Item user = GetUserItemByUserID(id);
+                if (user.Value != "")
+                {
+                    DataRow row = outbox.NewRow();
+                    row["PHONE"] = user.Value;
+                    row["RECEIVER"] = user.Text;
+                    row["SMSCONTENT"] = smsContent;
+                    row["SIGNATURE"] = signature;
+                    row["USERNAME"] = userName;
+                    row["USERID"] = userId;
+                    outbox.Rows.Add(row);
+                }
+            }
         }
 
         /// <summary>
@@ -170,6 +191,36 @@ namespace altaTec
         /// <param name="url"></param>
         public void MisSend2016(DataSet dataSet, string title, string content, string sendTo, string userCnName, string userId, string url)
         {
+            DataTable xxzt = GetDataSetTable(dataSet, "XT_XXZT");
+            DataTable xxb = GetDataSetTable(dataSet, "XT_XX");
+            DataRow row;
+            string s;
+            string id = dataManager.GetNewID();
+            string JSR = "";
+            string[] UserIDs = sendTo.Split(new char[] { ',' });
+            for (int i = 0; i < UserIDs.Length; i++)
+            {
+                s = GetUserNameByUserID(UserIDs[i]);
+                if (s != "")
+                {
+                    JSR = JSR + ";" + GetUserCnNameByUserID(UserIDs[i]);
+                    row = xxzt.NewRow();
+                    row["XXID"] = id;
+                    row["YHM"] = s;
+                    row["YY"] = 0;
+                    xxzt.Rows.Add(row);
+                }
+            }
+            row = xxb.NewRow();
+            row["ID"] = id;
+            row["FSR"] = userCnName;
+            row["FSYHM"] = GetUserNameByUserID(userId);
+            row["JSR"] = JSR == "" ? "" : JSR.Substring(1);
+            row["FSSJ"] = DateTime.Now;
+            row["ZT"] = StringHelper.GetSubString(title, 60);
+            row["NR"] = content;
+            row["ZTT"] = 0;
+            xxb.Rows.Add(row);
         }
 
         /// <summary>
@@ -180,6 +231,9 @@ namespace altaTec
         /// <param name="receivers">接收者以","分开的字符串</param>
         public void EmailSend(string title, string content, string receivers)
         {
+            DataSet dataSet = new DataSet();
+            EmailSend2016(dataSet, title, content, receivers);
+            dataManager.Save(dataSet);
         }
 
         /// <summary>
@@ -191,6 +245,44 @@ namespace altaTec
         /// <param name="receivers">接收者以","分开的字符串</param>
         public void EmailSend2016(DataSet dataSet, string title, string content, string receivers)
         {
+            // 邮件发件箱：接收者登录名以","分开
+            string sendTo = "";
+            string[] userIds = receivers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string id in userIds)
+            {
+                string login = GetUserNameByUserID(id);
+                if (login != "")
+                {
+                    sendTo = sendTo + "," + login;
+                }
+            }
+            if (sendTo != "")
+            {
+                DataTable outbox = GetDataSetTable(dataSet, "XT_Email_Outbox");
+                DataRow row = outbox.NewRow();
+                row["SENDTO"] = sendTo.Substring(1);
+                row["TITLE"] = title;
+                row["CONTENT"] = content;
+                outbox.Rows.Add(row);
+            }
+        }
+
+        /// <summary>
+        /// 数据集中与数据库表同名的表，没有时按数据库表结构加入数据集
+        /// </summary>
+        /// <param name="dataSet"></param>
+        /// <param name="tableName">数据库表名</param>
+        /// <returns></returns>
+        private DataTable GetDataSetTable(DataSet dataSet, string tableName)
+        {
+            DataTable table = dataSet.Tables[tableName];
+            if (table == null)
+            {
+                table = dataManager.ExecuteTable("select * from " + tableName + " where 1=2");
+                table.TableName = tableName;
+                dataSet.Tables.Add(table);
+            }
+            return table;
         }
 
         /// <summary>
