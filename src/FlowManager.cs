@@ -2033,7 +2033,7 @@ namespace altaTec
                 }
                 if (!flag)
                 {
-                    instance.SystemDbOperator.ExecuteNonQuery("update xt_lcrw set copy='" + dr["copyto"].ToString() + "' where id='" + taskId + "'");
+                    instance.SystemDbOperator.ExecuteNonQuery("update xt_lcrw set copyto='" + dr["copyto"].ToString() + "' where id='" + taskId + "'");
                 }
                 int maxLengthOfWeiChat = 500;
                 string content = GetTaskWeiChatContent(title, taskId, userid);
@@ -2276,6 +2276,10 @@ namespace altaTec
                                 if (notice != "")
                                 {
                                     title = ReplaceFieldsValue(notice, recordId);
+                                }
+                                if (AllowSendSms(userid))
+                                {
+                                    instance.Messaging.SmsSend(GetTaskSmsContent(title, taskId, userid), userid, "系统", "sys", "0");
                                 }
                             }
 

@@ -11,11 +11,6 @@ namespace altaTec.Tests
     [Collection("db")]
     public class MessagingTests
     {
-        private static string All(string sql, params object[] args)
-        {
-            return string.Join(" ", Rows(sql, args).Rows.Cast<DataRow>().Select(r => string.Join("/", r.ItemArray)));
-        }
-
         [Fact]
         public void EachSendLeavesItsRows()
         {
@@ -25,11 +20,11 @@ namespace altaTec.Tests
             messaging.EmailSend("S1邮件", "邮件内容", "2,3,4999");
             messaging.SmsSend("S1短信", "2,3,4999", "系统", "sys", "0");
 
-            string id = Value("select ID from XT_XX where ZT='S1单发'");
+            string id = All("select ID from XT_XX where ZT='S1单发'");
             Assert.Equal("系统管理员/admin/张三;李四/内容", All("select FSR,FSYHM,JSR,NR from XT_XX where ID=?", id));
             Assert.Equal("lisi/0 zhangsan/0", All("select YHM,YY from XT_XXZT where XXID=? order by YHM", id));
-            Assert.Equal("zhangsan|lisi", Value("select SENDTO from XT_WX_Outbox where WXCONTENT='S1微信'"));
-            Assert.Contains("params=4999", Value("select msgUrl from XT_DingTalk_Outbox where DCONTENT='S1钉钉'"));
+            Assert.Equal("zhangsan|lisi", All("select SENDTO from XT_WX_Outbox where WXCONTENT='S1微信'"));
+            Assert.Contains("params=4999", All("select msgUrl from XT_DingTalk_Outbox where DCONTENT='S1钉钉'"));
             Assert.Equal("zhangsan,lisi/邮件内容", All("select SENDTO,CONTENT from XT_Email_Outbox where TITLE='S1邮件'"));
             Assert.Equal("13800000002/张三/系统/sys/0 13800000003/李四/系统/sys/0", All("select PHONE,RECEIVER,SIGNATURE,USERNAME,USERID from XT_Sms_Outbox where SMSCONTENT='S1短信' order by PHONE"));
         }
@@ -46,12 +41,12 @@ namespace altaTec.Tests
             messaging.SmsSend2016(dataSet, "S1批量", "3", "系统", "sys", "0");
             messaging.SmsSend2016(dataSet, "S1批量", "4", "系统", "sys", "0");
             Assert.Equal("XT_XXZT:1 XT_XX:1 XT_Email_Outbox:1 XT_Sms_Outbox:2", string.Join(" ", dataSet.Tables.Cast<DataTable>().Select(t => t.TableName + ":" + t.Rows.Count)));
-            Assert.Null(Value("select ID from XT_XX where ZT='S1批量'"));
+            Assert.Equal("", All("select ID from XT_XX where ZT='S1批量'"));
 
             dataManager.Save(dataSet);
-            Assert.Equal("李四", Value("select JSR from XT_XX where ZT='S1批量'"));
-            Assert.Equal("lisi", Value("select YHM from XT_XXZT where XXID=(select ID from XT_XX where ZT='S1批量')"));
-            Assert.Equal("lisi", Value("select SENDTO from XT_Email_Outbox where TITLE='S1批量'"));
+            Assert.Equal("李四", All("select JSR from XT_XX where ZT='S1批量'"));
+            Assert.Equal("lisi", All("select YHM from XT_XXZT where XXID=(select ID from XT_XX where ZT='S1批量')"));
+            Assert.Equal("lisi", All("select SENDTO from XT_Email_Outbox where TITLE='S1批量'"));
             Assert.Equal("李四 王五", All("select RECEIVER from XT_Sms_Outbox where SMSCONTENT='S1批量' order by PHONE"));
         }
     }

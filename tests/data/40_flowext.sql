@@ -1,12 +1,11 @@
 -- =====================================================================================
 -- flowext test data (ids 4000-4999): countersign group, automatic send, delegation, opinions,
 -- notifications. Users, roles and business object 400 (YW_TEST) come from base.sql.
--- Flow 4000 会签流程 (VER 2013, handlers by role from COM_LC_JDYHB), menu 100's program 200:
+-- Flow 4000 会签流程 (VER 2013: handlers by role), on menu 100:
 --   4001 申请 (张三, role 11) -> 4002, 4003 (and)
 --   4002 会签甲 (李四, role 12), 4003 会签乙 (王五, role 13): JDLB 2, GroupTag 'HQ', next 4004
---   4004 汇总: JDLB 4, passed by the system; next 4006 (virtual node, starter notified) and 4005;
---        back to 4001
---   4005 批准 (系统管理员, role 10; invitations to role 12) -> 4007 结束 (virtual end)
+--   4004 汇总: JDLB 4, passed by the system; next 4006 (virtual, tells the starter) and 4005; back 4001
+--   4005 批准 (系统管理员, role 10) -> 4007 结束 (virtual end)
 -- Delegation: 李四 -> 张三 in flow 4000; 王五 -> 张三 at 4003 only while JE>99999.
 -- Notifications: leaving 4001 (used when send_message_default is off): starter message, mail,
 --   SMS; receiver SMS. Arriving at 4002: receiver message, WeChat/DingTalk, copy to system 7.
@@ -15,7 +14,7 @@
 -- Records (YW_TEST, XT_LCSL 42xx, tasks 43xx, votes 45xx, task sync 46xx):
 --   4101 at the group (李四 4002, 王五 4003)     4102 李四 voted yes, 王五 at 4003
 --   4103 at 4005, 系统管理员's task delegated to 张三
---   4104, 4105, 4106 at 4001 (task of 张三)     4107 at 4005 (opinions, invitations)
+--   4104, 4105, 4106 at 4001 (task of 张三)     4107 at 4005 (task of 系统管理员; opinions, invitations)
 -- =====================================================================================
 insert into COM_LCDYB (LCID, LCMC, DXID, VER, CXID) values (4000, '会签流程', 400, '2013', 100);
 
@@ -38,7 +37,6 @@ insert into COM_LC_JDYHB (LCID, JDID, GWID, LX) values (4000, 4001, 11, 0);
 insert into COM_LC_JDYHB (LCID, JDID, GWID, LX) values (4000, 4002, 12, 0);
 insert into COM_LC_JDYHB (LCID, JDID, GWID, LX) values (4000, 4003, 13, 0);
 insert into COM_LC_JDYHB (LCID, JDID, GWID, LX) values (4000, 4005, 10, 0);
-insert into COM_LC_JDYHB (LCID, JDID, GWID, LX) values (4000, 4005, 12, 1);
 
 insert into COM_LCTZB (LCID, JDID, LX, DXLX, XX, YJ, DX, XZ, TB) values (4000, 4001, 0, 0, 1, 1, 1, null, null);
 insert into COM_LCTZB (LCID, JDID, LX, DXLX, XX, YJ, DX, XZ, TB) values (4000, 4001, 0, 1, 0, 0, 1, null, null);
@@ -55,32 +53,34 @@ insert into XT_USER_SETTING (UserID, ItemID, ItemVal) values (4903, 3, 0);
 insert into XT_ONLINEUSERS (UserID) values (4901);
 GO
 
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4101, '会签一', 1, 100, '张三', 2, 'N4001PN4002AN4003A', '待会签甲 待会签乙');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4102, '会签二', 1, 100, '张三', 2, 'N4001PN4002PN4003A', '待会签乙');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4103, '代办', 1, 100, '张三', 2, 'N4001PN4004PN4005A', '待批准');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4104, '委托', 1, 100, '张三', 2, 'N4001A', '待申请');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4105, '通知', 1, 100, '张三', 2, 'N4001A', '待申请');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4106, '通知二', 1, 100, '张三', 2, 'N4001A', '待申请');
-insert into YW_TEST (ID, MC, BMID, JE, SQR, SQRID, ZTZ, ZTMS) values (4107, '征求意见', 1, 100, '张三', 2, 'N4001PN4004PN4005A', '待批准');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4101, '会签一', 100, 'N4001PN4002AN4003A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4102, '会签二', 100, 'N4001PN4002PN4003A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4103, '代办', 100, 'N4001PN4004PN4005A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4104, '委托', 100, 'N4001A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4105, '通知', 100, 'N4001A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4106, '通知二', 100, 'N4001A');
+insert into YW_TEST (ID, MC, JE, ZTZ) values (4107, '征求意见', 100, 'N4001PN4004PN4005A');
 
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4201, 4000, 4101, 400, '会签流程(会签一)', '2024-03-01 10:00:00', 2, '张三', 'N4001PN4002AN4003A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4202, 4000, 4102, 400, '会签流程(会签二)', '2024-03-01 10:00:00', 2, '张三', 'N4001PN4002PN4003A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4203, 4000, 4103, 400, '会签流程(代办)', '2024-03-01 10:00:00', 2, '张三', 'N4001PN4004PN4005A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4204, 4000, 4104, 400, '会签流程(委托)', '2024-03-01 10:00:00', 2, '张三', 'N4001A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4205, 4000, 4105, 400, '会签流程(通知)', '2024-03-01 10:00:00', 2, '张三', 'N4001A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4206, 4000, 4106, 400, '会签流程(通知二)', '2024-03-01 10:00:00', 2, '张三', 'N4001A', 0);
-insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, STATE) values (4207, 4000, 4107, 400, '会签流程(征求意见)', '2024-03-01 10:00:00', 2, '张三', 'N4001PN4004PN4005A', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4201, 4000, 4101, '会签流程(会签一)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4202, 4000, 4102, '会签流程(会签二)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4203, 4000, 4103, '会签流程(代办)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4204, 4000, 4104, '会签流程(委托)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4205, 4000, 4105, '会签流程(通知)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4206, 4000, 4106, '会签流程(通知二)', 2, '张三', 0);
+insert into XT_LCSL (ID, LCID, JLID, MS, STARTOPERATOR, STARTOPERATORCN, STATE) values (4207, 4000, 4107, '会签流程(征求意见)', 2, '张三', 0);
 
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4301, 4000, 4002, 4101, '2024-03-01 10:00:00', 3, 2, '李四', '发送', 1, 0, 3);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4302, 4000, 4003, 4101, '2024-03-01 10:00:00', 4, 2, '王五', '发送', 1, 0, 4);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4303, 4000, 4003, 4102, '2024-03-01 10:00:00', 4, 2, '王五', '发送', 1, 0, 4);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4304, 4000, 4005, 4103, '2024-03-01 10:00:00', 2, 2, '张三', '发送', 1, 1, 1);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4305, 4000, 4001, 4104, '2024-03-01 10:00:00', 2, 2, '张三', '发送', 1, 0, 2);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4306, 4000, 4001, 4105, '2024-03-01 10:00:00', 2, 2, '张三', '发送', 1, 0, 2);
-insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, LX, TB, DL, BDLRID) values (4307, 4000, 4001, 4106, '2024-03-01 10:00:00', 2, 2, '张三', '发送', 1, 0, 2);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4301, 4000, 4002, 4101, 3, 1, 0, 3);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4302, 4000, 4003, 4101, 4, 1, 0, 4);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4303, 4000, 4003, 4102, 4, 1, 0, 4);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4304, 4000, 4005, 4103, 2, 1, 1, 1);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4305, 4000, 4001, 4104, 2, 1, 0, 2);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4306, 4000, 4001, 4105, 2, 1, 0, 2);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4307, 4000, 4001, 4106, 2, 1, 0, 2);
+insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, DL, BDLRID) values (4308, 4000, 4005, 4107, 1, 1, 0, 1);
 
 insert into XT_LCSL_HQ (HQID, JLID, JD1, JD2, RYID, ZT, LX, FROMID, NT, SP) values (4501, 4102, 4002, 4004, 3, 1, 0, 0, 4, '1');
 insert into XT_LCSL_HQ (HQID, ID, JLID, JD1, JD2, RYID, ZT, LX, FROMID, NT) values (4503, 4504, 4107, 4005, 4005, 3, 0, 1, 4505, 5);
 insert into XT_LCRWYZ (GUID, ACTION, SYSTEMID, KEYVALUE) values ('g4601', '1', 7, '4601');
 insert into XT_LCRWYZ (GUID, ACTION, SYSTEMID, KEYVALUE) values ('g4602', '2', 7, '4602');
+insert into XT_LCRWYZ (GUID, ACTION, SYSTEMID, KEYVALUE) values ('g4603', '1', 7, '4603');
 GO
