@@ -27,8 +27,7 @@ namespace altaTec.Tests
             SqlScript.Run(cs, Path.Combine(root, "db/tables.sql"));
             SqlScript.Run(cs, Path.Combine(root, "db/procedures.sql"));
             string[] files = Directory.GetFiles(Path.Combine(root, "tests/data"), "*.sql");
-            // base.sql first: the numbered files extend it
-            Array.Sort(files, (a, b) => string.CompareOrdinal(Path.GetFileName(a) == "base.sql" ? "" : a, Path.GetFileName(b) == "base.sql" ? "" : b));
+            Array.Sort(files, StringComparer.Ordinal);
             foreach (string file in files)
             {
                 SqlScript.Run(cs, file);
