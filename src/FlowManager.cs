@@ -2033,7 +2033,7 @@ namespace altaTec
                 }
                 if (!flag)
                 {
-                    instance.SystemDbOperator.ExecuteNonQuery("update xt_lcrw set copy='" + dr["copyto"].ToString() + "' where id='" + taskId + "'");
+                    instance.SystemDbOperator.ExecuteNonQuery("update xt_lcrw set copyto='" + dr["copyto"].ToString() + "' where id='" + taskId + "'");
                 }
                 int maxLengthOfWeiChat = 500;
                 string content = GetTaskWeiChatContent(title, taskId, userid);
@@ -2277,6 +2277,10 @@ namespace altaTec
                                 {
                                     title = ReplaceFieldsValue(notice, recordId);
                                 }
+                                if (AllowSendSms(userid))
+                                {
+                                    instance.Messaging.SmsSend(GetTaskSmsContent(title, taskId, userid), userid, "系统", "sys", "0");
+                                }
                             }
 
                             if (url != "")
@@ -2488,7 +2492,7 @@ namespace altaTec
                 hqdr["sp"] = hqResult;
                 hqdr["jd1"] = CurrentNodeID;
                 hqdr["jlid"] = recordId;
-                hqdr["ryid"] = instance.CurrentUserID;
+                hqdr["ryid"] = instance.PopedomUserID;
                 hqdr["jd2"] = GetNodeProperty(CurrentNodeID, "XJJD").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0]; ;
                 hqdr["fromid"] = 0;
                 hqdr["nt"] = 4;
@@ -2684,6 +2688,10 @@ namespace altaTec
                 else if (GetNodeProperty(nodeId, "XJJD") != "")
                 {
                     throw new Exception("发送失败！(节点ID" + nodeId + "没有接收待办的用户)");
+                }
+                else
+                {
+                    users2 = users2 + "|";
                 }
             }
 
