@@ -108,8 +108,8 @@ namespace altaTec.Tests
         [Fact]
         public void SystemSettingsComeFromAppSettings()
         {
-            Assert.Equal("http://127.0.0.1:8080", SystemConstant.Domain_Name);
-            Assert.Equal("/", SystemConstant.Web_Root);
+            Assert.Equal("127.0.0.1:8080", SystemConstant.Domain_Name);
+            Assert.Equal("", SystemConstant.Web_Root);
             Assert.True(SystemConstant.Wechat_Enabled);
             Assert.True(SystemConstant.Dingtalk_Enabled);
             Assert.Equal("1", SystemConstant.Send_Message_Default);
