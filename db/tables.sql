@@ -353,7 +353,7 @@ create table XT_LCSL (
     ENDOPERATORCN varchar(50),
     ZTZ varchar(200),
     ZTMS varchar(200),
-    STATE int,                   -- 0 running, 1 ended
+    STATE int default 0,         -- 0 running, 1 ended
     LASTTIME datetime
 );
 GO

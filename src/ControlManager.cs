@@ -1373,7 +1373,7 @@ namespace altaTec
                     {
                         str = "<table class='input3' style='" + ControlStyle + "' border='0' cellspacing='0' cellpadding='0'><tr><td>";
                         str = str + "<table border='0' bgcolor='#FFFFFF' cellspacing='0' cellpadding='0' class='p9' width='100%'><tr>";
-                        str = str + "<td ><input type='text' name='EditCtrl_" + controlId + "' id='EditCtrl_" + controlId + "' style='border:0px;width:100%;' value='" + HttpUtility.HtmlEncode(Value) + "'></td>";
+                        str = str + "<td ><input type='text' name='" + multiProgramKey + this.FieldName + "' id='EditCtrl_" + controlId + "' style='border:0px;width:100%;' value='" + HttpUtility.HtmlEncode(Value) + "'></td>";
                         str = str + "<td width='15' align='right' style='padding:1px;'><img src='" + common_path + "/Images/time.gif' onclick=\"GetHourMinute('" + ProgramID + "'," + controlId + ");\"></td>";
                         str = str + "</tr></table></td></tr></table>";
                     }

@@ -2853,6 +2853,21 @@ namespace altaTec
             {
                 return "等待状态不能发送！";
             }
+            if (nodeType == "2")//会签节点
+            {
+                if (XT_LCRW.Select("tb = 1 and BDLRID = " + instance.PopedomUserID + " and LCID = " + flowId + " and JDID = " + CurrentNodeID).Length == 0)
+                {
+                    throw new Exception("该工作已经处理！");
+                }
+            }
+            else if (StringHelper.GetParamValue(GetNodeProperty(CurrentNodeID, "PARAM"), "taskfilter") == "")
+            {
+                rows = XT_LCRW.Select("tb=1 and JSRID='" + sendUserId + "' and LCID=" + flowId + " and JDID=" + CurrentNodeID);
+                if (nodeType != "4" && rows.Length == 0)
+                {
+                    throw new Exception("该工作已经处理！");
+                }
+            }
             if (sendType == "发送")
             {
                 stateValue = UpdateNodeState(stateValue, CurrentNodeID, "P");
@@ -3065,10 +3080,6 @@ namespace altaTec
             {
                 rows = XT_LCRW.Select("tb = 1 and BDLRID = " + instance.PopedomUserID + " and LCID = " + flowId + " and JDID = " + CurrentNodeID);
                 rowCount = rows.Length;
-                if (rowCount == 0)
-                {
-                    throw new Exception("该工作已经处理！");
-                }
                 for (j = 0; j < rowCount; j++)
                 {
                     desc = rows[j]["id"].ToString();
@@ -3086,14 +3097,6 @@ namespace altaTec
             else
             {
                 //删除工作.解决代理情况下发送工作删除不掉的问题.
-                if (StringHelper.GetParamValue(GetNodeProperty(CurrentNodeID, "PARAM"), "taskfilter") == "")
-                {
-                    rows = XT_LCRW.Select("tb=1 and JSRID='" + sendUserId + "' and LCID=" + flowId + " and JDID=" + CurrentNodeID);
-                    if (nodeType != "4" && rows.Length == 0)
-                    {
-                        throw new Exception("该工作已经处理！");
-                    }
-                }
                 rows = XT_LCRW.Select("LCID = " + flowId + " and JDID = " + CurrentNodeID + " and tb = 1");
                 rowCount = rows.Length;
                 for (j = 0; j < rowCount; j++)
@@ -3205,6 +3208,12 @@ namespace altaTec
 
         public void SubmitFlowData()
         {
+            if (XT_LCSL != null)
+            {
+                XT_LCSL.TableName = "XT_LCSL";
+                XT_LCSL.PrimaryKey = new DataColumn[] { XT_LCSL.Columns["JLID"] };
+                instance.BusinessDataManager.Save(XT_LCSL);
+            }
             SysDataManager.Save(XT_LCSL_SPYJ);
             SysDataManager.Save(XT_LCSL_HQ);
             SysDataManager.Save(XT_LCRZ);
@@ -3730,6 +3739,7 @@ namespace altaTec
                 dt.Rows.Add(dr);
             }
             instance.SystemDataManager.Append(dt, "XT_LCRZ");
+            AddFlowTask(recordId, nodeId, userId, "收回", userId, FlowInstanceDescription, "");
         }
 
 

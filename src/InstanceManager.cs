@@ -836,21 +836,7 @@ namespace altaTec
 
 		public string GetFirstRecordPrimaryKeyValue()
 		{
-			string condition = DefaultCondition;
-			if (condition == "")
-			{
-				condition = "1=1";
-			}
-			queryCondition = GetStateValue("qc");
-			if (queryCondition != "")
-			{
-				condition = condition + " and " + queryCondition;
-			}
-			//工作流类
-			if (this.FlowNode != "")
-			{
-				condition = condition + " and ZTZ like '%N" + StringHelper.GetRightString(flowNode) + "A%'";
-			}
+			string condition = ListSqlWhere;
 			string key = "";
 			DataTable dataTable = BusinessDbOperator.ExecuteProcedureTable("pagers", 1, 10, Program.PrimaryKey, Program.PrimaryKey, Program.ListTableName, condition, GetSqlOrderBy());
 			if (dataTable.Rows.Count != 0)
@@ -1019,15 +1005,7 @@ namespace altaTec
 
 		public DataTable GetMulitEditDataTable()
 		{
-			string condition = DefaultCondition;
-			if (condition == "")
-			{
-				condition = "1=1";
-			}
-			if (QueryCondition != "")
-			{
-				condition = condition + " and " + queryCondition;
-			}
+			string condition = ListSqlWhere;
 			string order = GetSqlOrderBy();
 			string sql = "select " + Program.EditSqlSelect + " from " + Program.EditTableName + " where " + condition + " " + order + " ";
             return BusinessDataManager.ExecuteTable(sql);
@@ -1704,7 +1682,7 @@ namespace altaTec
 		/// <returns></returns>
 		public string ConvertCondition(string condition)
 		{
-			string result = condition;
+			string result = this.Tag.ReplaceExpression(condition, "");
 			if (result.IndexOf("系统") != -1)
 			{
 				DateTime d = DateTime.Now;
@@ -1726,7 +1704,6 @@ namespace altaTec
 					}
 				}
 			}
-            result = this.Tag.ReplaceExpression(result, "");
 			return result;
 		}
 

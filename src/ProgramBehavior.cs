@@ -33,7 +33,7 @@ namespace altaTec
 			DataTable dtSubPrograms = pm.Subprograms;
 			DataTable dt = null;
 
-			string t_zjzd, t_wjzd, t_cxid, t_gltj; //明细表主键字段，外键字段、程序编号、关联条件
+			string t_wjzd, t_cxid, t_gltj; //外键字段、程序编号、关联条件
 			string strSql;
 			string allTableName = "";
 			string editTableName;
@@ -47,7 +47,6 @@ namespace altaTec
                 {
 					string strXml = dtSubPrograms.Rows[i]["xml"].ToString();
                     t_gltj = dtSubPrograms.Rows[i]["gltj"].ToString();
-                    t_zjzd = StringHelper.GetXmlValue(strXml, "主键");
                     t_wjzd = StringHelper.GetXmlValue(strXml, "外键");
 
 					ProgramManager pm1 = new ProgramManager(dataManager, t_cxid);
@@ -74,7 +73,7 @@ namespace altaTec
 					{
 						// Each copy gets a fresh key so it does not clash with the source row it
 						// came from.
-						dt.Rows[j][t_zjzd] = dataManager.GetNewID();
+						dt.Rows[j][pm1.PrimaryKey] = dataManager.GetNewID();
 						dt.Rows[j][t_wjzd] = destRecordId;
 					}
 					if(isSelect)

@@ -237,13 +237,37 @@ namespace altaTec.Tests
             flow.FlowInstanceSave();
             Assert.Equal("N31A,待申请,0", Rows("select ZTZ,ZTMS,STATE from XT_LCSL where JLID=3751"));
 
-            // the 2016 forms attach to it, or build a new one in memory only
-            FlowInstanceInfo attached = Open("300.31", "3751", "3", "李四").FlowInstance2016;
+            // the 2016 forms attach to it, or make a new one; the flow data's submit saves it
+            FlowManager attachedFlow = Open("300.31", "3751", "3", "李四");
+            FlowInstanceInfo attached = attachedFlow.FlowInstance2016;
             Assert.Equal("张三,N31A", attached.BeginOperatorName + "," + attached.StateValue);
+            attached.StateValue = "N31PN32A";
+            attachedFlow.FlowInstanceSave2016();
+            attachedFlow.SubmitFlowData();
+            Assert.Equal("N31PN32A,待申请,0", Rows("select ZTZ,ZTMS,STATE from XT_LCSL where JLID=3751"));
             FlowManager other = Open("300.31", "3702", "2", "张三");
             Assert.Equal("张三", other.FlowInstance2016.BeginOperatorName);
             other.FlowInstanceSave2016();
-            Assert.Equal("", Rows("select ID from XT_LCSL where JLID=3702"));
+            other.SubmitFlowData();
+            Assert.Equal("300,2,张三,0", Rows("select LCID,STARTOPERATOR,STARTOPERATORCN,STATE from XT_LCSL where JLID=3702"));
+        }
+
+        [Fact]
+        public void W1W4_RecordOpenedInOneRequestIsSentInTheNext()
+        {
+            Assert.Equal("", Open("300.31", "3771", "2", "张三").FlowInstance.EndTime);
+            Assert.Equal("", Send(Open("300.31", "3771", "2", "张三"), "发送", "32", "3", ""));
+            Assert.Equal("N31PN32A,0", Rows("select ZTZ,STATE from XT_LCSL where JLID=3771"));
+        }
+
+        [Fact]
+        public void W4_SendWithoutTheTaskIsRefusedBeforeAnythingIsWritten()
+        {
+            FlowManager flow = Open("300.32", "3781", "4", "王五", "111");
+            Assert.Equal("该工作已经处理！", Assert.Throws<Exception>(() => Send(flow, "发送", "33", "", "")).Message);
+            Assert.Equal("N31PN32A,待审批", State("3781"));
+            Assert.Equal("32,3", Rows("select JDID,JSRID from XT_LCRW where JLID=3781"));
+            Assert.Equal("", Rows("select TASK_ID from XT_TASKS_DONE where TASK_ID='3781'"));
         }
 
         [Fact]
@@ -269,8 +293,17 @@ namespace altaTec.Tests
             FlowManager flow = Open("300.31", "3741", "2", "张三");
             flow.SendCancel(flow.BussinessObject, "31", "3741", "", "2", new[] { "32" });
             Assert.Equal("N31A,收回", State("3741"));
-            Assert.Equal("", Rows("select ID from XT_LCRW where JLID=3741"));
+            Assert.Equal("31,2,收回", Rows("select JDID,JSRID,LX from XT_LCRW where JLID=3741"));
             Assert.Equal("32,31,收回,0,2", Rows("select JDID,JDID_D,LX,ZT,CZRID from XT_LCRZ where JLID=3741"));
+
+            // back to a node whose work list is by tasks: the recaller lists the record there and sends it again
+            flow = Open("3000.3003", "3722", "3", "李四");
+            flow.SendCancel(flow.BussinessObject, "3003", "3722", "", "3", new[] { "3005" });
+            var list = new InstanceManager(TestHost.Context(userId: "3", userCnName: "李四"), dm, "110");
+            list.FlowNode = "3000.3003";
+            Assert.Equal("3722", Rows("select ID from YW_TEST where ID=3722 and " + list.ListSqlWhere));
+            Assert.Equal("", Send(Open("3000.3003", "3722", "3", "李四"), "发送", "3005", "1", ""));
+            Assert.Equal("", Rows("select ID from XT_LCRW where JLID=3722 and JDID=3003"));
         }
 
         [Fact]

@@ -199,6 +199,18 @@ namespace altaTec.Tests
         }
 
         [Fact]
+        public void TimeControlIsPostedUnderItsFieldAndSaved()
+        {
+            var instance = Open("2201");
+            instance.PrimaryKeyValue = "2043";
+            string html = Control(instance, "时间").GetHtml();
+            Assert.Contains("value='14:05'", html);
+            string name = System.Text.RegularExpressions.Regex.Match(html, "name='([^']*)' id='EditCtrl_3'").Groups[1].Value;
+            Assert.Equal("2043", Open("2201", "1", Post("MXMC", "丙", "SL", "3", name, "15:20")).SaveData("2043"));
+            Assert.Equal("15:20", Read("select SJ from YW_FORM_MX where ID=2043").Rows[0][0]);
+        }
+
+        [Fact]
         public void PostedFormIsInsertedAndUpdated()
         {
             var instance = Open("2200", "2", Post("temppk", "", "MC", "新表单", "JE", "999", "SQID", "701", "BMID", "2", "BZ", "说明", "SQRID", "2"));
@@ -235,6 +247,10 @@ namespace altaTec.Tests
             var copies = Read("select ID,MXMC,SL from YW_FORM_MX where ZBID=2002 order by SL");
             Assert.Equal("纸,笔", string.Join(",", copies.Rows.Cast<DataRow>().Select(r => r["MXMC"])));
             Assert.True(Convert.ToInt64(copies.Rows[0]["ID"]) > 2999);
+            // a detail keyed by its own column (RZID) gets its new key there
+            var log = Read("select RZID,NR from YW_FORM_RZ where ZBID=2002");
+            Assert.Equal("已提交", log.Rows.Cast<DataRow>().Single()["NR"]);
+            Assert.True(Convert.ToInt64(log.Rows[0]["RZID"]) > 2999);
 
             Assert.Equal(1, Open("2200", "2").DeleteRecord("2002"));
             Assert.Equal(0, Read("select * from YW_FORM where ID=2002").Rows.Count);

@@ -188,6 +188,34 @@ namespace altaTec.Tests
         }
 
         [Fact]
+        public void FirstRecordAndMultiRowEditUseTheListCondition()
+        {
+            // the menu's role condition holds a tag; the second default condition narrows the list
+            var context = TestHost.Context("", null, "4");
+            context.Session["deptid"] = "1000";
+            var list = new InstanceManager(context, new DataManager(), "100");
+            list.InitState();
+            list.DefaultCondition = list.GetMenuCondition();
+            list.DefaultCondition2 = "JJCD='2'";
+            Assert.Equal("1004,1002", Keys(list.GetMulitRecordDataTable()));
+            Assert.Equal("1004", list.GetFirstRecordPrimaryKeyValue());
+            Assert.Equal("1004,1002", Keys(list.GetMulitEditDataTable()));
+        }
+
+        [Fact]
+        public void TagsNamingSystemVariablesExpandBeforeTheBareNames()
+        {
+            var context = TestHost.Context();
+            context.Session["deptid"] = "1000";
+            var list = new InstanceManager(context, new DataManager(), "100");
+            list.InitState();
+            list.DefaultCondition = "BMID=<#系统部门#> and SQRQ<='<#系统当年#>-12-31' and SQRQ<'系统当年-12-31'";
+            int year = DateTime.Now.Year;
+            Assert.Equal("BMID=1000 and SQRQ<='" + year + "-12-31' and SQRQ<'" + year + "-12-31'", list.ListSqlWhere);
+            Assert.Equal("1005,1004,1003,1002,1001", Keys(list.GetMulitRecordDataTable()));
+        }
+
+        [Fact]
         public void FlowNodeListsFilterByTasksOrNodeState()
         {
             var start = new InstanceManager(TestHost.Context("", null, "2"), new DataManager(), "110");

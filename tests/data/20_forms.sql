@@ -1,6 +1,8 @@
 -- Edit forms (tests/FormTests.cs), ids 2000-2999; 00_base.sql's records are only read.
 --   menu 2200 = program 2200 on YW_FORM (key ID); sub-program menu 2201 = program 2201 on YW_FORM_MX
---     (FK ZBID), cascade delete, link condition SL<=<#colval.JE#> (a column of the parent record)
+--     (FK ZBID), cascade delete, link condition SL<=<#colval.JE#> (a column of the parent record);
+--     program 2202 on YW_FORM_RZ (key RZID, FK ZBID), a second sub-program of 2200
+--   program 2201 controls: 1 MXMC, 2 SL, 3 SJ time (type 40)
 --   program 2200 controls: 1 MC text, 2 JE text (write: role 10 only), 3 SQID business object 400,
 --     4 BMID select (value: and items: SQL), 5 部门名称 no bound field (from control 4),
 --     6 BZ textarea (extAttr rows:5), 7 SQRID hidden
@@ -8,7 +10,7 @@
 --     flow state and edits only its own (SQRID)
 --   YW_FORM 2001 (details 2011 SL 1, 2012 SL 500; sent in flow 300 from 31 by 张三, log 2831,
 --     pending opinion 2821 of 李四), 2002 (task 2811), 2003 (SQRID 3, task 2812 of 李四 in a
---     flow 2300 node 2302 used by no other data), 2004 (details 2041, 2042)
+--     flow 2300 node 2302 used by no other data), 2004 (details 2041, 2042, 2043 SJ 14:05)
 create table YW_FORM (
     ID bigint not null primary key,
     MC varchar(100),
@@ -26,8 +28,12 @@ create table YW_FORM_MX (
     ID bigint not null primary key,
     ZBID bigint,
     MXMC varchar(100),
-    SL int
+    SL int,
+    SJ varchar(5)
 );
+GO
+
+create table YW_FORM_RZ (RZID bigint not null primary key, ZBID bigint, NR varchar(100));
 GO
 
 insert into COM_XTCDB (ID, CXID, CXMC) values (2200, 2200, '表单测试');
@@ -37,6 +43,8 @@ insert into COM_ASPSJGL_ZB (ID, GJZD, FWB, CFGVAL, JSON, XML, SJKLJID, MRPX, MYH
     values (2200, 'ID', 'YW_FORM', 0, '"EditPageTabName":"基本信息,明细"', null, 0, 'ID', 20);
 insert into COM_ASPSJGL_ZB (ID, GJZD, FWB, CFGVAL, JSON, XML, SJKLJID, MRPX, MYHS)
     values (2201, 'ID', 'YW_FORM_MX', 0, null, null, 0, 'ID', 20);
+insert into COM_ASPSJGL_ZB (ID, GJZD, FWB, CFGVAL, JSON, XML, SJKLJID, MRPX, MYHS)
+    values (2202, 'RZID', 'YW_FORM_RZ', 0, null, null, 0, 'RZID', 20);
 
 insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, DYZD, KJLX, MRZ, QZZD, QZZDTJ, QZZDLX, GXZD, ZDXS, KJMS, YC, YXWK, SX, EXTATTR)
     values (2200, 1, 1, 1, 0, 1, 'YW_FORM.MC', 1, null, null, null, 1, null, 0, '名称', 0, 0, null, null);
@@ -56,9 +64,13 @@ insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, DYZD, KJLX, QZZD
     values (2201, 1, 1, 1, 0, 1, 'YW_FORM_MX.MXMC', 1, 1, 0, '明细名称', 0, 0);
 insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, DYZD, KJLX, QZZDLX, ZDXS, KJMS, YC, YXWK)
     values (2201, 2, 2, 1, 0, 1, 'YW_FORM_MX.SL', 1, 2, 0, '数量', 0, 1);
+insert into COM_ASPSJGL_CB (CXID, KJID, KJCX, LBXS, CXXS, WHXS, DYZD, KJLX, QZZDLX, ZDXS, KJMS, YC, YXWK)
+    values (2201, 3, 3, 1, 0, 1, 'YW_FORM_MX.SJ', 40, 1, 0, '时间', 0, 1);
 
 insert into COM_ASPSJGL_GLCX (CXID, CX, GLCXID, XML, GLTJ, SC, GLMS, ZD, GLCX)
     values (2200, 1, 2201, '<主键>ID</主键><外键>ZBID</外键><同页编辑>1</同页编辑><height>200</height>', 'SL<=<#colval.JE#>', 1, '明细', null, 'list.aspx?anzid=501&menuid=2201');
+insert into COM_ASPSJGL_GLCX (CXID, CX, GLCXID, XML, GLTJ, SC, GLMS, ZD, GLCX)
+    values (2200, 2, 2202, '<主键>ID</主键><外键>ZBID</外键>', null, 0, '日志', null, 'list.aspx?menuid=2202');
 
 insert into COM_ASPSJGL_CXGNB (ID, GNID, CDID, CXID) values (2530, '011110', 2200, 2200);
 insert into COM_ASPSJGL_CXGNB (ID, GNID, CDID, CXID) values (2531, '011120', 2200, 2200);
@@ -78,6 +90,8 @@ insert into YW_FORM_MX (ID, ZBID, MXMC, SL) values (2011, 2001, '纸', 1);
 insert into YW_FORM_MX (ID, ZBID, MXMC, SL) values (2012, 2001, '笔', 500);
 insert into YW_FORM_MX (ID, ZBID, MXMC, SL) values (2041, 2004, '甲', 1);
 insert into YW_FORM_MX (ID, ZBID, MXMC, SL) values (2042, 2004, '乙', 2);
+insert into YW_FORM_MX (ID, ZBID, MXMC, SL, SJ) values (2043, 2004, '丙', 3, '14:05');
+insert into YW_FORM_RZ (RZID, ZBID, NR) values (2051, 2001, '已提交');
 insert into XT_LCRZ (ID, LCID, JDID, JDMC, JLID, LX, CZSJ, CZRID, ZT) values (2831, 300, 31, '申请', 2001, '发送', '2024-05-01 10:00:00', 2, 1);
 insert into XT_LCSL_SPYJ (ID, LCID, JDID, JDMS, JLID, FSRID, FSR, JSSJ, SPJG, ZT, PID, CK) values (2821, 300, 32, '审批', 2001, 3, '李四', '2024-05-01 10:00:00', '待处理', 0, 0, 0);
 insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, QTID) values (2811, 2300, 2302, 2002, 2, 1, 0);

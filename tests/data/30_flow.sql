@@ -8,7 +8,8 @@
 -- records: 3701 (flow 300, start, no instance), 3702 (no name, node 32 AW, task 3843, no instance),
 --   3711 (flow 3100, started by 李四, SQSM 财务部), 3721 (flow 3000, start, 紧急, 20000),
 --   3731/3741/3761 (flow 300 at 32: instance 38x1, task of 李四 38x2; 3761: opinion 3863, logs 3864-3866
---   31 sent twice), 3751 (flow 300, start, no instance)
+--   31 sent twice), 3751 (flow 300, start, no instance), 3722 (flow 3000 at the join 3005, sent by 李四 from 3003),
+--   3771 (flow 300, start, no instance), 3781 (flow 300 at 32, task 3882 of 李四)
 insert into COM_YHGWDZB (RenYuan_ID, GangWei_ID) values
     (2, 3900),
     (3, 3900);
@@ -63,7 +64,10 @@ insert into YW_TEST (ID, MC, BMID, JJCD, JE, SQSM, SQR, SQRID, ZTZ, ZTMS) values
     (3731, '培训报名', 1, '1', 500, null, '张三', 2, 'N31PN32A', '待审批'),
     (3741, '加班申请', 1, '1', 300, null, '张三', 2, 'N31PN32A', '待审批'),
     (3751, '差旅报销', 1, '1', 900, null, '张三', 2, 'N31A', '待申请'),
-    (3761, '资料印刷', 1, '1', 200, null, '张三', 2, 'N31PN32A', '待审批');
+    (3761, '资料印刷', 1, '1', 200, null, '张三', 2, 'N31PN32A', '待审批'),
+    (3722, '设备维修', 1, '1', 5000, null, '张三', 2, 'N3001PN3004PN3003PN3005A', '待复核'),
+    (3771, '办公用品', 1, '1', 400, null, '张三', 2, 'N31A', '待申请'),
+    (3781, '场地租用', 1, '1', 600, null, '张三', 2, 'N31PN32A', '待审批');
 insert into XT_LCSL (ID, LCID, JLID, OBJECTID, MS, STARTTIME, STARTOPERATOR, STARTOPERATORCN, ZTZ, ZTMS, STATE) values
     (3811, 3100, 3711, 400, '规则测试流程(筛选)', '2024-03-01 10:00:00', 3, '李四', 'N3111A', '待F1', 0),
     (3831, 300, 3731, 400, '测试申请流程(培训报名)', '2024-03-01 10:00:00', 2, '张三', 'N31PN32A', '待审批', 0),
@@ -73,7 +77,8 @@ insert into XT_LCRW (ID, LCID, JDID, JLID, JSSJ, JSRID, FSRID, JSR, FSR, LX, CXM
     (3832, 300, 32, 3731, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程(培训报名)', '审批', 1, 0, 0, 3),
     (3842, 300, 32, 3741, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程(加班申请)', '审批', 1, 0, 0, 3),
     (3862, 300, 32, 3761, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程(资料印刷)', '审批', 1, 0, 0, 3),
-    (3843, 300, 32, 3702, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程()', '审批', 1, 0, 0, 3);
+    (3843, 300, 32, 3702, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程()', '审批', 1, 0, 0, 3),
+    (3882, 300, 32, 3781, '2024-03-02 10:00:00', 3, 2, '李四', '张三', '发送', '测试申请流程(场地租用)', '审批', 1, 0, 0, 3);
 insert into XT_LCSL_SPYJ (ID, LCID, LCMS, JDID, JDMS, JLID, FSRID, FSR, JSSJ, SPJG, ZT, LX, PID, HQID, CK)
     values (3863, 300, '测试申请流程(资料印刷)', 32, '审批', 3761, 3, '李四', '2024-03-02 10:00:00', '待处理', 0, 0, 0, 0, 0);
 insert into XT_LCRZ (ID, LCID, JDID, JDMC, JLID, LX, CZSJ, CZRID, BZ, JDID_D, JDMC_D, ZT) values
