@@ -268,6 +268,11 @@ namespace altaTec.Tests
             Assert.Equal("N31PN32A,待审批", State("3781"));
             Assert.Equal("32,3", Rows("select JDID,JSRID from XT_LCRW where JLID=3781"));
             Assert.Equal("", Rows("select TASK_ID from XT_TASKS_DONE where TASK_ID='3781'"));
+            // at a countersign node (4002 of flow 4000, tests/data/40_flowext.sql), the voter's own task is checked
+            string before = Rows("select ZTZ,ZTMS from YW_TEST where ID=4101");
+            flow = FlowExtTests.Flow("4101", "4002", "2");
+            Assert.Equal("该工作已经处理！", Assert.Throws<Exception>(() => flow.Send2016("2", "发送", "4004", "", "", "", "", "", "")).Message);
+            Assert.Equal(before, Rows("select ZTZ,ZTMS from YW_TEST where ID=4101"));
         }
 
         [Fact]
