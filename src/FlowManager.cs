@@ -35,6 +35,7 @@ namespace altaTec
         private string businessObjectId;          // 业务对象ID
         private string businessFunctionId;        // 功能ID
         private string flowInstanceDescription;   // 流程实例描述
+        private string flowInstanceDescription2;  // 流程实例描述2
         private string flowVer;                   // 流程版本
         private FlowInstanceInfo flowInstanceInfo = null;// 流程实例信息
         private DataTable messageSettings = null;
@@ -129,18 +130,18 @@ namespace altaTec
         {
             get
             {
-                if (flowInstanceDescription == null)
+                if (flowInstanceDescription2 == null)
                 {
                     if (BussinessObject == null)
                     {
-                        flowInstanceDescription = FlowName + "(" + recordId + ")";
+                        flowInstanceDescription2 = FlowName + "(" + recordId + ")";
                     }
                     else
                     {
-                        flowInstanceDescription = FlowName + "(" + BussinessObject.GetDescription2(recordId) + ")";
+                        flowInstanceDescription2 = FlowName + "(" + BussinessObject.GetDescription2(recordId) + ")";
                     }
                 }
-                return flowInstanceDescription;
+                return flowInstanceDescription2;
             }
         }
 
@@ -149,6 +150,7 @@ namespace altaTec
             this.recordId = recordId;
             flowInstanceInfo = null;
             flowInstanceDescription = null;
+            flowInstanceDescription2 = null;
         }
 
         // 业务对象信息
@@ -761,6 +763,10 @@ namespace altaTec
                     }
                     break;
                 case "本人":
+                    if (condTemp != "")
+                    {
+                        condTemp = " and u.id in (" + condTemp.Replace("$userid", GetFlowStartValue(recordId, "STARTOPERATOR")) + ")";
+                    }
                     break;
                 default:
                     if (condTemp != "")
