@@ -106,6 +106,11 @@ namespace altaTec
             businessObjectId = configurationRow["QZZD"].ToString();
             groupName = configurationRow["BQMC"].ToString();
             getAllowAccess = 0;
+            tableName = null;
+            valueSql = null;
+            textItem = null;
+            businessObjectId46 = null;
+            getAllowEdit = -1;
             if (valueField != "")
             {
                 field = StringHelper.GetRightString(valueField);
@@ -203,12 +208,12 @@ namespace altaTec
         public string ProgramID { set { programId = value; } get { return programId; } }
         public string GetParamValue(string paramName, string defaultValue)
         {
-            string paramString = this.paramString + ";";
-            int index = paramString.IndexOf(paramName);
+            string paramString = ";" + this.paramString + ";";
+            int index = paramString.IndexOf(";" + paramName + ":");
             string paramValue = defaultValue;
             if (index != -1)
             {
-                index = index + paramName.Length + 1;
+                index = index + paramName.Length + 2;
                 paramValue = paramString.Substring(index, paramString.IndexOf(";", index) - index);
             }
             return paramValue;
@@ -572,7 +577,8 @@ namespace altaTec
                                     {
                                         tempTable = TableName;
                                     }
-                                    DataTable tableItems = instr.BusinessDbOperator.ExecuteTable("select " + getDataField + " from " + tempTable + " where " + updateField + " in (" + controlText + ")");
+                                    string[] codes = controlText.Split(',');
+                                    DataTable tableItems = instr.BusinessDbOperator.ExecuteTable("select " + getDataField + " from " + tempTable + " where " + updateField + " in (" + string.Join(",", codes.Select(c => "?")) + ")", codes);
                                     controlText = "";
                                     for (int i = 0; i < tableItems.Rows.Count; i++)
                                     {
@@ -636,7 +642,7 @@ namespace altaTec
                 return GetParamValue("itemssql", null);
             }
             index = index + 6;
-            return GetDataFieldCondition.Substring(index, GetDataFieldCondition.IndexOf(";", index) - index);
+            return GetDataFieldCondition.Substring(index, (GetDataFieldCondition + ";").IndexOf(";", index) - index);
         }
         public string GetValueDataSql()
         {
@@ -661,7 +667,7 @@ namespace altaTec
                 return getDataFieldCondition;
             }
             index = index + 6;
-            return GetDataFieldCondition.Substring(index, GetDataFieldCondition.IndexOf(";", index) - index); ;
+            return GetDataFieldCondition.Substring(index, (GetDataFieldCondition + ";").IndexOf(";", index) - index); ;
         }
 
         public string GetRelSql()
@@ -1500,7 +1506,7 @@ namespace altaTec
                         for (i = 0; i < Items.Count; i++)
                         {
                             str = str + "<div style='float:left;width:" + readonlycondition + "%'><input type='checkbox' name='EditCtrl_" + controlId + "_ck' value='" + HttpUtility.HtmlEncode(Items[i].Value) + "' ";
-                            if (Value.IndexOf(Items[i].Value) != -1)
+                            if (("," + Value + ",").IndexOf("," + Items[i].Value + ",") != -1)
                             {
                                 str = str + " checked ";
                                 value = "style='font-weight:bold;'";
@@ -1704,7 +1710,7 @@ namespace altaTec
                             else
                             {
                                 _Text = _Text.Substring(_Text.LastIndexOf("/") + 1);
-                                _Text = _Text.Substring(0, _Text.LastIndexOf("."));
+                                _Text = _Text.LastIndexOf(".") == -1 ? _Text : _Text.Substring(0, _Text.LastIndexOf("."));
                                 value = files[i];
                             }
                             sb.Append("&nbsp;<a href='javascript:void(0);' onclick=\"getFile3('" + JsAttr(value) + "');\">" + HttpUtility.HtmlEncode(_Text) + "</a>");
@@ -1724,7 +1730,7 @@ namespace altaTec
                             string ff = file_[1];
                             var learr = ff.LastIndexOf("/");
                             ff = ff.Substring(learr + 1);
-                            ff = ff.Substring(0, ff.LastIndexOf("."));
+                            ff = ff.LastIndexOf(".") == -1 ? ff : ff.Substring(0, ff.LastIndexOf("."));
                             value = value + "<tr><td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"getFile4('" + JsAttr(file_[0]) + "','" + JsAttr(file_[1]) + "',event);\">" + HttpUtility.HtmlEncode(ff) + "</a></td><td style='color:#999999;font-size:12px;'>" + HttpUtility.HtmlEncode(file_[3]) + "</td>";
                             value = value + "<td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"fuver(" + HttpUtility.HtmlEncode(file_[2]) + ",event);\"><img border='0' src='../images/page_search.png' title='版本'></a></td></tr>";
                         }
@@ -1767,7 +1773,7 @@ namespace altaTec
         string GetComboBox(string func, string prop, string style, string other)
         {
             string str = "<table class='input3' style='" + style + "' border='0' cellspacing='0' cellpadding='0'><tr>";
-            str = str + "<td><input type='text' " + prop.Replace("onpropertychange='Modify();'","") + " class='input' style='width:100%; height:16px;overflow:hidden;' value=\"" + HttpUtility.HtmlEncode(Value) + "\" onpropertychange=\"Modify();items_filter('" + ProgramID + "'," + controlId + "," + this.ControlType + ");\" onblur=\"SetRelation('" + ProgramID + "','" + controlId + "');\" " + other + "></td>";
+            str = str + "<td><input type='text' " + prop.Replace("onpropertychange=\"Modify(this);\"","") + " class='input' style='width:100%; height:16px;overflow:hidden;' value=\"" + HttpUtility.HtmlEncode(Value) + "\" onpropertychange=\"Modify(this);items_filter('" + ProgramID + "'," + controlId + "," + this.ControlType + ");\" onblur=\"SetRelation('" + ProgramID + "','" + controlId + "');\" " + other + "></td>";
             str = str + "<td width='15' style='padding:1px;'><img src='" + instr.WwwRoot + "/common6/Images/but2.png' class='img_but' onclick=\"javascript:" + func + ";\"></td>";
             str = str + "</tr></table>";
             return str;
@@ -1900,7 +1906,7 @@ namespace altaTec
                     result = result + tableName + ",";
                 }
             }
-            return result.Substring(1, result.Length - 2);
+            return result == "," ? "" : result.Substring(1, result.Length - 2);
         }
 
         public string GetXmlPropertyValue(string name, string def)

@@ -37,9 +37,9 @@ namespace altaTec
                         info.WebPath = fileName;
                         info.DownloadPath = "/Common6/Code/app/file.ashx?f=" + DataManager.UrlEncode(fileName);
                         fileName = fileName.Substring(fileName.LastIndexOf("/") + 1);
-                        // The display name has its folder and extension removed. A name with no
-                        // "." makes Substring throw.
-                        fileName = fileName.Substring(0, fileName.LastIndexOf("."));
+                        // The display name has its folder and extension removed; a name with no
+                        // "." is kept whole.
+                        fileName = fileName.LastIndexOf(".") == -1 ? fileName : fileName.Substring(0, fileName.LastIndexOf("."));
                         info.FileName = fileName;
 
                     }
@@ -57,7 +57,7 @@ namespace altaTec
                         info.WebPath = item;
                         info.DownloadPath = "/Common6/Code/app/file.ashx?f=" + DataManager.UrlEncode(item);
                         fileName = item.Substring(item.LastIndexOf("/") + 1);
-                        fileName = fileName.Substring(0, fileName.LastIndexOf("."));
+                        fileName = fileName.LastIndexOf(".") == -1 ? fileName : fileName.Substring(0, fileName.LastIndexOf("."));
                         info.FileName = fileName;
                     }
                     result.Add(info);

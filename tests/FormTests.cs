@@ -42,6 +42,24 @@ namespace altaTec.Tests
             return instance.EditControls[instance.EditControlDescriptionIndex[description]];
         }
 
+        // a copy of a control's configuration row with some columns set, and a one-field record
+        private static DataRow Config(InstanceManager instance, string description, params string[] set)
+        {
+            DataRow row = instance.Program.EditElements.Copy().Select("KJMS='" + description + "'")[0];
+            for (int i = 0; i < set.Length; i += 2)
+            {
+                row[set[i]] = set[i + 1];
+            }
+            return row;
+        }
+
+        private static DataRow Record(string field, string value)
+        {
+            var table = new DataTable();
+            table.Columns.Add(field);
+            return table.Rows.Add(value);
+        }
+
         private static string Render(InstanceManager instance, string template)
         {
             string path = Path.GetTempFileName();
@@ -279,6 +297,48 @@ namespace altaTec.Tests
             Assert.Equal("702", order.GetProgramPrimaryKeyValue("702"));
             Assert.Equal("702", order.GetProgramPrimaryKeyValueByObjectValue("702"));
             Assert.Throws<Exception>(() => instance.GetBusinessObject("2999").GetDescription("1"));
+        }
+
+        [Fact]
+        public void ReusedControlReadsItsOwnRowParametersAndValues()
+        {
+            var instance = Open("2200");
+            var control = new ControlManager(instance);
+            control.Init(null, Config(instance, "部门", "KJLX", "1", "MRZ", ""));
+            Assert.Equal("2", control.Value);
+            control.Init(null, Config(instance, "部门", "KJLX", "1", "MRZ", "", "QZZDTJ", "items:select 1;value:select KeShiMing,KeShi_ID from COM_KSB where KeShi_ID=1", "SX", "imgsize:80;size:5"));
+            Assert.Equal("1", control.Value);
+            Assert.Equal("5", control.GetParamValue("size", "1"));
+            Assert.Equal("select KeShiMing,KeShi_ID from COM_KSB where KeShi_ID=1", control.GetValueCondition());
+            control.Init(null, Config(instance, "部门", "QZZDTJ", "value:select 2;items:select 1"));
+            Assert.Equal("select 1", control.GetItemsDataSql());
+
+            // a multi-value holding text codes; item 1 is not in "11"
+            control.Init(Record("BMID", "办公室,财务部"), Config(instance, "部门", "KJLX", "35", "QZZD", "COM_KSB.KeShi_ID", "GXZD", "COM_KSB.KeShiMing", "QZZDTJ", ""));
+            Assert.Equal("1,2", control.Text);
+            control.Init(Record("BMID", "11"), Config(instance, "部门", "KJLX", "35", "QZZD", "1$甲,11$乙", "GXZD", "", "QZZDTJ", ""));
+            string html = control.GetHtml();
+            Assert.Contains("value='1'  onclick", html);
+            Assert.Contains("value='11'  checked  onclick", html);
+
+            control.Init(null, Config(instance, "名称", "KJLX", "15"));
+            html = control.GetHtml();
+            Assert.Contains("onpropertychange=\"Modify(this);items_filter('2200',1,15);\"", html);
+            Assert.Equal(2, html.Split(new[] { "onpropertychange" }, StringSplitOptions.None).Length);
+        }
+
+        [Fact]
+        public void AttachedFilesWithoutExtensionAreShown()
+        {
+            var instance = Open("100");
+            var control = new ControlManager(instance);
+            var display = new StringBuilder();
+            control.Init(Record("FJ", "a1*/App_Files/Test/notes*1*2024-03-01"), Config(instance, "附件"));
+            control.GetDisplayHtml(display);
+            control.Init(Record("FJ", "/App_Files/Test/readme"), Config(instance, "附件", "KJLX", "140"));
+            control.GetDisplayHtml(display);
+            Assert.Contains(">notes</a>", display.ToString());
+            Assert.Contains(">readme</a>", display.ToString());
         }
     }
 }

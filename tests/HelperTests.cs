@@ -63,6 +63,8 @@ namespace altaTec.Tests
             Assert.Equal("/d/report.v2.pdf", parts[0].WebPath);
             Assert.Equal("report.v2", parts[0].FileName);
             Assert.Null(parts[0].MD5);
+            parts = FileDownloadManager.ConvertForDownload("x*/d/README|/d/LICENSE");
+            Assert.Equal("README,LICENSE", parts[0].FileName + "," + parts[1].FileName);
 
             Assert.Equal("/App_Files/Test/" + KnownMd5, FileDownloadManager.Md5ToFile(new DataManager(), KnownMd5).WebPath);
             Assert.Equal("itinerary.pdf", FileDownloadManager.Md5ToFile(new DataManager(), KnownMd5).FileName);

@@ -77,6 +77,8 @@ namespace mscfg
                     //在指定位置并且按指定大小绘制原图片的指定部分
                     g.DrawImage(imagmg, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, imagmg.Width, imagmg.Height), GraphicsUnit.Pixel);
                     b.Save(savePath, ici, parm);
+                    g.Dispose();
+                    b.Dispose();
 
                 }
                 else
@@ -147,8 +149,7 @@ namespace mscfg
 
                     //在指定位置并且按指定大小绘制原图片的指定部分
                     bg.DrawImage(m, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, m.Width, m.Height), GraphicsUnit.Pixel);
-                    // The graphics objects and bitmaps are released only on this branch, after
-                    // saving.
+                    // The graphics objects and bitmaps are released after saving.
                     b.Save(savePath, ici, parm);
                     bg.Dispose();
                     b.Dispose();
@@ -167,9 +168,10 @@ namespace mscfg
         /// </summary>
         public static void ZoomAuto(string sourFilePath, string savePath, double targetWidth, double targetHeight, string watermarkText, string watermarkImage, int level)
         {
-            // Creates the output folder first so that Save does not fail on a missing directory.
+            // Creates the output folder first so that Save does not fail on a missing directory;
+            // a bare file name is saved in the current folder.
             string targetDir = Path.GetDirectoryName(savePath);
-            if (!Directory.Exists(targetDir))
+            if (targetDir != "" && !Directory.Exists(targetDir))
             {
                 Directory.CreateDirectory(targetDir);
             }
@@ -189,6 +191,8 @@ namespace mscfg
                         Font fontWater = new Font("黑体", 10);
                         Brush brushWater = new SolidBrush(System.Drawing.Color.White);
                         gWater.DrawString(watermarkText, fontWater, brushWater, 10, 10);
+                        fontWater.Dispose();
+                        brushWater.Dispose();
                         gWater.Dispose();
                     }
                 }
@@ -224,6 +228,7 @@ namespace mscfg
                             imgAttributes.SetColorMatrix(wmColorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
                             gWater.DrawImage(WatermarkImage, new System.Drawing.Rectangle(img.Width - WatermarkImage.Width, img.Height - WatermarkImage.Height, WatermarkImage.Width, WatermarkImage.Height), 0, 0, WatermarkImage.Width, WatermarkImage.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
+                            imgAttributes.Dispose();
                             gWater.Dispose();
                         }
                         WatermarkImage.Dispose();
@@ -275,6 +280,8 @@ namespace mscfg
                         Font fontWater = new Font("宋体", 10);
                         Brush brushWater = new SolidBrush(System.Drawing.Color.White);
                         gWater.DrawString(watermarkText, fontWater, brushWater, 10, 10);
+                        fontWater.Dispose();
+                        brushWater.Dispose();
                         gWater.Dispose();
                     }
                 }
@@ -303,6 +310,7 @@ namespace mscfg
                             imgAttributes.SetColorMatrix(wmColorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
                             gWater.DrawImage(WatermarkImage, new System.Drawing.Rectangle(bitmap.Width - WatermarkImage.Width, bitmap.Height - WatermarkImage.Height, WatermarkImage.Width, WatermarkImage.Height), 0, 0, WatermarkImage.Width, WatermarkImage.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
+                            imgAttributes.Dispose();
                             gWater.Dispose();
                         }
                         WatermarkImage.Dispose();
