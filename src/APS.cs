@@ -213,6 +213,9 @@ namespace altaTec
         }
 
         #region CompilerResult
+        // 每次编译都向应用程序域载入一个无法卸载的程序集，故同一表达式只编译一次
+        private static Dictionary<string, CompilerResults> compiledCode = new Dictionary<string, CompilerResults>();
+
         /// <summary>
         /// 动态编译C#表达式代码得到表达式结果
         /// </summary>
@@ -220,12 +223,20 @@ namespace altaTec
         /// <returns>表达式运行结果</returns>
         public static string CompilerResult(string code)
         {
-            CSharpCodeProvider cp = new CSharpCodeProvider();
-            CompilerParameters parameter = new CompilerParameters();
-            parameter.ReferencedAssemblies.Add("System.dll");
-            parameter.GenerateExecutable = false;
-            parameter.GenerateInMemory = true;
-            CompilerResults crs = cp.CompileAssemblyFromSource(parameter, new string[] { CreateCode(code) });
+            CompilerResults crs;
+            lock (compiledCode)
+            {
+                if (!compiledCode.TryGetValue(code, out crs))
+                {
+                    CSharpCodeProvider cp = new CSharpCodeProvider();
+                    CompilerParameters parameter = new CompilerParameters();
+                    parameter.ReferencedAssemblies.Add("System.dll");
+                    parameter.GenerateExecutable = false;
+                    parameter.GenerateInMemory = true;
+                    crs = cp.CompileAssemblyFromSource(parameter, new string[] { CreateCode(code) });
+                    compiledCode.Add(code, crs);
+                }
+            }
             if (crs.Errors.Count > 0)
             {
                 return null;
@@ -400,7 +411,7 @@ namespace altaTec
                     r = (context.Session[param] == null ? "0" : context.Session[param].ToString());
                     break;
                 case "REQUEST":
-                    r = context.Request[param].ToString();
+                    r = context.Request[param] ?? "";
                     break;
                 case "CFG":
                     r = DataManager.GetConfigValue(param);
@@ -612,7 +623,8 @@ namespace altaTec
                 {
                     r = o.ToString();
                 }
-                if (r.Substring(0, 1) != "/")
+                // 无此模板时返回空串
+                if (r != "" && r.Substring(0, 1) != "/")
                 {
                     r = "/App_Web/template/" + r;
                 }
@@ -963,7 +975,7 @@ namespace altaTec
             for (i = 0; i < j; i++)
             {
                 if (i != 0) { sb.Append(","); }
-                sb.Append("{\"id\":\"" + rows[i]["id"].ToString() + "\",\"desc\":\"" + rows[i]["MS"].ToString()+"\"}");
+                sb.Append("{\"id\":\"" + rows[i]["id"].ToString() + "\",\"desc\":\"" + StringHelper.ConvertToJson(rows[i]["MS"].ToString())+"\"}");
             }
             sb.Append("]");
             

@@ -87,9 +87,9 @@ namespace altaTec
 		{
 			get
 			{
-				// Laziness is keyed on menuId. Setting MenuID first stops GetObject from running,
-				// which leaves this field null.
-				if(menuId==null)
+				// Loads when MenuID is unset (or reset to null) or this field has not been read yet,
+				// so setting MenuID first does not leave it null.
+				if(menuId==null || primaryKeyField==null)
 				{
 					this.GetObject();
 				}
@@ -104,7 +104,7 @@ namespace altaTec
 		{
 			get
 			{
-				if(menuId==null)
+				if(menuId==null || description==null)
 				{
 					this.GetObject();
 				}
@@ -119,8 +119,8 @@ namespace altaTec
 		{
 			get
 			{
-				// This getter alone checks its own field instead of menuId, so it still loads
-				// after MenuID has been set.
+				// This getter checks only its own field, not menuId, so it loads after MenuID has
+				// been set but does not reload when MenuID is reset to null.
 				if(descriptionField==null)
 				{
 					this.GetObject();
@@ -136,7 +136,7 @@ namespace altaTec
 		{
 			get
 			{
-				if(menuId==null)
+				if(menuId==null || valueField==null)
 				{
 					this.GetObject();
 				}
@@ -151,7 +151,7 @@ namespace altaTec
 		{
 			get
 			{
-				if(menuId==null)
+				if(menuId==null || tableName==null)
 				{
 					this.GetObject();
 				}
@@ -247,8 +247,8 @@ namespace altaTec
 					InstanceManager programInstance = new InstanceManager(this.programInstance.Context, this.programInstance.SystemDataManager, this.MenuID);
 					if (objectPk.IndexOf(",") == -1)
 					{
-						// A single key is matched on PrimaryKeyField, but in the comma branch
-						// below each part is matched on ValueField.
+						// A single key, and each part in the comma branch below, is matched on
+						// PrimaryKeyField.
 						strSql = "select " + this.DescriptionField + " from " + this.tableName + " where " + this.PrimaryKeyField + "=?";
 						dt = programInstance.BusinessDbOperator.ExecuteTable(strSql, CommandType.Text, new object[] { objectPk });
 						if (dt.Rows.Count != 0)
@@ -261,13 +261,13 @@ namespace altaTec
 						string[] values = objectPk.Split(',');
 						for (int i = 0; i < values.Length; i++)
 						{
-							if (this.DescriptionField == this.ValueField)
+							if (this.DescriptionField == this.PrimaryKeyField)
 							{
 								strResult += "," + values[i];
 							}
 							else
 							{
-								strSql = "select " + this.DescriptionField + " from " + this.tableName + " where " + this.ValueField + "=?";
+								strSql = "select " + this.DescriptionField + " from " + this.tableName + " where " + this.PrimaryKeyField + "=?";
 								dt = programInstance.BusinessDbOperator.ExecuteTable(strSql, CommandType.Text, new object[] { values[i] });
 								if (dt.Rows.Count != 0)
 								{
@@ -338,7 +338,8 @@ namespace altaTec
 			DataTable dt = this.systemDataManager.ExecuteTable("select cxid,zjzd,mszd,fwb,ms,qzzd from COM_DXB where id=?" , new object[]{this.objectId});
 			if(dt.Rows.Count!=0)
 			{
-				this.menuId = dt.Rows[0][0].ToString();
+				// A MenuID set by the caller is kept.
+				this.menuId = this.menuId ?? dt.Rows[0][0].ToString();
 				this.primaryKeyField = dt.Rows[0][1].ToString();
 				this.descriptionField = dt.Rows[0][2].ToString();
 				this.tableName = dt.Rows[0][3].ToString();

@@ -21,6 +21,7 @@ namespace altaTec
         private DataTable flow_popedom_table;
         private string userId;
         private string programId;
+        private string editTableName;
         private string nodeId;
         private DataTable cb;
         private string cb_cxid;
@@ -74,6 +75,7 @@ namespace altaTec
         public void Init(ProgramManager program, string flowId, string nodeId)
         {
             programId = program.ID;
+            editTableName = program.EditTableName;
             string sql;
             if (isSS)
             { 
@@ -320,7 +322,7 @@ namespace altaTec
                     cb_cxid = programId;
                     cb = instance.SystemDbOperator.ExecuteTable("select kjid,dyzd from com_aspsjgl_cb where whxs=1 and cxid=" + ToIdLiteral(programId));
                 }
-                rows = cb.Select("dyzd = '" + instance.Program.EditTableName + "." + fieldName + "'");
+                rows = cb.Select("dyzd = '" + (editTableName ?? instance.Program.EditTableName) + "." + fieldName + "'");
                 if (rows.Length > 0)
                 {
                     rows = flow_popedom_table.Select("kjid=" + rows[0]["kjid"].ToString() + " and cxid="+programId);

@@ -67,8 +67,10 @@ namespace altaTec
             int i, len;
             Int16 inx = 0;
             string[] context = { "", "", "", "", "", "" };
+            List<object>[] args = new List<object>[context.Length];   // 各层 SQL 标签的参数值
             string pian;
             string fun;
+            string value;
 
             len = expression.Length;
             expression += " ";
@@ -83,6 +85,7 @@ namespace altaTec
                 if (pian == "<#")
                 {
                     inx++;
+                    args[inx] = new List<object>();
                     i++;
                 }
                 else if (pian == "#>")
@@ -96,7 +99,27 @@ namespace altaTec
                     {
                         fun = context[inx + 1];
                     }
-                    context[inx] += ReplaceTag(fun);
+                    value = ReplaceTag(fun, args[inx + 1].ToArray());
+                    // 客户端提交的请求值不拼入 SQL 标签的语句：紧贴的一对引号去掉，值作为参数 ? 传入；
+                    // 夹在更长的字符串常量中时，单引号加倍，值留在常量内
+                    if (inx > 0 && fun.ToUpper().StartsWith("REQUEST.") && context[inx].ToUpper().StartsWith("SQL."))
+                    {
+                        if (context[inx].EndsWith("'") && expression[i + 2] == '\'')
+                        {
+                            context[inx] = context[inx].Remove(context[inx].Length - 1);
+                            i++;
+                        }
+                        if (context[inx].Split('\'').Length % 2 == 0)
+                        {
+                            value = value.Replace("'", "''");
+                        }
+                        else
+                        {
+                            args[inx].Add(value);
+                            value = "?";
+                        }
+                    }
+                    context[inx] += value;
                     context[inx + 1] = "";
                     i++;
                 }
@@ -107,7 +130,7 @@ namespace altaTec
             }//for
             return context[0];
         }
-        public string ReplaceTag(string param)
+        public string ReplaceTag(string param, params object[] args)
         {
             int x;
             string fun;
@@ -197,7 +220,7 @@ namespace altaTec
                         break;
                     }
                 case "SQL":
-                    result = instance.BusinessDbOperator.ExecuteScalar(param);
+                    result = instance.BusinessDbOperator.ExecuteScalar(param, args);
                     if (result != null)
                     {
                         vb = result.ToString();
@@ -239,7 +262,7 @@ namespace altaTec
                     vb = DataManager.GetConfigValue(param);
                     break;
                 case "REQUEST":
-                    vb = instance.Context.Request[param].ToString();
+                    vb = instance.Context.Request[param] ?? "";
                     break;
                 case "RECORDID":
                     vb = instance.PrimaryKeyValue;

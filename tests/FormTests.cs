@@ -196,6 +196,9 @@ namespace altaTec.Tests
             Assert.False(action.Addnew);
             Assert.False(action.Delete);
             Assert.Contains("id='text_EditCtrl_2' value=\"差旅申请\" readonly", Control(approver, "名称").GetHtml());
+            // after Init with another program its own fields map to its controls
+            rights.Init(new ProgramManager(new DataManager(), "201"), "300", "32");
+            Assert.Equal(0, rights.FieldPermission("MXMC"));
         }
 
         [Fact]
@@ -279,6 +282,10 @@ namespace altaTec.Tests
             Assert.Equal("702", order.GetProgramPrimaryKeyValue("702"));
             Assert.Equal("702", order.GetProgramPrimaryKeyValueByObjectValue("702"));
             Assert.Throws<Exception>(() => instance.GetBusinessObject("2999").GetDescription("1"));
+            // several keys are matched on the key field, not the value field (BH)
+            Assert.Equal("会议室预订,车辆申请", instance.GetBusinessObject("2400").GetDescription2("1001,1003"));
+            var byMenu = new BusinessObjectManager(new DataManager(), "400") { MenuID = "100" };
+            Assert.Equal("ID|YW_TEST|702", byMenu.PrimaryKeyField + "|" + byMenu.TableName + "|" + byMenu.GetProgramPrimaryKeyValue("702"));
         }
     }
 }

@@ -103,6 +103,11 @@ namespace altaTec.Tests
             Assert.Equal("ab", StringHelper.GetSubString("ab", 3));
             Assert.Equal("auto", StringHelper.GetStyle("height:20px", "width", "auto"));
             Assert.Null(StringHelper.CompilerResult("1 +"));
+            // an expression is compiled, and its assembly loaded, once
+            StringHelper.CompilerResult("1 + 1");
+            int loaded = AppDomain.CurrentDomain.GetAssemblies().Length;
+            Assert.Equal("2", StringHelper.CompilerResult("1 + 1"));
+            Assert.Equal(loaded, AppDomain.CurrentDomain.GetAssemblies().Length);
         }
 
         [Fact]

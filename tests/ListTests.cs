@@ -251,6 +251,7 @@ namespace altaTec.Tests
             Assert.Equal("201", program.Subprograms.Rows[0]["GLCXID"].ToString());
             Assert.Equal("/App_Web/template/test/edit.htm", program.GetTemplatePath("610"));
             Assert.Equal("/app_web/programs/200/template.htm", program.GetTemplatePath("1"));
+            Assert.Equal("", program.GetTemplatePath("999"));
             Assert.Equal(0, new ProgramManager(dm, "200").Subprograms.Rows.Count);
         }
 
@@ -348,6 +349,16 @@ namespace altaTec.Tests
             context.Session["authquery"] = "4";
             Assert.Equal("4", tags.ReplaceTag("QUERYAUTH"));
             Assert.Equal("2|1", tags.ReplaceExpression("<#userid#>|<#deptid#>", "ORGID"));
+        }
+
+        [Fact]
+        public void RequestTagsGoIntoSqlTagsAsValuesAndMissingOnesAreEmpty()
+        {
+            var context = TestHost.Context("n=O'Neil&m=" + HttpUtility.UrlEncode("赵六"), null, "2", "张三");
+            var instance = new InstanceManager(context, new DataManager(), "100");
+            Assert.Equal("3", instance.Tag.ReplaceExpression("<#SQL.select count(*) from YW_TEST where ID between 1001 and 1005 and (SQR='<#REQUEST.m#>' or SQR like '%<#REQUEST.n#>%' or SQR=<#REQUEST.n#>)#>", ""));
+            Assert.Equal("|", instance.Tag.ReplaceExpression("<#REQUEST.none#>|", ""));
+            Assert.Equal("|O'Neil", new TagManager { Context = context }.ReplaceExpression("<#REQUEST.none#>|<#REQUEST.n#>", ""));
         }
     }
 }

@@ -72,6 +72,8 @@ insert into COM_ASPSJGL_GLCX (CXID, CX, GLCXID, XML, GLTJ, SC, GLMS, ZD, GLCX)
 insert into COM_ASPSJGL_GLCX (CXID, CX, GLCXID, XML, GLTJ, SC, GLMS, ZD, GLCX)
     values (2200, 2, 2202, '<主键>ID</主键><外键>ZBID</外键>', null, 0, '日志', null, 'list.aspx?menuid=2202');
 
+-- business object 2400: YW_TEST keyed by ID, valued by BH
+insert into COM_DXB (ID, CXID, ZJZD, MSZD, FWB, MS, QZZD) values (2400, 100, 'ID', 'MC', 'YW_TEST', '编号', 'BH');
 insert into COM_ASPSJGL_CXGNB (ID, GNID, CDID, CXID) values (2530, '011110', 2200, 2200);
 insert into COM_ASPSJGL_CXGNB (ID, GNID, CDID, CXID) values (2531, '011120', 2200, 2200);
 insert into COM_ASPSJGL_GNGWB (CXGNID, GWID) values (2530, 10);
