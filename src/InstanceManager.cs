@@ -727,7 +727,7 @@ namespace altaTec
 					if (ProcessSqlStr(searchValue))
 					{
 						searchValue = searchValue.Replace("'", "''");
-					    if ( searchValue.Contains(" null"))
+					    if (System.Text.RegularExpressions.Regex.IsMatch(searchValue, @"^\s*is\s+(not\s+)?null\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
 					    {
 					        condition = condition + " and " + lex + " " + searchValue + " ";
 					    }
@@ -757,11 +757,11 @@ namespace altaTec
 							case "2":
 								if (searchValue.Contains(","))
 								{
-									condition = condition + " and " + lex + " in  (" + searchValue + ")";
+									condition = condition + " and " + lex + " in  ('" + searchValue.Replace(",", "','") + "')";
 								}
 								else
 								{
-									condition = condition + " and " + lex + "=" + searchValue + " ";
+									condition = condition + " and " + lex + "='" + searchValue + "' ";
 								}
 								break;
 							default:
@@ -1580,11 +1580,11 @@ namespace altaTec
 			lisPrint = "";
 			if (programIds == "")
 			{
-				programIds = programId;
+				programIds = Program.ID;
 			}
 			else
 			{
-				programIds = programId + "," + programIds;
+				programIds = Program.ID + "," + programIds;
 			}
 			string defaultPrint, otherPrint;
 			DataTable printTable = systemDataManager.ExecuteTable("Select ID,MC,FL,MR,CXID from COM_ASPSJGL_DY where CXID in (" + programIds + ")");
@@ -2195,7 +2195,7 @@ namespace altaTec
 					sb.Append("<td  width=100>" + row["jdms"].ToString() + "</td>");
 					sb.Append("<td  width=60>" + row["fsr"].ToString() + "</td>");
 					sb.Append("<td  width=60>" + row["spjg"].ToString() + "</td>");
-					sb.Append("<td style='word-break:break-all;'>" + row["spyj"].ToString() + "</td>");
+					sb.Append("<td style='word-break:break-all;'>" + HttpUtility.HtmlEncode(row["spyj"].ToString()) + "</td>");
 					sb.Append("<td align=center width=16>" + (row["ck"].ToString() == "1" ? "<img src='" + this.WwwRoot + "/Common6/Images/page_accept.png' style='cursor:pointer;' title='Check list' onclick='getNodeCheckList(" + row["id"].ToString() + ");'>" : "&nbsp;") + "</td>");
 					sb.Append("</tr>");
 					//子节点
@@ -2229,7 +2229,7 @@ namespace altaTec
 					{
 						time = "[" + DateTime.Parse(time).ToString("yyyy-MM-dd HH:mm") + "] ";
 					}
-					sb.Append(time + row["fsr"].ToString() + ": " + row["spjg"].ToString() + " " + row["spyj"].ToString());
+					sb.Append(time + row["fsr"].ToString() + ": " + row["spjg"].ToString() + " " + HttpUtility.HtmlEncode(row["spyj"].ToString()));
 					sb.Append("</div>");
 					time = GetFlowChildLogs(dt, row["id"].ToString());
 					if (time != "")

@@ -60,6 +60,8 @@ namespace altaTec.Tests
             var fresh = Open("100");
             Assert.Equal("600,申请单", fresh.RecPrint);
             Assert.Equal("601,申请清单", fresh.LisPrint);
+            // built on a program object: the print settings are those of its program
+            Assert.Equal("600,申请单", new InstanceManager(TestHost.Context(), new ProgramManager(new DataManager(), "200", "100")).RecPrint);
 
             var instance = Open("2200");
             instance.PrimaryKeyValue = "2001";
@@ -70,6 +72,17 @@ namespace altaTec.Tests
             Assert.Contains("<div id=\"subDiv2201\" class=\"box\" c=\"" + DataManager.Encrypt("SL<=100 and ZBID='2001'") + "\"", html);
             Assert.Contains("申请人:张三", html);
             Assert.Contains("<td  width=100>审批</td><td  width=60>李四</td><td  width=60>待处理</td>", html);
+            // opinions are shown as text
+            Assert.Contains("<td style='word-break:break-all;'>A&amp;B两家比价</td>", html);
+            var logs = new DataTable();
+            logs.Columns.Add("id", typeof(int));
+            logs.Columns.Add("pid", typeof(int));
+            foreach (string c in new[] { "jssj", "czsj", "fsr", "spjg", "spyj" })
+            {
+                logs.Columns.Add(c);
+            }
+            logs.Rows.Add(2, 1, "", "", "王五", "同意", "数量<600");
+            Assert.Equal("<div style='padding:4px;border-bottom:1px dashed #999999;'>王五: 同意 数量&lt;600</div>", instance.GetFlowChildLogs(logs, "1"));
             Assert.Contains("name='SQRID' value=\"2\"", html);
             Assert.Contains("var controlIdList=['1','2','3','4','5','6','7'];", html);
             Assert.Contains("var varSign = '2001';", html);

@@ -142,6 +142,11 @@ namespace altaTec.Tests
             Assert.Equal("1004,1002", found("100", Form("BMID", "1000,1", "Ysf3", "=", "JJCD", "2", "Ysf4", "=")));
             Assert.Equal("1003", found("100", Form("BMID", "1000", "Ysf3", "=", "SQRQ", "2024-04-03", "Ysf5", "=")));
             Assert.Equal("1004,1003", found("100", Form("SQR", "is null", "Ysf8", "=")));
+            // other text with the word null is a value; numbers go in as values too
+            Assert.Equal("", found("100", Form("MC", "会议 null", "Ysf2", "like")));
+            var numbers = new InstanceManager(TestHost.Context("", Form("BMID", "1,2", "Ysf3", "=")), new DataManager(), "100");
+            numbers.Search(numbers.Program.QueryElements);
+            Assert.Equal("1=1 and YW_TEST.BMID in  ('1','2')", numbers.QueryCondition);
             // a value with SQL words is dropped
             Assert.Equal("1005,1004,1003,1002,1001", found("100", Form("MC", "x' or '1'='1", "Ysf2", "=")));
             // a date range (kind 21) on menu 1000: from / to (inclusive day)

@@ -93,7 +93,7 @@ insert into YW_FORM_MX (ID, ZBID, MXMC, SL) values (2042, 2004, '乙', 2);
 insert into YW_FORM_MX (ID, ZBID, MXMC, SL, SJ) values (2043, 2004, '丙', 3, '14:05');
 insert into YW_FORM_RZ (RZID, ZBID, NR) values (2051, 2001, '已提交');
 insert into XT_LCRZ (ID, LCID, JDID, JDMC, JLID, LX, CZSJ, CZRID, ZT) values (2831, 300, 31, '申请', 2001, '发送', '2024-05-01 10:00:00', 2, 1);
-insert into XT_LCSL_SPYJ (ID, LCID, JDID, JDMS, JLID, FSRID, FSR, JSSJ, SPJG, ZT, PID, CK) values (2821, 300, 32, '审批', 2001, 3, '李四', '2024-05-01 10:00:00', '待处理', 0, 0, 0);
+insert into XT_LCSL_SPYJ (ID, LCID, JDID, JDMS, JLID, FSRID, FSR, JSSJ, SPJG, SPYJ, ZT, PID, CK) values (2821, 300, 32, '审批', 2001, 3, '李四', '2024-05-01 10:00:00', '待处理', 'A&B两家比价', 0, 0, 0);
 insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, QTID) values (2811, 2300, 2302, 2002, 2, 1, 0);
 insert into XT_LCRW (ID, LCID, JDID, JLID, JSRID, TB, QTID) values (2812, 2300, 2302, 2003, 3, 1, 0);
 GO
