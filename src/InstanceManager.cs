@@ -962,10 +962,15 @@ namespace altaTec
 			}
 			else
 			{
-				int rnStart = (CurrentPage - 1) * PageSize;
-				int rnEnd = CurrentPage * PageSize + 1;
-				sql = "select " + Program.ListSqlSelect + " from " + Program.ListTableName + " where " + condition + " " + GetSqlOrderBy() + "";
-				sql = "select * from (select t.*, rownum rn from (" + sql + ") t where rownum<" + rnEnd + ") " + "WHERE rn >" + rnStart + "";
+				DataRow[] rows = Program.ListElements.Select("KJMS='"+group+"'");
+				string gcolumn = rows[0]["DYZD"].ToString();
+				sql = "ROW_NUMBER() OVER ( ORDER BY " + gcolumn + " ) AS " + Program.PrimaryKey + "," + gcolumn + "";
+				foreach(string s in gs.statColumns)
+				{
+					rows = Program.ListElements.Select("KJMS='"+s +"'");
+					sql = sql + ","+stat +"("+ rows[0]["DYZD"].ToString()+") as "+StringHelper.GetRightString(rows[0]["DYZD"].ToString(),".");
+				}
+				sql = "select "+sql +" from "+ Program.ListTableName +" where "+condition+" group by "+gcolumn;
 				return BusinessDataManager.Operator.ExecuteTable(sql);
 			}
 		}
@@ -988,10 +993,7 @@ namespace altaTec
 			}
 			else
 			{
-				int rnStart = (CurrentPage - 1) * PageSize;
-				int rnEnd = CurrentPage * PageSize + 1;
-				string sql = "select " + Program.ListSqlSelect + " from " + Program.ListTableName + " where " + condition + " " + GetSqlOrderBy() + "";
-				sql = "select * from (select t.*, rownum rn from (" + sql + ") t where rownum<" + rnEnd + ") " + "WHERE rn >" + rnStart + "";
+				string sql = "select " + (table == "list" ? Program.ListSqlSelect + " from " + Program.ListTableName : Program.EditSqlSelect + " from " + Program.EditTableName) + " where " + condition + " " + GetSqlOrderBy() + "";
 				return BusinessDataManager.Operator.ExecuteTable(sql);
 			}
 		}
