@@ -184,14 +184,14 @@ namespace altaTec
         // 流程节点ID
         public void GetFlowNodeID()
         {
-            string temp;
+            string flowNode;
 
             if (menuId == null)
             {
                 // 缺省流程处理
-                temp = instance.FlowNode;
-                flowId = StringHelper.GetLeftString(temp);
-                currentNodeId = StringHelper.GetRightString(temp);
+                flowNode = instance.FlowNode;
+                flowId = StringHelper.GetLeftString(flowNode);
+                currentNodeId = StringHelper.GetRightString(flowNode);
             }
             else
             {
@@ -403,16 +403,16 @@ namespace altaTec
         /// <returns></returns>
         public string GetNodeState(string state, string nodeId)
         {
-            string str1 = "N" + nodeId;
+            string nodePrefix = "N" + nodeId;
             string nodeState = "";
             if (state != "")
             {
                 state = state + "N";//为了防止最后一个字符串特殊处理并避免Match匹配为空
-                Regex regex = new Regex(str1 + "[A-Z][A-Z]");
+                Regex regex = new Regex(nodePrefix + "[A-Z][A-Z]");
                 nodeState = regex.Match(state).ToString();//可能的返回值是"", "AR", "AH"或"AE"等
                 if (nodeState != "")
                 {
-                    nodeState = nodeState.Replace(str1, "");
+                    nodeState = nodeState.Replace(nodePrefix, "");
                     nodeState = nodeState.Replace("N", "");
                 }
             }
@@ -456,12 +456,12 @@ namespace altaTec
             #region 处理代码
             /* 表达式由返回节点关系(and,or)，当所有返回节点完成时才能继续
              */
-            string hteTemp = GetNodeProperty(CurrentNodeID, "HTJD");
+            string returnNodes = GetNodeProperty(CurrentNodeID, "HTJD");
             string relation;
             string exprFalse = "";
             string exprTrue = "";
             expressionNodeIdList = "";
-            if (hteTemp == "")
+            if (returnNodes == "")
             {
                 return "";
             }
@@ -473,24 +473,24 @@ namespace altaTec
             }
 
             int i;
-            string hteTemp1 = "," + GetNodeProperty(CurrentNodeID, "SJJD") + ",";
+            string parentNodes = "," + GetNodeProperty(CurrentNodeID, "SJJD") + ",";
             string canFreeReturn = StringHelper.GetParamValue(GetNodeProperty(CurrentNodeID, "PARAM"), "FreeReturn");
             string state;
-            string[] hteTemp2 = hteTemp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            for (i = 0; i < hteTemp2.Length; i++)
+            string[] returnNodeIds = returnNodes.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            for (i = 0; i < returnNodeIds.Length; i++)
             {
-                state = GetNodeState(flowState, hteTemp2[i]);
+                state = GetNodeState(flowState, returnNodeIds[i]);
                 if (canFreeReturn == "1" || (state != "A" && state != ""))
                 {
-                    if (hteTemp1.IndexOf("," + hteTemp2[i] + ",") != -1)
+                    if (parentNodes.IndexOf("," + returnNodeIds[i] + ",") != -1)
                     {
-                        exprTrue = exprTrue + hteTemp2[i] + relation;
+                        exprTrue = exprTrue + returnNodeIds[i] + relation;
                     }
                     else
                     {
-                        exprFalse = exprFalse + " xor " + hteTemp2[i];
+                        exprFalse = exprFalse + " xor " + returnNodeIds[i];
                     }
-                    expressionNodeIdList = expressionNodeIdList + "," + hteTemp2[i];
+                    expressionNodeIdList = expressionNodeIdList + "," + returnNodeIds[i];
                 }
             }
             if (expressionNodeIdList != "")
@@ -522,26 +522,26 @@ namespace altaTec
                 SysDataManager.DmExecuteNonQuery("insert into XT_ERRORLOG (id,funcode,xml,errdesc) values ('" + SysDataManager.GetNewID() + "','999','GetPreviousNodes," + FlowID + "," + nodeList + "','递归错误')");
                 return newValue;
             }
-            string temp2;
+            string nextNodes;
             string[] nodeIdOfNodeList = nodeList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < nodeIdOfNodeList.Length; i++)
             {
-                string temp1 = GetNodeProperty(nodeIdOfNodeList[i], "JDLB");
-                if (temp1 == "3")
+                string nodeType = GetNodeProperty(nodeIdOfNodeList[i], "JDLB");
+                if (nodeType == "3")
                 {
-                    temp2 = GetDecisionNodeNext(nodeIdOfNodeList[i],recordId);
-                    temp2 = GetNextNodes(temp2,recordId);//递归
-                    if (temp2 != "")
+                    nextNodes = GetDecisionNodeNext(nodeIdOfNodeList[i],recordId);
+                    nextNodes = GetNextNodes(nextNodes,recordId);//递归
+                    if (nextNodes != "")
                     {
-                        newValue = newValue + "," + temp2;
+                        newValue = newValue + "," + nextNodes;
                     }
                 }
-                else if (temp1 == "4")
+                else if (nodeType == "4")
                 {
-                    temp2 = GetNextNodes(GetNodeProperty(nodeIdOfNodeList[i], "XJJD"),recordId);//递归
-                    if (temp2 != "")
+                    nextNodes = GetNextNodes(GetNodeProperty(nodeIdOfNodeList[i], "XJJD"),recordId);//递归
+                    if (nextNodes != "")
                     {
-                        newValue = newValue + "," + temp2;
+                        newValue = newValue + "," + nextNodes;
                     }
                 }
                 else
@@ -815,9 +815,9 @@ namespace altaTec
             {
                 dt = SysDataManager.DmExecuteTable("select b.id,b.xingming ,b.gw from xt_lcsl_hq a,com_yhb b where a.nt=3 and a.ryid=b.id and a.jlid=? and a.jd1=? and zt=1", new object[] { recordId, nodeId });
                 Item item = null;
-                int len2 = dt.Rows.Count;
+                int rowCount = dt.Rows.Count;
                 int i = 0;
-                for (; i < len2; i++)
+                for (; i < rowCount; i++)
                 {
                     DataRow dr;
                     dr = dt.Rows[i];
@@ -882,9 +882,9 @@ namespace altaTec
                     cond = "select u.id,u.xingming,u.gw from com_yhb u where u.id in (select r.renyuan_id from COM_YHGWDZB r,com_lc_jdyhb f where f.gwid=r.gangwei_id and f.lcid=" + flowId + " and f.jdid=" + nodeId + " and f.lx=0) " + condTemp + " order by u.xingming";
                     dt = SysDataManager.DmExecuteTable(cond);
                     Item item = null;
-                    int len2 = dt.Rows.Count;
+                    int rowCount = dt.Rows.Count;
                     int i = 0;
-                    for (; i < len2; i++)
+                    for (; i < rowCount; i++)
                     {
                         DataRow dr;
                         dr = dt.Rows[i];
@@ -926,8 +926,8 @@ namespace altaTec
                 string sql = "select b.id,b.xingming from xt_lcsl_hq a,com_yhb b where a.nt=3 and a.ryid=b.id and a.jlid=? and a.jd1=? and zt=1";
                 dt = SysDataManager.DmExecuteTable(sql, new object[] { recordId, nodeId });
                 Item item = null;
-                int len2 = dt.Rows.Count;
-                for (int i = 0; i < len2; i++)
+                int rowCount = dt.Rows.Count;
+                for (int i = 0; i < rowCount; i++)
                 {
                     item = new Item();
                     item.Value = dt.Rows[i][0].ToString();
@@ -968,9 +968,9 @@ namespace altaTec
                     //计算节点操作人员
                     dt = SysDataManager.DmExecuteTable("select ID,XingMing from COM_YHB where ID in (select b.renyuan_id  from COM_ASPSJGL_GNGWB a, COM_YHGWDZB b ,COM_ASPSJGL_CXGNB c where c.gnid='011110' and c.cxid='" + cxid + "' and c.id=a.cxgnid and a.gwid=b.gangwei_id  " + condWhere + ") order by xingming"); // 根据菜单命令权限和人员岗位权限（含限制过滤）
                     Item item = null;
-                    int len2 = dt.Rows.Count;
+                    int rowCount = dt.Rows.Count;
                     int i = 0;
-                    for (; i < len2; i++)
+                    for (; i < rowCount; i++)
                     {
                         item = new Item();
                         item.Value = dt.Rows[i][0].ToString();
@@ -1054,12 +1054,12 @@ namespace altaTec
         {
             bool ret = true; ;
             string nodeState = GetNodeState(state, nodeId);
-            bool flag = nodeState.Length == 2;
-            if (flag && operateType == "退回")
+            bool isTwoLetterState = nodeState.Length == 2;
+            if (isTwoLetterState && operateType == "退回")
             {
                 ret = false;
             }
-            else if (flag && operateType == "发送")
+            else if (isTwoLetterState && operateType == "发送")
             {
                 if (nodeState != "AS")
                 {
@@ -1077,18 +1077,18 @@ namespace altaTec
         /// <returns></returns>
         public string UpdateNodeState(string state, string nodeId, string newState)
         {
-            string str1 = "N" + nodeId;
+            string nodePrefix = "N" + nodeId;
             string nodeState = GetNodeState(state, nodeId);
-            string temp2 = "";
+            string updatedState = "";
             if (nodeState == "")
             {
-                temp2 = state + "N" + nodeId + newState;
+                updatedState = state + "N" + nodeId + newState;
             }
             else
             {
-                temp2 = state.Replace(str1 + nodeState, str1 + newState);
+                updatedState = state.Replace(nodePrefix + nodeState, nodePrefix + newState);
             }
-            return temp2;
+            return updatedState;
         }
 
         bool IsNodeComplete2(string state, string nodeId)
@@ -1312,8 +1312,8 @@ namespace altaTec
             if (timeout != "")
             {
                 string taskHidden = StringHelper.GetParamValue(paramString, "taskhidden");
-                string[] temp = timeout.Split(new char[] { ',' });
-                row["timeout"] = newDate.AddMinutes(int.Parse(temp[0]));
+                string[] timeoutParts = timeout.Split(new char[] { ',' });
+                row["timeout"] = newDate.AddMinutes(int.Parse(timeoutParts[0]));
                 row["timeouthandler"] = timeout;
                 row["YC"] = taskHidden == "" ? "1" : taskHidden;
             }
@@ -1363,8 +1363,8 @@ namespace altaTec
             if (timeout != "")
             {
                 string taskHidden = StringHelper.GetParamValue(paramString, "taskhidden");
-                string[] temp = timeout.Split(new char[] { ',' });
-                row["timeout"] = newDate.AddMinutes(int.Parse(temp[0]));
+                string[] timeoutParts = timeout.Split(new char[] { ',' });
+                row["timeout"] = newDate.AddMinutes(int.Parse(timeoutParts[0]));
                 row["timeouthandler"] = timeout;
                 row["YC"] = taskHidden == "" ? "1" : taskHidden;
             }
@@ -1396,7 +1396,7 @@ namespace altaTec
             string id;
             DataRow row = null;
             string timeout;
-            string[] dataArray;
+            string[] timeoutParts;
             DateTime newDate = System.DateTime.Now;
             string hiddenTask = StringHelper.GetParamValue(GetNodeProperty(nodeId, "PARAM"), "taskhidden");
             for (int i = 0; i < userArray.Length; i++)
@@ -1419,9 +1419,9 @@ namespace altaTec
                 //超时处理    param:tasktimeout=60,warning,
                 if (timeout != "")
                 {
-                    dataArray = timeout.Split(new char[] { ',' });
-                    row["timeout"] = newDate.AddMinutes(int.Parse(dataArray[0]));
-                    row["timeouthandler"] = dataArray[0];
+                    timeoutParts = timeout.Split(new char[] { ',' });
+                    row["timeout"] = newDate.AddMinutes(int.Parse(timeoutParts[0]));
+                    row["timeouthandler"] = timeoutParts[0];
                     row["YC"] = hiddenTask == "" ? "1" : hiddenTask;
                 }
                 else
@@ -1457,17 +1457,17 @@ namespace altaTec
                     instance.SystemDataManager.GetNewID() + "','999','GetPreviousNodes," + FlowID + "," + nodes + "','递归错误')");
                 return ret;
             }
-            string temp1, temp2;
+            string nodeType, previousNodes;
             string[] nodeArray = nodes.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string key in nodeArray)
             {
-                temp1 = GetNodeProperty(key, "JDLB");
-                if (temp1 == "3")
+                nodeType = GetNodeProperty(key, "JDLB");
+                if (nodeType == "3")
                 {  //判断节点
-                    temp2 = GetPreviousNodes(GetNodeProperty(key, "SJJD"));
-                    if (temp2 != "")
+                    previousNodes = GetPreviousNodes(GetNodeProperty(key, "SJJD"));
+                    if (previousNodes != "")
                     {
-                        ret = ret + "," + temp2;
+                        ret = ret + "," + previousNodes;
                     }
                 }
                 else
@@ -1487,14 +1487,14 @@ namespace altaTec
             string USER_ID = instance.CurrentUserID;
             DateTime DONE_TIME = DateTime.Now;
             string instDesc = FlowInstanceDescription;
-            string TASK_DESC = recordId;
-            string TASK_ID = FlowName; ;
+            string TASK_ID = recordId;
+            string TASK_CAT = FlowName; ;
             string userid = FlowInstance.BeginOperatorID;
-            string SPONSOR_ID = UserManager.GetUserCnName(instance.SystemDataManager, userid);
+            string SPONSOR = UserManager.GetUserCnName(instance.SystemDataManager, userid);
             string DISP_PATH = "";
             string INFO_JSON = " {\"flowid\":\"" + FlowID + "\" ,\"nodeid\":\"" + CurrentNodeID + "\"" + (instance.Context.Session["queryauth"]==null ? "" : (",\"queryauth\":\"" + instance.Context.Session["queryauth"].ToString() + "\"")) + "}";
             string sql = "insert into XT_TASKS_DONE (ID,DONE_USER_ID,DONE_TIME,TASK_DESC ,DISP_PATH ,TASK_ID,TASK_CAT,SPONSOR,SPONSOR_ID,SYSTEM_ID,INFO_JSON) values (next value for seq_id,?,?,?,?,?,?,?,?,?,?)";
-            instance.SystemDataManager.DmExecuteNonQuery(sql, new object[] { USER_ID, DONE_TIME, instDesc, DISP_PATH, TASK_DESC, TASK_ID, SPONSOR_ID, userid, DataManager.GetSystemID(), INFO_JSON });
+            instance.SystemDataManager.DmExecuteNonQuery(sql, new object[] { USER_ID, DONE_TIME, instDesc, DISP_PATH, TASK_ID, TASK_CAT, SPONSOR, userid, DataManager.GetSystemID(), INFO_JSON });
         }
 
         //获取操作日志           
@@ -1531,12 +1531,12 @@ namespace altaTec
             else
             {
                 jsOperatorIdValue = GetNodeProperty(fromNodeId, "HTJD");
-                string temp = GetNodeProperty(fromNodeId, "JDLB");
-                if (temp == "4")
+                string fromNodeType = GetNodeProperty(fromNodeId, "JDLB");
+                if (fromNodeType == "4")
                 {
                     DeleteRows(XT_LCSL_HQ, "nt=4 and jd2=" + fromNodeId);
                 }
-                else if (temp == "2")
+                else if (fromNodeType == "2")
                 {
                     DeleteRows(XT_LCSL_HQ, "nt=3 and jd2=" + fromNodeId);
                 }
@@ -1549,8 +1549,8 @@ namespace altaTec
             {
                 string[] toUserIds = toUsers.Split(new char[] { ',' });
                 dt = instance.SystemDataManager.DmExecuteTable("select xingming from com_yhb where id in (" + GetParameterMarkers(toUserIds.Length) + ")", toUserIds);
-                int rows = dt.Rows.Count;
-                for (int i = 0; i < rows; i++)
+                int rowCount = dt.Rows.Count;
+                for (int i = 0; i < rowCount; i++)
                 {
                     jsOperatorNameValue = jsOperatorNameValue + "、" + dt.Rows[i][0].ToString();
                 }
@@ -1567,8 +1567,8 @@ namespace altaTec
                 }
             }
             //记录活动者时间
-            int ret = instance.SystemDataManager.DmExecuteNonQuery("update xt_lcsl_czr set lasttime=? where jlid=? and ryid=?", new object[] { nowString, recordId, man });
-            if (ret == 0)
+            int updatedCount = instance.SystemDataManager.DmExecuteNonQuery("update xt_lcsl_czr set lasttime=? where jlid=? and ryid=?", new object[] { nowString, recordId, man });
+            if (updatedCount == 0)
             {
                 instance.SystemDataManager.DmExecuteNonQuery("insert into xt_lcsl_czr (id,jlid,ryid,lasttime) values (?,?,?,?)",
                   new object[] { instance.GetNewID(), recordId, man, nowString });
@@ -1696,7 +1696,7 @@ namespace altaTec
                     dr = existRows[0];
                     dr["czsj"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     dr["jsr"] = GetMaxLenthString(toUserCnNames, 50);
-                    dr["spyj"] = GetMaxLenthString(opinion, 800);
+                    dr["spyj"] = GetMaxLenthString(opinion, SystemConstant.max_XT_LCSL_SPYJ_spyj);
                     dr["zt"] = 1;
                     dr["spjg"] = GetMaxLenthString(result, 10);
                     string lx = dr["lx"].ToString();
@@ -1817,7 +1817,7 @@ namespace altaTec
             dr["lx"] = approveType;
             dr["czsj"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             dr["jsr"] = GetMaxLenthString(UserManager.GetUsersCnName(instance.SystemDataManager, toUsersId), 50);
-            dr["spyj"] = GetMaxLenthString(opinion, 800);
+            dr["spyj"] = GetMaxLenthString(opinion, SystemConstant.max_XT_LCSL_SPYJ_spyj);
             dr["zt"] = 1;
             dr["spjg"] = GetMaxLenthString(result, 10);
             dr["pid"] = parentId;
@@ -1852,7 +1852,7 @@ namespace altaTec
             dr["lx"] = approveType;
             dr["czsj"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             dr["jsr"] = GetMaxLenthString(UserManager.GetUsersCnName(instance.SystemDataManager, toUsersId), 50);
-            dr["spyj"] = GetMaxLenthString(opinion, 800);
+            dr["spyj"] = GetMaxLenthString(opinion, SystemConstant.max_XT_LCSL_SPYJ_spyj);
             dr["zt"] = 1;
             dr["spjg"] = GetMaxLenthString(result, 10);
             dr["pid"] = parentId;
@@ -1876,7 +1876,7 @@ namespace altaTec
             {
                 dr = dt.Rows[0];
                 dr["czsj"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                dr["spyj"] = GetMaxLenthString(opinion, 800);
+                dr["spyj"] = GetMaxLenthString(opinion, SystemConstant.max_XT_LCSL_SPYJ_spyj);
                 dr["zt"] = 1;
                 dr["spjg"] = GetMaxLenthString(result, 10);
                 dr.AcceptChanges();
@@ -1889,10 +1889,10 @@ namespace altaTec
         public string GetApprovalID(string stateId)
         {
             string ret = "0";
-            object obj = SysDataManager.ExecuteScalar("select a.id from XT_LCSL_SPYJ a,XT_LCSL_HQ b where a.hqid=b.fromid and b.id=" + stateId);
-            if (obj != null && obj.ToString() != "")
+            object approvalId = SysDataManager.ExecuteScalar("select a.id from XT_LCSL_SPYJ a,XT_LCSL_HQ b where a.hqid=b.fromid and b.id=" + stateId);
+            if (approvalId != null && approvalId.ToString() != "")
             {
-                ret = obj.ToString();
+                ret = approvalId.ToString();
             }
             return ret;
         }
@@ -1900,10 +1900,10 @@ namespace altaTec
         public string GetApprovalParentID(string stateId)
         {
             string ret = "0";
-            object obj = SysDataManager.ExecuteScalar("select pid from XT_LCSL_SPYJ  where hqid=" + stateId);
-            if (obj != null && obj.ToString() != "")
+            object parentId = SysDataManager.ExecuteScalar("select pid from XT_LCSL_SPYJ  where hqid=" + stateId);
+            if (parentId != null && parentId.ToString() != "")
             {
-                ret = obj.ToString();
+                ret = parentId.ToString();
             }
             return ret;
         }
@@ -2000,7 +2000,7 @@ namespace altaTec
         public void SynchronizeTask2(string systemId, string taskId, DataRow taskRow)
         {
             DataRow dr = taskRow;
-            bool flag = false;
+            bool taskRowSupplied = false;
             if (dr == null)
             {
                 DataTable dt = instance.SystemDataManager.ExecuteTable("select * from xt_lcrw where id=?",new object[] { taskId});
@@ -2015,7 +2015,7 @@ namespace altaTec
             }
             else
             {
-                flag = true;
+                taskRowSupplied = true;
             }
             string userid = dr["jsrid"].ToString();
             string nodeDescription = dr["JDMS"].ToString();          
@@ -2037,7 +2037,7 @@ namespace altaTec
                 {
                     dr["copyto"] = copyto + (copyto != "" ? "," : "") + systemId;
                 }
-                if (!flag)
+                if (!taskRowSupplied)
                 {
                     instance.SystemDbOperator.ExecuteNonQuery("update xt_lcrw set copyto='" + dr["copyto"].ToString() + "' where id='" + taskId + "'");
                 }
@@ -2055,9 +2055,9 @@ namespace altaTec
 
         public string GetTaskEmailContent(string title, string taskId, string userid)
         {
-            DateTime dvpTime = System.DateTime.Now;//时间方法
-            FormsAuthentication.HashPasswordForStoringInConfigFile(userid + taskId + dvpTime.ToString("yyyyMMddHHmmss") + "SALT_PLACEHOLDER", "SHA1");
-            string time = dvpTime.ToString("yyyy-MM-dd HH:mm:ss");
+            DateTime currentTime = System.DateTime.Now;//时间方法
+            FormsAuthentication.HashPasswordForStoringInConfigFile(userid + taskId + currentTime.ToString("yyyyMMddHHmmss") + "SALT_PLACEHOLDER", "SHA1");
+            string time = currentTime.ToString("yyyy-MM-dd HH:mm:ss");
             time = time.Replace(" ", "%20");
             return "<a href='http://" + SystemConstant.Domain_Name + SystemConstant.Web_Root + "/App_WX/w.aspx?flag=task&params=" + taskId + "&t=" + System.DateTime.Now.Ticks.ToString() + "'>" + title + "</a>";
         }
@@ -2178,7 +2178,7 @@ namespace altaTec
             }
             string userid, xx, yj, dx, xz;
             int i = 0;
-            string url;
+            string syncSystemId;
             string notice;
             for (; i < len; i++)
             {
@@ -2188,7 +2188,7 @@ namespace altaTec
                     xx = "0";
                     yj = SystemConstant.Dingtalk_Enabled || SystemConstant.Wechat_Enabled ? "1" : "0";
                     dx = "0";
-                    url = "";
+                    syncSystemId = "";
                     len = 0;
                 }
                 else
@@ -2197,7 +2197,7 @@ namespace altaTec
                     xx = rows[i]["xx"].ToString();
                     yj = rows[i]["yj"].ToString();
                     dx = rows[i]["dx"].ToString();
-                    url = rows[i]["tb"].ToString();
+                    syncSystemId = rows[i]["tb"].ToString();
                 }
                 switch (xz)
                 {
@@ -2289,9 +2289,9 @@ namespace altaTec
                                 }
                             }
 
-                            if (url != "")
+                            if (syncSystemId != "")
                             {
-                                SynchronizeTask(url, flowDescription, taskId, userid, sendType, GetNodeProperty(toNodeId, "jdmc"), remark);
+                                SynchronizeTask(syncSystemId, flowDescription, taskId, userid, sendType, GetNodeProperty(toNodeId, "jdmc"), remark);
                             }
                         }
                         break;
@@ -2316,7 +2316,7 @@ namespace altaTec
                 xx = rows[i]["xx"].ToString();
                 yj = rows[i]["yj"].ToString();
                 dx = rows[i]["dx"].ToString();
-                url = rows[i]["tb"].ToString();
+                syncSystemId = rows[i]["tb"].ToString();
                 switch (xz)
                 {
                     case "0":
@@ -2339,9 +2339,9 @@ namespace altaTec
                                 instance.Messaging.WeChatSend(UserManager.GetUsersName(instance.SystemDataManager, userid, "|"), GetTaskWeiChatContent(title, taskId, userid), flowDescription, title, taskId);
                             }
 
-                            if (url != "")
+                            if (syncSystemId != "")
                             {
-                                SynchronizeTask(url, flowDescription, taskId, userid, sendType, GetNodeProperty(toNodeId, "jdmc"), remark);
+                                SynchronizeTask(syncSystemId, flowDescription, taskId, userid, sendType, GetNodeProperty(toNodeId, "jdmc"), remark);
                             }
                         }
                         break;
@@ -2414,7 +2414,7 @@ namespace altaTec
         /// <returns></returns>
         public string ReplaceFieldsValue(string fields, string recordId)
         {
-            string temp = fields;
+            string result = fields;
             instance.PrimaryKeyValue = recordId;
             ControlManager controlObject = null;
             int n = instance.EditControls.Count;
@@ -2424,10 +2424,10 @@ namespace altaTec
                 controlObject = instance.EditControls[i];
                 if (fields.IndexOf("<#" + controlObject.ControlDescription + "#>") != -1)
                 {
-                    temp = temp.Replace("<#" + controlObject.ControlDescription + "#>", controlObject.Text);
+                    result = result.Replace("<#" + controlObject.ControlDescription + "#>", controlObject.Text);
                 }
             }
-            return temp;
+            return result;
         }
 
         /*
@@ -2485,8 +2485,8 @@ namespace altaTec
                 return "等待状态不能发送！";
             }
 
-            bool flag = false;
-            bool flag2 = false;
+            bool allBrothersComplete = false;
+            bool allAgreed = false;
             string hqResult = StringHelper.GetParamValue(param, "approveresult");
             DataRow [] hqRows = XT_LCSL_HQ.Select("nt=4 and jd1=" + CurrentNodeID + " and ryid=" + instance.PopedomUserID);
             if (hqRows.Length == 0)
@@ -2556,8 +2556,8 @@ namespace altaTec
 
             if (hqResult != "")
             {
-                flag = IsAllBrotherComplete(stateValue, CurrentNodeID);
-                if (flag)//确定最后发送的会签节点，占另外一个下节点的位置
+                allBrothersComplete = IsAllBrotherComplete(stateValue, CurrentNodeID);
+                if (allBrothersComplete)//确定最后发送的会签节点，占另外一个下节点的位置
                 {
                     stateValue = UpdateNodeState(stateValue, endNode, "A");
 
@@ -2572,7 +2572,7 @@ namespace altaTec
                     }
                     if (hqTotal == hqRows.Length)
                     {
-                        flag2 = true;
+                        allAgreed = true;
                     }
                 }
             }
@@ -2633,9 +2633,9 @@ namespace altaTec
             XT_LCRZ.Rows.Add(row);
 
             //发送下一节点
-            if (flag)
+            if (allBrothersComplete)
             {
-                if (flag2)
+                if (allAgreed)
                 {
                     errorMessage = AutoSend2016("1", "发送", endNode);
                 }
@@ -2665,7 +2665,7 @@ namespace altaTec
 
             string[] nodeArray = to.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             string nodeId;
-            string users2 = "";
+            string users = "";
             for (int i = 0; i < nodeArray.Length; i++)
             {
                 nodeId = nodeArray[i];
@@ -2689,7 +2689,7 @@ namespace altaTec
 
                 if (userIds != "")
                 {
-                    users2 = users2 + "|" + userIds.Substring(1);
+                    users = users + "|" + userIds.Substring(1);
                 }
                 else if (GetNodeProperty(nodeId, "XJJD") != "")
                 {
@@ -2697,17 +2697,17 @@ namespace altaTec
                 }
                 else
                 {
-                    users2 = users2 + "|";
+                    users = users + "|";
                 }
             }
 
-            if (users2 != "")
+            if (users != "")
             {
-                users2 = users2.Substring(1);
+                users = users.Substring(1);
             }
 
             currentNodeId = sendNodeId;
-            return Send2016(sendUserId, sendType, to, users2, "", "", "", "", "");
+            return Send2016(sendUserId, sendType, to, users, "", "", "", "", "");
         }
 
 
@@ -2800,7 +2800,7 @@ namespace altaTec
             int j;
             string nodeId;
             string nodeSendTaskDescription;
-            string ss;
+            string nextNodes;
             string taskParam;
             DataRow[] rows;
             int rowCount;
@@ -2885,7 +2885,7 @@ namespace altaTec
 
                 nodeSendTaskDescription = GetNodeProperty(nodeId, "XXTS");
 
-                ss = GetNodeProperty(nodeId, "XJJD");
+                nextNodes = GetNodeProperty(nodeId, "XJJD");
 
                 taskParam = StringHelper.GetParamValue(GetNodeProperty(nodeId, "PARAM"), "SendTask");
 
@@ -2907,7 +2907,7 @@ namespace altaTec
                         }
                         else
                         {
-                            if (ss == "")//遇到虚拟结束节点发送的时候
+                            if (nextNodes == "")//遇到虚拟结束节点发送的时候
                             {
                                 stateValue = UpdateNodeState(stateValue, nodeId, "E");
                             }
@@ -2931,7 +2931,7 @@ namespace altaTec
                         resetNodeTemp = "";
                         if (IsAllParentComplete(stateValue, nodeId))
                         {
-                            if (ss == "" )//遇到虚拟结束节点发送的时候
+                            if (nextNodes == "" )//遇到虚拟结束节点发送的时候
                             {
                                 stateValue = UpdateNodeState(stateValue, nodeId, "E");
                             }
@@ -3013,7 +3013,7 @@ namespace altaTec
 
                 SaveApprovalOpinion2016(sendType, recordId, sendUserId, CurrentNodeID, null, null, desc, toNodeDescription, 0, null, "0", "0");
 
-                if (ss != "" || sendType == "退回")
+                if (nextNodes != "" || sendType == "退回")
                 {
                     if (statusBecomeA)
                     {
@@ -3052,7 +3052,7 @@ namespace altaTec
                         }                        
                     }
                 }
-                if (ss == "")
+                if (nextNodes == "")
                 {
                     SendMessage(FlowInstance.Description, currentNodeId, nodeId, recordId, "", "", "", sendType, remark, FlowInstance.Description);
                 }
@@ -3183,7 +3183,7 @@ namespace altaTec
             DataRow[] tRows;
             int NumOfRows;
             int i;
-            string desc;
+            string taskId;
             DataTable dt;
             string sql;
             string groupList = GetGroupList(curNodeId);
@@ -3198,10 +3198,10 @@ namespace altaTec
                 NumOfRows = tRows.Length;
                 for (i = 0; i < NumOfRows; i++)
                 {
-                    desc = tRows[i]["ID"].ToString();
+                    taskId = tRows[i]["ID"].ToString();
                     Delete_Task(tRows[i]);
-                    SysDataManager.DmExecuteNonQuery("delete XT_LCRWYZ where keyvalue='" + desc + "'");
-                    dt = SysDataManager.DmExecuteTable("select systemid ,guid from XT_LCRWYZ where keyvalue='" + desc + "'");
+                    SysDataManager.DmExecuteNonQuery("delete XT_LCRWYZ where keyvalue='" + taskId + "'");
+                    dt = SysDataManager.DmExecuteTable("select systemid ,guid from XT_LCRWYZ where keyvalue='" + taskId + "'");
                     if (dt.Rows.Count != 0)
                     {
                         sql = "delete xt_lcrw where jlguid='" + dt.Rows[0][1].ToString() + "'";
@@ -3233,8 +3233,8 @@ namespace altaTec
             DataTable agentTable;
             string dateTimeNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string tj;
-            string q = "select dlrid,tj,jdid from XT_LCRW_DLSZ where ryid=? and kssj<=? and jssj>=? and (lcid=? or lcid=1) and (jdid=? or jdid is null) and zt=1";
-            agentTable = SysDataManager.ExecuteTable(q, new object[] { userId, dateTimeNow, dateTimeNow, flowId, currentNodeId });
+            string sql = "select dlrid,tj,jdid from XT_LCRW_DLSZ where ryid=? and kssj<=? and jssj>=? and (lcid=? or lcid=1) and (jdid=? or jdid is null) and zt=1";
+            agentTable = SysDataManager.ExecuteTable(sql, new object[] { userId, dateTimeNow, dateTimeNow, flowId, currentNodeId });
             foreach (DataRow row in agentTable.Rows)
             {
                 tj = row["tj"].ToString();
@@ -3628,7 +3628,7 @@ namespace altaTec
         public string GetNodeIDFromSplitCondition(string recordId)
         {
             string ret = "";
-            string temp;
+            string condition;
             string conditionNode = "";
             try
             {
@@ -3636,12 +3636,12 @@ namespace altaTec
                 int len = dt.Rows.Count;
                 for (int i = 0; i < len; i++)
                 {
-                    temp = dt.Rows[i][0].ToString();
-                    if (temp.ToLower() == "default")
+                    condition = dt.Rows[i][0].ToString();
+                    if (condition.ToLower() == "default")
                     {
                         conditionNode = dt.Rows[i][1].ToString();
                     }
-                    else if (ValidateCondition(recordId, temp))
+                    else if (ValidateCondition(recordId, condition))
                     {
                         ret = ret + "," + dt.Rows[i][1].ToString();
                     }
@@ -3668,8 +3668,8 @@ namespace altaTec
 
         public string GetDecisionNodeNext(string nodeId, string recordId)
         {
-            bool flag = StringHelper.GetParamValue(GetNodeProperty(nodeId, "param"), "else") == "1";
-            string temp;
+            bool stopAtFirstMatch = StringHelper.GetParamValue(GetNodeProperty(nodeId, "param"), "else") == "1";
+            string condition;
             string ret = "";
             try
             {
@@ -3679,24 +3679,24 @@ namespace altaTec
                 string conditionNode = "";
                 for (int i = 0; i < len; i++)
                 {
-                    temp = dt.Rows[i][0].ToString();
-                    if (temp == "")
+                    condition = dt.Rows[i][0].ToString();
+                    if (condition == "")
                     {
                         ret = "," + dt.Rows[i][1].ToString();
                         break;
                     }
-                    if (temp.ToLower() == "default")
+                    if (condition.ToLower() == "default")
                     {
                         conditionNode = dt.Rows[i][1].ToString();
                     }
                     else
                     {
-                        result = ValidateCondition(recordId, temp);
+                        result = ValidateCondition(recordId, condition);
                         if (result)
                         {
                             ret = ret + "," + dt.Rows[i][1].ToString();
                         }
-                        if (flag && result)
+                        if (stopAtFirstMatch && result)
                         {
                             break;
                         }
