@@ -471,24 +471,24 @@ namespace altaTec
 				if (state == null)
 				{
 					string key = (instanceId == null) ? (menuId + StateKey) : instanceId;
-					Dictionary<string, IDictionary<string, string>> dict = null;
+					Dictionary<string, IDictionary<string, string>> instanceStates = null;
 					if (context.Session["inststate"] == null)
 					{
-						dict = new Dictionary<string, IDictionary<string, string>>();
-						context.Session["inststate"] = dict;
+						instanceStates = new Dictionary<string, IDictionary<string, string>>();
+						context.Session["inststate"] = instanceStates;
 					}
 					else
 					{
-						dict = ((Dictionary<string, IDictionary<string, string>>)context.Session["inststate"]);
+						instanceStates = ((Dictionary<string, IDictionary<string, string>>)context.Session["inststate"]);
 					}
-					if (dict.ContainsKey(key))
+					if (instanceStates.ContainsKey(key))
 					{
-						state = (IDictionary<string, string>)dict[key];
+						state = instanceStates[key];
 					}
 					else
 					{
 						state = new Dictionary<string, string>();
-						dict.Add(key, state);
+						instanceStates.Add(key, state);
 					}
 				}
 				return state;
@@ -535,13 +535,13 @@ namespace altaTec
 		{
 			if (allowEdit == -1)
 			{
-				bool b = true;
+				bool canEdit = true;
 				DataTable dt = SystemDbOperator.ExecuteTable("select count(*) from com_aspsjgl_cxgnb a,com_yhgwdzb b,com_aspsjgl_gngwb c where a.id=c.cxgnid and c.gwid=b.gangwei_id and b.renyuan_id='" + PopedomUserID + "' and a.gnid='011110' and a.cdid=?", CommandType.Text, MenuID);
 				if (dt.Rows[0][0].ToString() == "0")
 				{
-					b = false;
+					canEdit = false;
 				}
-				if (b && this.PrimaryKeyValue != null)
+				if (canEdit && this.PrimaryKeyValue != null)
 				{
 					dt = SystemDbOperator.ExecuteTable("select a.bjtj from com_xtcdb_jstj a,com_yhgwdzb b where a.gangwei_id=b.gangwei_id  and a.caidan_id=? and b.renyuan_id='" + PopedomUserID + "' order by cx", CommandType.Text, MenuID);
 					if (dt.Rows.Count != 0)
@@ -553,13 +553,13 @@ namespace altaTec
 							dt = BusinessDbOperator.ExecuteTable("select count(*) from " + this.Program.EditTableName + " where " + this.Program.PrimaryKey + "=? and (" + condition + ")", CommandType.Text, this.PrimaryKeyValue);
 							if (dt.Rows[0][0].ToString() == "0")
 							{
-								b = false;
+								canEdit = false;
 							}
 						}
 					}
 				}
 
-				if (!b && this.PrimaryKeyValue != null)
+				if (!canEdit && this.PrimaryKeyValue != null)
 				{
 					string flowNodeId = FlowNode;
 					if (flowNodeId != "")
@@ -568,11 +568,11 @@ namespace altaTec
 						dt = SystemDbOperator.ExecuteTable("select id from xt_lcrw where jsrid='" + PopedomUserID + "' and jlid=?" + flowNodeId, CommandType.Text, PrimaryKeyValue);
 						if (dt.Rows.Count != 0)
 						{
-							b = true;
+							canEdit = true;
 						}
 					}
 				}
-				this.allowEdit = b ? 1 : 0;
+				this.allowEdit = canEdit ? 1 : 0;
 			}
 			return this.allowEdit == 1;
 		}
@@ -702,13 +702,13 @@ namespace altaTec
 		public void Search(DataTable elements)
 		{
 			int count = elements.Rows.Count;
-			string lex, sfmc, type, searchValue, searchValue2, kjid, ZDLX, ysf;
+			string fieldName, sfmc, type, searchValue, searchValue2, kjid, ZDLX, ysf;
 			string condition = "1=1";
 			for (int i = 0; i < count; i++)
 			{
 				DataRow queryElement = elements.Rows[i];
-				lex = queryElement["DYZD"].ToString();
-				sfmc = StringHelper.GetRightString(lex);
+				fieldName = queryElement["DYZD"].ToString();
+				sfmc = StringHelper.GetRightString(fieldName);
 				type = queryElement["KJLX"].ToString();
 				kjid = queryElement["KJID"].ToString();
 				ZDLX = queryElement["QZZDLX"].ToString();
@@ -729,7 +729,7 @@ namespace altaTec
 						searchValue = searchValue.Replace("'", "''");
 					    if (System.Text.RegularExpressions.Regex.IsMatch(searchValue, @"^\s*is\s+(not\s+)?null\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
 					    {
-					        condition = condition + " and " + lex + " " + searchValue + " ";
+					        condition = condition + " and " + fieldName + " " + searchValue + " ";
 					    }
 					    else
 					    {
@@ -742,48 +742,48 @@ namespace altaTec
 								{
 									if (searchValue != "")
 									{
-										condition = condition + " and (" + lex + ">= '" + searchValue + " 00:00:00')";
+										condition = condition + " and (" + fieldName + ">= '" + searchValue + " 00:00:00')";
 									}
 									if (searchValue2 != "")
 									{
-										condition = condition + " and (" + lex + "<'" + DateTime.Parse(searchValue2).AddDays(1).ToString("yyyy-MM-dd 00:00:00") + "')";
+										condition = condition + " and (" + fieldName + "<'" + DateTime.Parse(searchValue2).AddDays(1).ToString("yyyy-MM-dd 00:00:00") + "')";
 									}
 								}
 								else if (searchValue != "")
 								{
-									condition = condition + " and (" + lex + "= '" + searchValue + "')";
+									condition = condition + " and (" + fieldName + "= '" + searchValue + "')";
 								}
 								break;
 							case "2":
 								if (searchValue.Contains(","))
 								{
-									condition = condition + " and " + lex + " in  ('" + searchValue.Replace(",", "','") + "')";
+									condition = condition + " and " + fieldName + " in  ('" + searchValue.Replace(",", "','") + "')";
 								}
 								else
 								{
-									condition = condition + " and " + lex + "='" + searchValue + "' ";
+									condition = condition + " and " + fieldName + "='" + searchValue + "' ";
 								}
 								break;
 							default:
 								if (searchValue.Contains(","))
 								{
 									searchValue = "'" + searchValue.Replace(",", "','") + "'";
-									condition = condition + " and " + lex + " in (" + searchValue + ")";
+									condition = condition + " and " + fieldName + " in (" + searchValue + ")";
 								}
 								else
 								{
 									if (ysf == "like")
 									{
-										string[] tempStrings;
-										tempStrings = searchValue.Split(' ');
-										for (int count2 = 0; count2 < tempStrings.Length; count2++)
+										string[] keywords;
+										keywords = searchValue.Split(' ');
+										for (int j = 0; j < keywords.Length; j++)
 										{
-											condition = condition + " and (" + lex + " like '%" + tempStrings[count2] + "%')";
+											condition = condition + " and (" + fieldName + " like '%" + keywords[j] + "%')";
 										}
 									}
 									else
 									{
-										condition = condition + " and (" + lex + " = '" + searchValue + "')";
+										condition = condition + " and (" + fieldName + " = '" + searchValue + "')";
 									}
 								}
 								break;
@@ -906,8 +906,8 @@ namespace altaTec
 					{
 						string nodeid = StringHelper.GetRightString(flowNode);
 						string flowid = StringHelper.GetLeftString(flowNode);
-						string popedom = StringHelper.GetParamValue(Flow.GetNodeProperty(Flow.CurrentNodeID, "PARAM"), "taskfilter");
-						if (popedom == "")
+						string taskFilter = StringHelper.GetParamValue(Flow.GetNodeProperty(Flow.CurrentNodeID, "PARAM"), "taskfilter");
+						if (taskFilter == "")
 						{
 							listSqlWhere = listSqlWhere + " and " + Program.PrimaryKey + " in (select jlid from XT_LCRW where jsrid = '" + this.CurrentUserID + "' and lcid=" + flowid + " and jdid=" + nodeid + " and qtid=0)";
 						}
@@ -1445,7 +1445,7 @@ namespace altaTec
 			if (rowCount != 0)
 			{
 				primaryKeyValue = recordId;
-				string xml, primaryKeyName, foreignKey, subProgramId, compare, primaryKey;
+				string xml, primaryKeyName, foreignKey, subProgramId, compare, keyValue;
 				InstanceManager subInstance = null;
 				for (int i = 0; i < rowCount; i++)
 				{
@@ -1460,16 +1460,16 @@ namespace altaTec
 							subProgramId = row["glcxid"].ToString();
 							compare = row["GLTJ"].ToString();
 							subInstance = new InstanceManager(context, SystemDataManager, subProgramId);
-							primaryKey = EditDataRow[primaryKeyName].ToString();
+							keyValue = EditDataRow[primaryKeyName].ToString();
 							if (compare == "")
 							{
-								compare = foreignKey + "='" + primaryKey + "'";
+								compare = foreignKey + "='" + keyValue + "'";
 							}
 							else
 							{
 								Tag.BusinessDataRow = EditDataRow;
 								compare = Tag.ReplaceExpression(compare, "colval");
-								compare = compare + " and " + foreignKey + "='" + primaryKey + "'";
+								compare = compare + " and " + foreignKey + "='" + keyValue + "'";
 							}
 							BusinessDataManager.ExecuteNonQuery("delete " + subInstance.Program.EditTableName + " where " + compare, new object[0]);
 						}
@@ -1687,9 +1687,9 @@ namespace altaTec
 			string result = this.Tag.ReplaceExpression(condition, "");
 			if (result.IndexOf("系统") != -1)
 			{
-				DateTime d = DateTime.Now;
-				result = result.Replace("系统当年", d.Year.ToString());
-				result = result.Replace("系统当日", d.ToString("yyyy-MM-dd"));
+				DateTime now = DateTime.Now;
+				result = result.Replace("系统当年", now.Year.ToString());
+				result = result.Replace("系统当日", now.ToString("yyyy-MM-dd"));
                 DataTable jigou = this.systemDataManager.ExecuteTable("Select blm,ms From COM_XTBL where FL=0");
 				string accessStr;
 				string accessDesp;
@@ -1716,10 +1716,10 @@ namespace altaTec
 			{
 				while (!sr.EndOfStream)
 				{
-					string temp = sr.ReadLine();
-					temp = temp.Replace("&lt;", "<") + "\r\n";
-					temp = temp.Replace("&gt;", ">");
-					this.ReplaceExpression(sb, temp, "");
+					string line = sr.ReadLine();
+					line = line.Replace("&lt;", "<") + "\r\n";
+					line = line.Replace("&gt;", ">");
+					this.ReplaceExpression(sb, line, "");
 				}
 			}
 			catch (Exception ex)
@@ -1731,16 +1731,16 @@ namespace altaTec
 
 		private bool isSubEdit(string desc)
 		{
-			bool e = true;
+			bool subEdit = true;
 			if (this.Program.EditPageTabName.IndexOf(",") == -1)
 			{
-				e = false;
+				subEdit = false;
 			}
 			else
 			{
-				e = this.Program.EditPageTabName.IndexOf(desc) == -1;
+				subEdit = this.Program.EditPageTabName.IndexOf(desc) == -1;
 			}
-			return e;
+			return subEdit;
 		}
 
 		// 通过向父页面的StringBuilder对象引用添加显示的HTML代码,name="ALL" or "TAB" or name具体序号
@@ -1749,8 +1749,8 @@ namespace altaTec
 			DataRow row = null;
 			string xml, foreignKey, subProgramId;
 			int rowCount;
-			string primaryKey = "";
-			string mainIdentify, primaryKeyName, height, displayMode, compare;
+			string keyValue = "";
+			string roleCondition, primaryKeyName, height, displayMode, compare;
 			string[] configurationList;
 			string ConfigPageName = this.Program.EditPageTabName;
 			configurationList = ConfigPageName.Split(new char[] { ',' });
@@ -1774,8 +1774,8 @@ namespace altaTec
 				for (int i = 0; i < rowCount; i++)
 				{
 					row = this.Program.Subprograms.Rows[i];
-					bool e = isSubEdit(row["glms"].ToString());
-					if (!e || name.ToLower() == "all" & e)
+					bool subEdit = isSubEdit(row["glms"].ToString());
+					if (!subEdit || name.ToLower() == "all" & subEdit)
 					if (StringHelper.GetXmlValue(row["xml"].ToString(), "同页编辑") != "0")
 					{
 						string myDesc = row["glms"].ToString();
@@ -1794,8 +1794,8 @@ namespace altaTec
 				}
 				sb.Append(compare);
 				sb.Append("<div style='clear: both;'></div></div>");	
-				string vv = "";
-				string str01 = "{c:" + rowCount.ToString();
+				string subProgramIds = "";
+				string subProgramInfo = "{c:" + rowCount.ToString();
 				for (int i = 0; i < rowCount; i++)
 				{
 					row = this.Program.Subprograms.Rows[i];
@@ -1814,10 +1814,10 @@ namespace altaTec
 							DataTable subDt = this.systemDataManager.ExecuteTable("select TJ from COM_XTCDB_JSTJ a,COM_YHGWDZB b,COM_XTCDB c where a.caidan_id=c.id and c.cxid=" + subProgramId + " and a.gangwei_id=b.gangwei_id and b.renyuan_id=" + this.CurrentUserID + " order by a.cx");
 							if (subDt.Rows.Count != 0)
 							{
-								mainIdentify = subDt.Rows[0][0].ToString();
-								if (mainIdentify != "")
+								roleCondition = subDt.Rows[0][0].ToString();
+								if (roleCondition != "")
 								{
-									compare = compare + (compare == "" ? "" : " and ") + "(" + mainIdentify + ")";
+									compare = compare + (compare == "" ? "" : " and ") + "(" + roleCondition + ")";
 								}
 							}
 							InstanceManager subInstance = new InstanceManager(Context, this.SystemDataManager, subProgramId);
@@ -1827,54 +1827,54 @@ namespace altaTec
 								{
 									if (primaryKeyName.ToLower() == this.Program.PrimaryKey.ToLower())
 									{
-										primaryKey = this.TempPrimaryKeyValue;
-										compare = compare + (compare == "" ? "" : " and ") + foreignKey + "='" + primaryKey + "'";
+										keyValue = this.TempPrimaryKeyValue;
+										compare = compare + (compare == "" ? "" : " and ") + foreignKey + "='" + keyValue + "'";
 									}
 									else
 									{
-										primaryKey = "";
+										keyValue = "";
 										compare = "1=2";
 									}
 								}
 								else
 								{
-									primaryKey = "";
+									keyValue = "";
 									compare = "1=2";
 								}
 							}
 							else
 							{
-								primaryKey = this.EditDataRow[primaryKeyName].ToString();
+								keyValue = this.EditDataRow[primaryKeyName].ToString();
 								if (compare == "")
 								{
-									compare = foreignKey + "='" + primaryKey + "'";
+									compare = foreignKey + "='" + keyValue + "'";
 								}
 								else
 								{
 									this.Tag.BusinessDataRow = this.EditDataRow;
 									compare = this.Tag.ReplaceExpression(compare, "colval");
-									compare = compare + " and " + foreignKey + "='" + primaryKey + "'";
+									compare = compare + " and " + foreignKey + "='" + keyValue + "'";
 								}
 							}
 							string desc = row["glms"].ToString();
-							str01 = str01 + ",p" + subProgramId + ":{fk:'" + foreignKey + "',fkv:'" + primaryKey + "',or:'" + row["ZD"].ToString() + "',height:'" + height + "',dm:'" + displayMode + "',bgid:'";
+							subProgramInfo = subProgramInfo + ",p" + subProgramId + ":{fk:'" + foreignKey + "',fkv:'" + keyValue + "',or:'" + row["ZD"].ToString() + "',height:'" + height + "',dm:'" + displayMode + "',bgid:'";
 							if (displayMode == "1")
 							{
 								//获得按钮ID
 								xml = row["glcx"].ToString();
 								int index = xml.IndexOf("anzid=") + 6;
-								str01 = str01 + xml.Substring(index, xml.IndexOf("&") - index);
+								subProgramInfo = subProgramInfo + xml.Substring(index, xml.IndexOf("&") - index);
 							} 
-							str01 = str01 + "',desc:'" + desc + "',json:{" + subInstance.Program.Properties["json"].ToString() + "}}";
+							subProgramInfo = subProgramInfo + "',desc:'" + desc + "',json:{" + subInstance.Program.Properties["json"].ToString() + "}}";
 							WriteSubPro(sb, subProgramId, compare, foreignKey, "display:none;", desc, displayMode);
-							vv = vv + "," + subProgramId;
+							subProgramIds = subProgramIds + "," + subProgramId;
 						}
 					}
 				}
-				if (vv != "") vv = vv.Substring(1);
-				str01 += "}";
+				if (subProgramIds != "") subProgramIds = subProgramIds.Substring(1);
+				subProgramInfo += "}";
 
-				sb.AppendLine("<script type='text/javascript'>SubPros='" + vv + "';subProgInfo=" + str01 + ";addSubProImpButton('" + vv + "');</script>");
+				sb.AppendLine("<script type='text/javascript'>SubPros='" + subProgramIds + "';subProgInfo=" + subProgramInfo + ";addSubProImpButton('" + subProgramIds + "');</script>");
 			}
 			else
 			{
@@ -1893,35 +1893,35 @@ namespace altaTec
 					DataTable subDt = this.systemDataManager.ExecuteTable("select TJ from COM_XTCDB_JSTJ a,COM_YHGWDZB b,COM_XTCDB c where a.caidan_id=c.id and c.cxid=" + subProgramId + " and a.gangwei_id=b.gangwei_id and b.renyuan_id=" + this.CurrentUserID + " order by a.cx");
 					if (subDt.Rows.Count != 0)
 					{
-						mainIdentify = subDt.Rows[0][0].ToString();
-						if (mainIdentify != "")
+						roleCondition = subDt.Rows[0][0].ToString();
+						if (roleCondition != "")
 						{
-							compare = compare + (compare == "" ? "" : " and ") + "(" + mainIdentify + ")";
+							compare = compare + (compare == "" ? "" : " and ") + "(" + roleCondition + ")";
 						}
 					}
 					this.Tag.BusinessDataRow = this.EditDataRow;
 					compare = this.Tag.ReplaceExpression(compare, "colval");
 					if (this.primaryKeyValue == null)
 					{
-						primaryKey = this.TempPrimaryKeyValue;
-						compare = compare + (compare == "" ? "" : " and ") + foreignKey + "='" + primaryKey + "'";
+						keyValue = this.TempPrimaryKeyValue;
+						compare = compare + (compare == "" ? "" : " and ") + foreignKey + "='" + keyValue + "'";
 					}
 					else
 					{
-						primaryKey = this.EditDataRow[primaryKeyName].ToString();
+						keyValue = this.EditDataRow[primaryKeyName].ToString();
 						if (compare == "")
 						{
-							compare = foreignKey + "='" + primaryKey + "'";
+							compare = foreignKey + "='" + keyValue + "'";
 						}
 						else
 						{
-							compare = compare + " and " + foreignKey + "='" + primaryKey + "'";
+							compare = compare + " and " + foreignKey + "='" + keyValue + "'";
 						}
 					}
 					InstanceManager subInstance = new InstanceManager(Context, this.SystemDataManager, subProgramId);
 					WriteSubPro(sb, subProgramId, compare, foreignKey, "", myDesc, displayMode);
 					//子记录基本信息
-					sb.Append("<script type='text/javascript'>AddSubPros('" + subProgramId + "');subProgInfo['p" + subProgramId + "']={fk:'" + foreignKey + "',fkv:'" + primaryKey + "',or:'" + row["ZD"].ToString() + "',height:'" + height + "',dm:'" + displayMode + "',bgid:'");
+					sb.Append("<script type='text/javascript'>AddSubPros('" + subProgramId + "');subProgInfo['p" + subProgramId + "']={fk:'" + foreignKey + "',fkv:'" + keyValue + "',or:'" + row["ZD"].ToString() + "',height:'" + height + "',dm:'" + displayMode + "',bgid:'");
 					if (displayMode == "1")
 					{
 						//获得按钮ID
@@ -1962,21 +1962,21 @@ namespace altaTec
 		{
 			int index;
 			int endIndex;
-			string temp = expression;
+			string remaining = expression;
 			while (true)
 			{
-				index = temp.IndexOf("<#");
+				index = remaining.IndexOf("<#");
 				if (index == -1)
 				{
-					sb.Append(temp);
+					sb.Append(remaining);
 					break;
 				}
-				sb.Append(temp.Substring(0, index));  //添加<#以前的内容输出 
-				temp = temp.Substring(index);
-				endIndex = temp.IndexOf("#>");
-				string param = temp.Substring(2, endIndex - 2);	//提取在<#与#>之间的内容
+				sb.Append(remaining.Substring(0, index));  //添加<#以前的内容输出 
+				remaining = remaining.Substring(index);
+				endIndex = remaining.IndexOf("#>");
+				string param = remaining.Substring(2, endIndex - 2);	//提取在<#与#>之间的内容
 				ReplaceTag(sb, param);
-				temp = temp.Substring(endIndex + 2);
+				remaining = remaining.Substring(endIndex + 2);
 			}
 		}
 
@@ -1988,18 +1988,18 @@ namespace altaTec
 		public void ReplaceTag(StringBuilder sb, string param)
 		{
 			int dot = param.IndexOf(".");
-			string menuId;
+			string tagType;
 			if (dot != -1)
 			{
-				menuId = param.Substring(0, dot);
+				tagType = param.Substring(0, dot);
 				param = param.Substring(dot + 1);
 			}
 			else
 			{
-				menuId = param;
+				tagType = param;
 			}
-			menuId = menuId.ToUpper();
-			switch (menuId)
+			tagType = tagType.ToUpper();
+			switch (tagType)
 			{
 				case "GLCX":
 					AppendSubprogramsHtml(sb, param);
@@ -2174,8 +2174,8 @@ namespace altaTec
 			if (this.PrimaryKeyValue != null)
 			{
 				string time;
-				string sql1 = "select czsj,jssj,jdms,fsr,spjg,spyj,pid,id,ck,lcid,jdid from xt_lcsl_spyj where jlid=? and fsrid<>1 ";
-				DataTable FlowLogsTable = this.BusinessDbOperator.ExecuteTable(sql1, CommandType.Text, this.PrimaryKeyValue);
+				string sql = "select czsj,jssj,jdms,fsr,spjg,spyj,pid,id,ck,lcid,jdid from xt_lcsl_spyj where jlid=? and fsrid<>1 ";
+				DataTable FlowLogsTable = this.BusinessDbOperator.ExecuteTable(sql, CommandType.Text, this.PrimaryKeyValue);
 				DataRow[] rows = FlowLogsTable.Select("pid=0", "jssj,id asc");
 				DataRow row = null;
 				for (int i = rows.Length, j = 0; j < i; j++)
