@@ -80,8 +80,8 @@ namespace altaTec
             DataTable table = instr.SystemDbOperator.ExecuteTable("select * from com_aspsjgl_cb where cxid=" + ProgramID + " and (" + condition + ")");
             string valueField = table.Rows[0]["dyzd"].ToString();
             string sql = "select " + valueField + " from " + StringHelper.GetLeftString(valueField) + " where " + instr.Program.PrimaryKey + "='" + SqlText(PrimaryKeyValue) + "'";
-            DataTable table2 = instr.BusinessDbOperator.ExecuteTable(sql);
-            Init(table2.Rows[0], table.Rows[0]);
+            DataTable businessTable = instr.BusinessDbOperator.ExecuteTable(sql);
+            Init(businessTable.Rows[0], table.Rows[0]);
         }
         public void Init(DataRow businessDataRow, DataRow configurationRow)
         {
@@ -365,41 +365,41 @@ namespace altaTec
         }
         private string GetBH()
         {
-            string fieldList = getDataField;
+            string numberPattern = getDataField;
             DateTime dt = DateTime.Now;
             int index;
-            index = fieldList.IndexOf(";");
+            index = numberPattern.IndexOf(";");
 
             string fieldName;
             string tables;
             if (index != -1)
             {
-                string[] ft = fieldList.Split(';');
-                tables = ft[0];
-                fieldName = ft[1];
-                fieldList = ft[2];
+                string[] parts = numberPattern.Split(';');
+                tables = parts[0];
+                fieldName = parts[1];
+                numberPattern = parts[2];
             }
             else
             {
                 fieldName = field;
                 tables = instr.Program.EditTableName;
             }
-            fieldList = instr.Tag.ReplaceExpression(fieldList, "");
-            fieldList = fieldList.Replace("#YYYY#", dt.Year.ToString());
-            fieldList = fieldList.Replace("#YY#", dt.Year.ToString().Substring(2));
-            fieldList = fieldList.Replace("#MM#", StringHelper.GetFullNumber(dt.Month, 2));
-            fieldList = fieldList.Replace("#DD#", StringHelper.GetFullNumber(dt.Day, 2));
-            index = fieldList.LastIndexOf("#");
-            int t = index - fieldList.LastIndexOf("#", index - 1) - 1;
-            fieldList = fieldList.Substring(0, fieldList.Length - t - 2);
-            string timestr = "";
+            numberPattern = instr.Tag.ReplaceExpression(numberPattern, "");
+            numberPattern = numberPattern.Replace("#YYYY#", dt.Year.ToString());
+            numberPattern = numberPattern.Replace("#YY#", dt.Year.ToString().Substring(2));
+            numberPattern = numberPattern.Replace("#MM#", StringHelper.GetFullNumber(dt.Month, 2));
+            numberPattern = numberPattern.Replace("#DD#", StringHelper.GetFullNumber(dt.Day, 2));
+            index = numberPattern.LastIndexOf("#");
+            int serialLength = index - numberPattern.LastIndexOf("#", index - 1) - 1;
+            numberPattern = numberPattern.Substring(0, numberPattern.Length - serialLength - 2);
+            string serialWildcard = "";
             index = 0;
-            while (index < t)
+            while (index < serialLength)
             {
-                timestr += "_";
+                serialWildcard += "_";
                 index++;
             }
-            string sql = "Select MAX(" + fieldName + ") From " + tables + " where " + fieldName + " like '" + fieldList + timestr + "'";
+            string sql = "Select MAX(" + fieldName + ") From " + tables + " where " + fieldName + " like '" + numberPattern + serialWildcard + "'";
             if (getDataFieldCondition != "")
             {
                 sql = sql + " and " + getDataFieldCondition;
@@ -410,17 +410,17 @@ namespace altaTec
             {
                 strMaxValue = o.ToString();
             }
-            int value = 1;
+            int nextNumber = 1;
             if (strMaxValue != "") {
-                if (strMaxValue.Length <= t) {
-                    value = int.Parse(strMaxValue) + 1;
+                if (strMaxValue.Length <= serialLength) {
+                    nextNumber = int.Parse(strMaxValue) + 1;
                 }
                 else {
-                    value = int.Parse(strMaxValue.Substring(strMaxValue.Length - t)) + 1;
+                    nextNumber = int.Parse(strMaxValue.Substring(strMaxValue.Length - serialLength)) + 1;
                 }
             }
             
-            strMaxValue = fieldList + StringHelper.GetFullNumber(value, t);
+            strMaxValue = numberPattern + StringHelper.GetFullNumber(nextNumber, serialLength);
             return strMaxValue;
         }
         static string SqlText(string value)
@@ -464,12 +464,12 @@ namespace altaTec
                                 BusinessObjectManager bom=new BusinessObjectManager(instr.SystemDataManager);
                                 bom.ProgramInstance = instr;
                                 string _Text = "";
-                                string __Text;
+                                string itemValue;
                                 string[] values = Value.Split(',');
                                 for (int i = 0; i < values.Length; i++)
                                 {
-                                    __Text = values[i];
-                                    if (__Text.IndexOf("$") != -1)//带有程序代码
+                                    itemValue = values[i];
+                                    if (itemValue.IndexOf("$") != -1)//带有程序代码
                                     {
                                         bom.ObjectID = StringHelper.GetLeftString(values[i], "$");
                                         bom.MenuID = null;
@@ -486,7 +486,7 @@ namespace altaTec
                                             bom.ObjectID = GetParamValue("objlist", "").Split(',')[0];
                                         }
                                         bom.MenuID = null;
-                                        _Text = _Text + (_Text != "" ? "," : "") + bom.GetDescription(__Text);
+                                        _Text = _Text + (_Text != "" ? "," : "") + bom.GetDescription(itemValue);
                                     }
                                 }
                                 controlText = _Text;
@@ -778,8 +778,8 @@ namespace altaTec
                     Item item = null;
                     if (getDataField.IndexOf(",") == -1)
                     {
-                        string _sql = GetItemsDataSql();
-                        if (_sql == null)
+                        string itemsSql = GetItemsDataSql();
+                        if (itemsSql == null)
                         {
                             sql = GetRelSql();
                             sql = instr.Tag.ReplaceExpression(sql, "EleValId");
@@ -788,7 +788,7 @@ namespace altaTec
                         {
                             if (getDataFieldConditionSql==null)
                             {
-                                sql = instr.Tag.ReplaceExpression(_sql, "EleValId");
+                                sql = instr.Tag.ReplaceExpression(itemsSql, "EleValId");
                             }
                             else
                             {
@@ -868,14 +868,14 @@ namespace altaTec
                     string sql = "";
                     string dbName;
 
-                    string _sql = GetValueDataSql();
-                    if (_sql == null)
+                    string valueDataSql = GetValueDataSql();
+                    if (valueDataSql == null)
                     {
                         sql = GetRelSql();
                     }
                     else
                     {
-                        sql = _sql;
+                        sql = valueDataSql;
                     }
                     sql = instr.Tag.ReplaceExpression(sql, "EleValId");
 
@@ -912,14 +912,14 @@ namespace altaTec
         public void GetValue()
         {
             string sql;
-            string _sql = GetValueDataSql();
-            if (_sql == null)
+            string valueDataSql = GetValueDataSql();
+            if (valueDataSql == null)
             {
                 sql = GetRelSql();
             }
             else
             {
-                sql = _sql;
+                sql = valueDataSql;
                 sql = instr.Tag.ReplaceExpression(sql, "EleValId");
             }
             DataTable innerTable;
@@ -987,32 +987,32 @@ namespace altaTec
         }
         public string GetRelation()
         {
-            string _Value = "";
-            string _str = getDataFieldCondition + GetXmlPropertyValue("ro_cond", "");
-            if (_str != "")
+            string controlIds = "";
+            string conditionText = getDataFieldCondition + GetXmlPropertyValue("ro_cond", "");
+            if (conditionText != "")
             {
                 int i = 1;
                 while (true)
                 {
-                    int startIndex = _str.IndexOf("<#", i);
+                    int startIndex = conditionText.IndexOf("<#", i);
                     if (startIndex == -1)
                     {
                         break;
                     }
-                    int endIndex = _str.IndexOf("#>", startIndex);
-                    string _controlId = _str.Substring(startIndex + 2, endIndex - startIndex - 2);
+                    int endIndex = conditionText.IndexOf("#>", startIndex);
+                    string _controlId = conditionText.Substring(startIndex + 2, endIndex - startIndex - 2);
                     int _id;
                     if (int.TryParse(_controlId, out _id)) {
-                        _Value = _Value + "," + _controlId;
+                        controlIds = controlIds + "," + _controlId;
                     }
                     i = startIndex + 2;
                 }
             }
-            if (_Value != "")
+            if (controlIds != "")
             {
-                _Value = _Value.Substring(1);
+                controlIds = controlIds.Substring(1);
             }
-            return _Value;
+            return controlIds;
         }
 
         public bool Readonly
@@ -1114,8 +1114,8 @@ namespace altaTec
             if (readonlycondition != "")
             {
                 readonlycondition = instr.Tag.ReplaceExpression(readonlycondition, "");
-                DataTable innerTable2 = new DataTable();
-                if ((bool)innerTable2.Compute(readonlycondition, ""))
+                DataTable computeTable = new DataTable();
+                if ((bool)computeTable.Compute(readonlycondition, ""))
                 {
                     controlReadonly = "1";
                 }
@@ -1613,16 +1613,16 @@ namespace altaTec
             
             strjson.Append("[{}");
             int n;
-            string str, str2;
+            string itemValue, itemText;
             switch (cnttype)
             {
                 case "36":
                     n = Items.Count;
                     for (int i = 0; i < n; i++)
                     {
-                        str = HttpUtility.JavaScriptStringEncode(items[i].Value);
-                        str2 = HttpUtility.JavaScriptStringEncode(items[i].Text);
-                        strjson.Append(",{val:\"" + str + "\",txt:\"" + str2 + "\"}");
+                        itemValue = HttpUtility.JavaScriptStringEncode(items[i].Value);
+                        itemText = HttpUtility.JavaScriptStringEncode(items[i].Text);
+                        strjson.Append(",{val:\"" + itemValue + "\",txt:\"" + itemText + "\"}");
                     }
                     break;
             }
@@ -1656,7 +1656,7 @@ namespace altaTec
                     break;
                 case "45":
                     string list = this.GetParamValue("list", businessObjectId);
-                    string text = this.GetParamValue("itemwidth", "100%");
+                    string itemWidth = this.GetParamValue("itemwidth", "100%");
                     sb.Append("<table id='table_" + controlId + "'  style='" + ControlStyle + "' border='0' cellspacing='0' cellpadding='0'>");
                     sb.Append("<tr><td id='mobjtd" + controlId + "' >");
                     string programcode;
@@ -1670,13 +1670,13 @@ namespace altaTec
                             programcode = programcodes[i];
                             if (programcode.IndexOf("$") != -1)
                             {
-                                sb.Append("<div style='width:" + text + ";float:left;'><table><tr><td><a href='javascript:void(0);' onclick=\"ObjectDisplay('" + JsAttr(StringHelper.GetLeftString(programcodes[i], "$")) + "','" + JsAttr(StringHelper.GetRightString(programcodes[i], "$")) + "');\" style='color:blue'>" + HttpUtility.HtmlEncode(programtexts[i]) + "</a></td>");
+                                sb.Append("<div style='width:" + itemWidth + ";float:left;'><table><tr><td><a href='javascript:void(0);' onclick=\"ObjectDisplay('" + JsAttr(StringHelper.GetLeftString(programcodes[i], "$")) + "','" + JsAttr(StringHelper.GetRightString(programcodes[i], "$")) + "');\" style='color:blue'>" + HttpUtility.HtmlEncode(programtexts[i]) + "</a></td>");
                                 sb.Append("</tr></table></div>");
 
                             }
                             else
                             {
-                                sb.Append("<div style='width:" + text + ";float:left;'><table><tr><td><a href='javascript:void(0);' onclick=\"ObjectDisplay('" + businessObjectId + "','" + JsAttr(programcode) + "');\" style='color:blue'>" + HttpUtility.HtmlEncode(programtexts[i]) + "</a></td>");
+                                sb.Append("<div style='width:" + itemWidth + ";float:left;'><table><tr><td><a href='javascript:void(0);' onclick=\"ObjectDisplay('" + businessObjectId + "','" + JsAttr(programcode) + "');\" style='color:blue'>" + HttpUtility.HtmlEncode(programtexts[i]) + "</a></td>");
                                 sb.Append("</tr></table></div>");
                             }
                         }
@@ -1726,13 +1726,13 @@ namespace altaTec
                         value = "<table cellpadding='4'>";
                         for (int i = 0; i < files.Length; i++)
                         {
-                            var file_ = files[i].Split('*');
-                            string ff = file_[1];
-                            var learr = ff.LastIndexOf("/");
-                            ff = ff.Substring(learr + 1);
-                            ff = ff.LastIndexOf(".") == -1 ? ff : ff.Substring(0, ff.LastIndexOf("."));
-                            value = value + "<tr><td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"getFile4('" + JsAttr(file_[0]) + "','" + JsAttr(file_[1]) + "',event);\">" + HttpUtility.HtmlEncode(ff) + "</a></td><td style='color:#999999;font-size:12px;'>" + HttpUtility.HtmlEncode(file_[3]) + "</td>";
-                            value = value + "<td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"fuver(" + HttpUtility.HtmlEncode(file_[2]) + ",event);\"><img border='0' src='../images/page_search.png' title='版本'></a></td></tr>";
+                            var fileParts = files[i].Split('*');
+                            string fileName = fileParts[1];
+                            var slashIndex = fileName.LastIndexOf("/");
+                            fileName = fileName.Substring(slashIndex + 1);
+                            fileName = fileName.LastIndexOf(".") == -1 ? fileName : fileName.Substring(0, fileName.LastIndexOf("."));
+                            value = value + "<tr><td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"getFile4('" + JsAttr(fileParts[0]) + "','" + JsAttr(fileParts[1]) + "',event);\">" + HttpUtility.HtmlEncode(fileName) + "</a></td><td style='color:#999999;font-size:12px;'>" + HttpUtility.HtmlEncode(fileParts[3]) + "</td>";
+                            value = value + "<td><a style='color:blue;font-size:12px;' href=\"javascript:void(0);\" onclick=\"fuver(" + HttpUtility.HtmlEncode(fileParts[2]) + ",event);\"><img border='0' src='../images/page_search.png' title='版本'></a></td></tr>";
                         }
                         value = value + "</table>";
                     }
