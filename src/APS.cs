@@ -495,21 +495,21 @@ namespace altaTec
             {
                 if (properties == null)
                 {
-                    DataTable t;
-                    string s;
+                    DataTable table;
+                    string sql;
                     if (id == null)
                     {
-                        s = "select z.* from COM_ASPSJGL_ZB z,com_xtcdb c where c.cxid=z.id and c.id=?";
-                        t = systemDataManager.ExecuteTable(s, new object[] { menuId });
+                        sql = "select z.* from COM_ASPSJGL_ZB z,com_xtcdb c where c.cxid=z.id and c.id=?";
+                        table = systemDataManager.ExecuteTable(sql, new object[] { menuId });
                     }
                     else
                     {
-                        s="select * from COM_ASPSJGL_ZB where id=?";
-                        t = systemDataManager.ExecuteTable(s, new object[] { id });
+                        sql="select * from COM_ASPSJGL_ZB where id=?";
+                        table = systemDataManager.ExecuteTable(sql, new object[] { id });
                     }
-                    if (t.Rows.Count > 0)
+                    if (table.Rows.Count > 0)
                     {
-                        properties = t.Rows[0];
+                        properties = table.Rows[0];
                         if (id == null)
                         {
                             id = properties["id"].ToString();
@@ -726,7 +726,7 @@ namespace altaTec
 
     public class ToolBar2
     {
-        Dictionary<string, string> c;
+        Dictionary<string, string> cxidButtons;
         string str_cxlist;
 
         DataManager dm;
@@ -741,16 +741,16 @@ namespace altaTec
         {
             if (cxid != "")
             {
-                if (!c.ContainsKey(cxid))
+                if (!cxidButtons.ContainsKey(cxid))
                 {
                     str_cxlist = str_cxlist + cxid + ",";
-                    c.Add(cxid, anid);
+                    cxidButtons.Add(cxid, anid);
                 }
                 else
                 {
-                    string i = c[cxid] + "," + anid;
-                    c.Remove(cxid);
-                    c.Add(cxid, i);
+                    string anidList = cxidButtons[cxid] + "," + anid;
+                    cxidButtons.Remove(cxid);
+                    cxidButtons.Add(cxid, anidList);
                 }
             }
         }
@@ -781,7 +781,7 @@ namespace altaTec
             // 逐行解释某个工具条内容
             j = rows.Length;
             str_cxlist = "";
-            c = new Dictionary<string, string>();
+            cxidButtons = new Dictionary<string, string>();
             for (i = 0; i < j; i++)
             {
                 id = rows[i]["id"].ToString();
@@ -802,7 +802,7 @@ namespace altaTec
 
     public class ToolBar
     {
-        Dictionary<string,string> c;
+        Dictionary<string,string> cxidButtons;
         string str_cxlist;
 
         DataManager dm;
@@ -817,16 +817,16 @@ namespace altaTec
         {
             if (cxid != "")
             {
-                if (!c.ContainsKey(cxid))
+                if (!cxidButtons.ContainsKey(cxid))
                 {
                     str_cxlist = str_cxlist + cxid + ",";
-                    c.Add(cxid, anid);
+                    cxidButtons.Add(cxid, anid);
                 }
                 else
                 {
-                    string i = c[cxid] + "," + anid;
-                    c.Remove(cxid);
-                    c.Add(cxid, i);
+                    string anidList = cxidButtons[cxid] + "," + anid;
+                    cxidButtons.Remove(cxid);
+                    cxidButtons.Add(cxid, anidList);
                 }
             }
         }
@@ -868,7 +868,7 @@ namespace altaTec
             // 逐行解释某个工具条内容
             j = rows.Length;
             str_cxlist = "";
-            c = new Dictionary<string, string>();
+            cxidButtons = new Dictionary<string, string>();
             string buttons = "var buttonsObject={a:{}";
             for (i = 0; i < j; i++)
             {
@@ -917,7 +917,7 @@ namespace altaTec
                 {
                     id = rows[i]["id"].ToString();
                     cx = rows[i]["CX"].ToString();
-                    string[] ids = c[id].Split(new char[] { ',' });
+                    string[] ids = cxidButtons[id].Split(new char[] { ',' });
                     flvalue = rows[i]["FL"].ToString();
                     switch (flvalue)
                     {

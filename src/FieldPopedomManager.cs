@@ -56,14 +56,14 @@ namespace altaTec
             }
             dataTable = instance.SystemDbOperator.ExecuteTable(sql);
 
-            // The expected format is "flowId.nodeId". A value without a dot makes rr[1] throw, and
+            // The expected format is "flowId.nodeId". A value without a dot makes flowNodeParts[1] throw, and
             // an empty value leaves the step table null.
             string flowNodePopedom = instance.FlowNodePopedom;
             if (flowNodePopedom != "")
             {
-                string[] rr = flowNodePopedom.Split('.');
-                nodeId = rr[1];
-                sql = "select KJID,QX,CXID from COM_LC_JDQXB where LCID=" + ToIdLiteral(rr[0]) + " and JDID=" + ToIdLiteral(rr[1]);
+                string[] flowNodeParts = flowNodePopedom.Split('.');
+                nodeId = flowNodeParts[1];
+                sql = "select KJID,QX,CXID from COM_LC_JDQXB where LCID=" + ToIdLiteral(flowNodeParts[0]) + " and JDID=" + ToIdLiteral(flowNodeParts[1]);
                 flow_popedom_table = instance.SystemDbOperator.ExecuteTable(sql);
             }
         }
@@ -163,8 +163,8 @@ namespace altaTec
         /// </summary>
         public int FieldPermission(string fieldName, string controlId)
         {
-            int p1 = 3;
-            int p2 = 3;
+            int rolePermission = 3;
+            int stepPermission = 3;
             int result = 3;
             DataRow[] rows;
             if (isSS)
@@ -181,17 +181,17 @@ namespace altaTec
                 // A field with restricted-write rows is restricted unless one of those rows
                 // matches a role of this user; the left join leaves GangWei_ID empty for roles the
                 // user lacks.
-                p1 = 2;
+                rolePermission = 2;
             }
             else
             {
-                p1 = 1;
+                rolePermission = 1;
             }
             for (int i = 0; i < count; i++)
             {
                 if (rows[i]["GangWei_ID"].ToString() != "")
                 {
-                    p1 = 1;
+                    rolePermission = 1;
                     break;
                 }
             }
@@ -201,19 +201,19 @@ namespace altaTec
                 rows = flow_popedom_table.Select("KJID='" + controlId + "' and CXID=" + programId);
                 if (rows.Length > 0)
                 {
-                    // A control with no step row keeps p2 = 3.
-                    p2 = int.Parse(rows[0]["QX"].ToString());
+                    // A control with no step row keeps stepPermission = 3.
+                    stepPermission = int.Parse(rows[0]["QX"].ToString());
                 }
                 if (priority == 1)
-                    result = p2;
+                    result = stepPermission;
                 else
                 {
-                    result = p1;
+                    result = rolePermission;
                 }
             }
             else
             {
-                result = p1;
+                result = rolePermission;
             }
 
             return result;
@@ -230,8 +230,8 @@ namespace altaTec
         /// </summary>
         public bool PERMISSION_WRITE(string fieldName, string controlId)
         {
-            bool p1 = true;
-            bool p2 = true;
+            bool rolePermission = true;
+            bool stepPermission = true;
             bool result;
             DataRow[] rows;
 
@@ -246,13 +246,13 @@ namespace altaTec
             int count = rows.Length;
             if (count != 0)
             {
-                p1 = false;
+                rolePermission = false;
             }
             for (int i = 0; i < count; i++)
             {
                 if (rows[i]["GangWei_ID"].ToString() != "")
                 {
-                    p1 = true;
+                    rolePermission = true;
                     break;
                 }
             }
@@ -263,19 +263,19 @@ namespace altaTec
                 // Column 1 is QX, following the select order.
                 if (rows.Length > 0 && (rows[0][1].ToString() == "2"))
                 {
-                    p2 = false;
+                    stepPermission = false;
                 }
 
                 if (priority == 1)
-                    result = p2;
+                    result = stepPermission;
                 else
                 {
-                    result = p1;
+                    result = rolePermission;
                 }
             }
             else
             {
-                result = p1;
+                result = rolePermission;
             }
 
             return result;
@@ -288,8 +288,8 @@ namespace altaTec
         /// </summary>
         public int FieldPermission(string fieldName)
         {
-            int p1 = 3;
-            int p2 = 3;
+            int rolePermission = 3;
+            int stepPermission = 3;
             int result = 3;
             DataRow[] rows;
             if (isSS)
@@ -303,13 +303,13 @@ namespace altaTec
             int count = rows.Length;
             if (count != 0)
             {
-                p1 = 2;
+                rolePermission = 2;
             }
             for (int i = 0; i < count; i++)
             {
                 if (rows[i]["GangWei_ID"].ToString() != "")
                 {
-                    p1 = 1;
+                    rolePermission = 1;
                     break;
                 }
             }
@@ -329,16 +329,16 @@ namespace altaTec
 
                     if (rows.Length > 0)
                     {
-                        p2 = int.Parse(rows[0]["qx"].ToString());
+                        stepPermission = int.Parse(rows[0]["qx"].ToString());
                     }else{
                         // A mapped control with no step row is given 0.
-                        p2 = 0;
+                        stepPermission = 0;
                     }
                     if (priority == 1)
-                        result = p2;
+                        result = stepPermission;
                     else
                     {
-                        result = p1;
+                        result = rolePermission;
                     }
                 }else{
                     // A field with no mapped control stays writable (1) whatever the step rules
@@ -348,7 +348,7 @@ namespace altaTec
             }
             else
             {
-                result = p1;
+                result = rolePermission;
             }
 
             return result;
@@ -360,7 +360,7 @@ namespace altaTec
         /// </summary>
         public bool AllowRead(string fieldName)
         {
-            bool p1 = true;
+            bool rolePermission = true;
             DataRow[] rows;
             if (isSS)
             {
@@ -373,17 +373,17 @@ namespace altaTec
             int count = rows.Length;
             if (count != 0)
             {
-                p1 = false;
+                rolePermission = false;
             }
             for (int i = 0; i < count; i++)
             {
                 if (rows[i]["GangWei_ID"].ToString() != "")
                 {
-                    p1 = true;
+                    rolePermission = true;
                     break;
                 }
             }
-            return p1;
+            return rolePermission;
         }
 
         private static string ToIdLiteral(string value)

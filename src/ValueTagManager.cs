@@ -134,7 +134,7 @@ namespace altaTec
         {
             int x;
             string fun;
-            string vb = "";
+            string tagValue = "";
             string en;
             object result = null;
             x = param.IndexOf(".");
@@ -150,32 +150,32 @@ namespace altaTec
             switch (fun)
             {
                 case "系统当年":
-                    vb = DateTime.Today.Year.ToString();
+                    tagValue = DateTime.Today.Year.ToString();
                     break;
                 case "系统当日":
-                    vb = DateTime.Today.ToString("yyyy-MM-dd");
+                    tagValue = DateTime.Today.ToString("yyyy-MM-dd");
                     break;
                 case "系统当月":
-                    vb = DateTime.Today.Month.ToString();
+                    tagValue = DateTime.Today.Month.ToString();
                     break;
                 case "系统时间":
-                    vb = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                    tagValue = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                     break;
                 case "系统姓名":
-                    vb = instance.Context.Session["usercnname"].ToString();
+                    tagValue = instance.Context.Session["usercnname"].ToString();
                     break;
                 case "DATETIME":
-                    vb = DateTime.Now.ToString(param);
+                    tagValue = DateTime.Now.ToString(param);
                     break;
                 case "PRIMARYKEY":
-                    vb = instance.Program.PrimaryKey;
+                    tagValue = instance.Program.PrimaryKey;
                     break;
                 case "VAR":    // 模块内部临时变量 变量字符串以,隔开
-                    vb = "";
+                    tagValue = "";
                     en = instance.GetStateValue("vr");
                     if (en != "")
                     {
-                        vb = StringHelper.GetParamValue(en, param);
+                        tagValue = StringHelper.GetParamValue(en, param);
 
                     }
                     break;
@@ -183,7 +183,7 @@ namespace altaTec
                     string[] ps = param.Split(',');    //第一个是综合部门  第二个参数是人员id
                     if (ps[1] == "")
                     {
-                        vb = "";
+                        tagValue = "";
                     }
                     else
                     {
@@ -197,11 +197,11 @@ namespace altaTec
                         }
                         if (result != null)
                         {
-                            vb = result.ToString();
+                            tagValue = result.ToString();
                         }
                         else
                         {
-                            vb = "";
+                            tagValue = "";
                         }
                     }
                     break;
@@ -210,8 +210,8 @@ namespace altaTec
                         ps = param.Split(',');
                         for (int psinx = 0; psinx < ps.Length; psinx++)
                         {
-                            vb = ps[psinx];
-                            if (vb != "")
+                            tagValue = ps[psinx];
+                            if (tagValue != "")
                             {
                                 break;
                             }
@@ -223,11 +223,11 @@ namespace altaTec
                     result = instance.BusinessDbOperator.ExecuteScalar(param, args);
                     if (result != null)
                     {
-                        vb = result.ToString();
+                        tagValue = result.ToString();
                     }
                     else
                     {
-                        vb = "";
+                        tagValue = "";
                     }
                     break;
                 case "SESSION":
@@ -242,57 +242,57 @@ namespace altaTec
                     }
                     if (instance.Context.Session[param] == null)
                     {
-                        vb = en;
+                        tagValue = en;
                     }
                     else
                     {
-                        vb = instance.Context.Session[param].ToString();
+                        tagValue = instance.Context.Session[param].ToString();
                     }
 
 
                     break;
                 case "ORGID":
-                    vb = instance.Context.Session[param] == null ? "0" : instance.Context.Session[param].ToString();
+                    tagValue = instance.Context.Session[param] == null ? "0" : instance.Context.Session[param].ToString();
                     break;
 
                 case "STATE":
-                    vb = instance.GetStateValue(param);
+                    tagValue = instance.GetStateValue(param);
                     break;
                 case "CFG":
-                    vb = DataManager.GetConfigValue(param);
+                    tagValue = DataManager.GetConfigValue(param);
                     break;
                 case "REQUEST":
-                    vb = instance.Context.Request[param] ?? "";
+                    tagValue = instance.Context.Request[param] ?? "";
                     break;
                 case "RECORDID":
-                    vb = instance.PrimaryKeyValue;
+                    tagValue = instance.PrimaryKeyValue;
                     break;
                 case "ELEVALID":
                     if(instance.controlValues==null){
-                    vb = instance.EditControls[instance.EditControlIDIndex[param]].Value;
+                    tagValue = instance.EditControls[instance.EditControlIDIndex[param]].Value;
                     }else{
                         if(instance.controlValues.ContainsKey(param)){
-                            vb=instance.controlValues[param];
+                            tagValue=instance.controlValues[param];
                         }else{
-                            vb="";
+                            tagValue="";
                         }
                     }
                     break;
                 case "COLVAL":
-                    vb = businessDataRow == null ? "" : businessDataRow[param].ToString();
+                    tagValue = businessDataRow == null ? "" : businessDataRow[param].ToString();
                     break;
                 case "SEARCH":
-                    vb = GetValue("search", "1=1");
+                    tagValue = GetValue("search", "1=1");
                     break;
                 //如果该条程序允许授权检索（isqueryauth)那么以授权人的id为条件值 否则以登陆的userid为条件值
                 case "QUERYAUTH":
                     if (instance.QueryAuthUserID != "")
                     {
-                        vb = instance.QueryAuthUserID;
+                        tagValue = instance.QueryAuthUserID;
                     }
                     else
                     {
-                        vb = instance.CurrentUserID;
+                        tagValue = instance.CurrentUserID;
                     }
                     break;
                 //系统变量包含系统内部定义的系统当年 系统当月 等 以及com_xtbl中预定义的信息 
@@ -322,12 +322,12 @@ namespace altaTec
                         en = result.ToString();
                         if (instance.Context.Session[en] != null)
                         {
-                            vb = instance.Context.Session[en].ToString();
+                            tagValue = instance.Context.Session[en].ToString();
                         }
                     }
                     break;
             }
-            return vb;
+            return tagValue;
         }
     }
 }
