@@ -21,8 +21,8 @@ namespace altaTec
         public static DataTable GetDataTable(DataManager dataManager, string key, string sql, params object[] args)
         {
             DataTable result;
-            object obj = cache[key];
-            if (obj == null)
+            object cached = cache[key];
+            if (cached == null)
             {
                 // Cache.Add keeps an existing entry if another request added the key first, but
                 // this call still returns its own freshly queried table.
@@ -32,7 +32,7 @@ namespace altaTec
             }
             else
             {
-                result = (DataTable)obj;
+                result = (DataTable)cached;
             }
             return result;
         }
@@ -43,8 +43,8 @@ namespace altaTec
         public static DataTable GetDataTable(DataManager dataManager, string key, int minutes, string sql, params object[] args)
         {
             DataTable result;
-            object obj = cache[key];
-            if (obj == null)
+            object cached = cache[key];
+            if (cached == null)
             {
                 result = dataManager.DmExecuteTable(sql, args);
                 //参数1:key,参数2:key对应的object,参数3:文件依存对象,参数4:缓存过期时间,参数5:时间间隔,参数6:优先级,参数7:被删除的时候触发
@@ -52,7 +52,7 @@ namespace altaTec
             }
             else
             {
-                result = (DataTable)obj;
+                result = (DataTable)cached;
             }
             return result;
         }

@@ -22,10 +22,10 @@ namespace altaTec
             if (fieldValue != "")
             {
                 FileLogInfo info;
-                string[] rr = fieldValue.Split('|');
-                string[] rrr;
+                string[] entries = fieldValue.Split('|');
+                string[] md5Parts;
                 string fileName;
-                foreach (string item in rr)
+                foreach (string item in entries)
                 {
                     info = new FileLogInfo();
                     if (item.Contains("*"))
@@ -45,12 +45,12 @@ namespace altaTec
                     }
                     else if (item.Contains(":"))
                     {
-                        rrr = item.Split(':');
+                        md5Parts = item.Split(':');
                         // The MD5 is put into the URL without encoding. A file name that contains
                         // ":" is cut at its first colon.
-                        info.DownloadPath = "/Common6/Code/app/file.ashx?m=" + rrr[0];
-                        info.MD5 = rrr[0];
-                        info.FileName = rrr[1];
+                        info.DownloadPath = "/Common6/Code/app/file.ashx?m=" + md5Parts[0];
+                        info.MD5 = md5Parts[0];
+                        info.FileName = md5Parts[1];
                     }
                     else
                     {

@@ -78,24 +78,24 @@ namespace altaTec
         {
             if (dataManager.Operator.DbType != eDatabaseTypes.SqlServer) { return; }
 
-            string t = DateTime.Now.Ticks.ToString();
-            var dm = dataManager.Operator;
-            int leng = 500;
+            string ticks = DateTime.Now.Ticks.ToString();
+            var dbOperator = dataManager.Operator;
+            int maxLength = 500;
 
             // 截断消息内容
-            if (content.Length > leng)
+            if (content.Length > maxLength)
             {
-                content = content.Substring(0, leng);
+                content = content.Substring(0, maxLength);
             }
             if (SystemConstant.Wechat_Enabled)
             {
-                dm.ExecuteNonQuery("insert into XT_WX_Outbox (SENDTO,WXCONTENT) values (?,?)", new object[] { sendTo, content });
+                dbOperator.ExecuteNonQuery("insert into XT_WX_Outbox (SENDTO,WXCONTENT) values (?,?)", new object[] { sendTo, content });
             }
             if (SystemConstant.Dingtalk_Enabled)
             {
                 string picUrl = "http://"+SystemConstant.Domain_Name+SystemConstant.Web_Root+"/App_DD/images/news.png";
-                string url = "http://" + SystemConstant.Domain_Name + SystemConstant.Web_Root + "/App_DD/d.aspx?flag=task&params=" + taskId + "&t=" + t;
-                dm.ExecuteNonQuery("insert into XT_DingTalk_Outbox (SENDTO,DCONTENT,msgtype, msgtitle,msgUrl,picurl) values (?,?,'news',?,?,?)", new object[] { sendTo, dingtalkContent, title, url, picUrl });
+                string url = "http://" + SystemConstant.Domain_Name + SystemConstant.Web_Root + "/App_DD/d.aspx?flag=task&params=" + taskId + "&t=" + ticks;
+                dbOperator.ExecuteNonQuery("insert into XT_DingTalk_Outbox (SENDTO,DCONTENT,msgtype, msgtitle,msgUrl,picurl) values (?,?,'news',?,?,?)", new object[] { sendTo, dingtalkContent, title, url, picUrl });
             }
         }
 
@@ -140,20 +140,20 @@ namespace altaTec
             DataTable xxzt = dataManager.ExecuteTable("select * from XT_XXZT where 1=2");
             DataRow xxztRow = null;
             int i, j;
-            string s;
+            string login;
             string id = dataManager.GetNewID();
             string JSR = "";
             string[] UserIDs = sendTo.Split(new char[] { ','});
             j = UserIDs.Length;
             for (i = 0; i < j; i++)
             {
-                s = GetUserNameByUserID(UserIDs[i]);
-                if (s != "")
+                login = GetUserNameByUserID(UserIDs[i]);
+                if (login != "")
                 {
                     JSR = JSR + ";" + GetUserCnNameByUserID(UserIDs[i]);
                     xxztRow = xxzt.NewRow();
                     xxztRow["XXID"] = id;
-                    xxztRow["YHM"] = s;
+                    xxztRow["YHM"] = login;
                     xxztRow["YY"] = 0;
                     xxzt.Rows.Add(xxztRow);
                 }
@@ -194,19 +194,19 @@ namespace altaTec
             DataTable xxzt = GetDataSetTable(dataSet, "XT_XXZT");
             DataTable xxb = GetDataSetTable(dataSet, "XT_XX");
             DataRow row;
-            string s;
+            string login;
             string id = dataManager.GetNewID();
             string JSR = "";
             string[] UserIDs = sendTo.Split(new char[] { ',' });
             for (int i = 0; i < UserIDs.Length; i++)
             {
-                s = GetUserNameByUserID(UserIDs[i]);
-                if (s != "")
+                login = GetUserNameByUserID(UserIDs[i]);
+                if (login != "")
                 {
                     JSR = JSR + ";" + GetUserCnNameByUserID(UserIDs[i]);
                     row = xxzt.NewRow();
                     row["XXID"] = id;
-                    row["YHM"] = s;
+                    row["YHM"] = login;
                     row["YY"] = 0;
                     xxzt.Rows.Add(row);
                 }
@@ -292,12 +292,12 @@ namespace altaTec
         /// <returns>登录名称</returns>
         private string GetUserNameByUserID(string userId)
         {
-            string r = "";
+            string result = "";
             DataTable tab=dataManager.ExecuteTable("select login from com_yhb where id=?", new object[] { userId });
             if(tab.Rows.Count!=0){
-                r = tab.Rows[0][0].ToString();
+                result = tab.Rows[0][0].ToString();
             }
-            return r;
+            return result;
         }
 
         /// <summary>
@@ -307,13 +307,13 @@ namespace altaTec
         /// <returns>姓名</returns>
         private string GetUserCnNameByUserID(string userId)
         {
-            string r = "";
+            string result = "";
             DataTable tab = dataManager.ExecuteTable("select xingming from com_yhb where id=?", new object[] { userId });
             if (tab.Rows.Count != 0)
             {
-                r = tab.Rows[0][0].ToString();
+                result = tab.Rows[0][0].ToString();
             }
-            return r;
+            return result;
         }
 
         /// <summary>
@@ -323,19 +323,19 @@ namespace altaTec
         /// <returns>姓名和手机组成的Item</returns>
         private Item GetUserItemByUserID(string userId)
         {
-            Item r = new Item();
+            Item user = new Item();
             DataTable tab = dataManager.ExecuteTable("select xingming,phone from com_yhb where id=?", new object[] { userId });
             if (tab.Rows.Count != 0)
             {
-                r.Value = tab.Rows[0][1].ToString();
-                r.Text = tab.Rows[0][0].ToString();
+                user.Value = tab.Rows[0][1].ToString();
+                user.Text = tab.Rows[0][0].ToString();
             }
             else
             {
-                r.Value = "";
-                r.Text = "";
+                user.Value = "";
+                user.Text = "";
             }
-            return r;
+            return user;
         }
     }
 }

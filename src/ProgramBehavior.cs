@@ -49,8 +49,8 @@ namespace altaTec
                     t_gltj = dtSubPrograms.Rows[i]["gltj"].ToString();
                     t_wjzd = StringHelper.GetXmlValue(strXml, "外键");
 
-					ProgramManager pm1 = new ProgramManager(dataManager, t_cxid);
-					editTableName = pm1.EditTableName;
+					ProgramManager subPm = new ProgramManager(dataManager, t_cxid);
+					editTableName = subPm.EditTableName;
 					strSql = "select * from " + editTableName + " where " + t_wjzd + "=?";
 					if(t_gltj != "")
 					{
@@ -73,7 +73,7 @@ namespace altaTec
 					{
 						// Each copy gets a fresh key so it does not clash with the source row it
 						// came from.
-						dt.Rows[j][pm1.PrimaryKey] = dataManager.GetNewID();
+						dt.Rows[j][subPm.PrimaryKey] = dataManager.GetNewID();
 						dt.Rows[j][t_wjzd] = destRecordId;
 					}
 					if(isSelect)

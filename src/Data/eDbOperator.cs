@@ -133,8 +133,7 @@ namespace altaTec.Data
         {
             using (DbConnection connection = Open())
             {
-                object result = CreateCommand(connection, sql, CommandType.Text, args).ExecuteScalar();
-                return result;
+                return CreateCommand(connection, sql, CommandType.Text, args).ExecuteScalar();
             }
         }
 

@@ -23,7 +23,7 @@ namespace mscfg
         {
             // The source file stays locked until the Dispose at the end, so savePath must not
             // equal sourFilePath.
-            Image imagmg = Image.FromFile(sourFilePath);
+            Image sourceImage = Image.FromFile(sourFilePath);
             EncoderParameters parm = new EncoderParameters();
             // quality is the JPEG quality handed straight to the encoder and is meant to be 0 to
             // 100.
@@ -42,11 +42,11 @@ namespace mscfg
             }
 
             //如果原尺寸子小于要生成的就不处理了
-            if (imagmg.Width <= maxWidth && imagmg.Height <= maxHeight)
+            if (sourceImage.Width <= maxWidth && sourceImage.Height <= maxHeight)
             {
                 // The image is only re-encoded at the new quality; both dimensions must already
                 // fit, otherwise the crop path runs.
-                imagmg.Save(savePath, ici, parm);
+                sourceImage.Save(savePath, ici, parm);
             }
             else
             {
@@ -54,7 +54,7 @@ namespace mscfg
                 double bili = (double)maxWidth / (double)maxHeight;
 
                 //原图的实际长宽比
-                double bilinow = (double)imagmg.Width / (double)imagmg.Height;
+                double bilinow = (double)sourceImage.Width / (double)sourceImage.Height;
 
                 //如果预先长宽比等于了现在的长宽比则直接压缩生成，否则先cut生成新的格式的图片，再压缩。
                 if (bili == bilinow)
@@ -75,7 +75,7 @@ namespace mscfg
                     g.Clear(Color.White);
 
                     //在指定位置并且按指定大小绘制原图片的指定部分
-                    g.DrawImage(imagmg, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, imagmg.Width, imagmg.Height), GraphicsUnit.Pixel);
+                    g.DrawImage(sourceImage, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, sourceImage.Width, sourceImage.Height), GraphicsUnit.Pixel);
                     b.Save(savePath, ici, parm);
                     g.Dispose();
                     b.Dispose();
@@ -84,7 +84,7 @@ namespace mscfg
                 else
                 {
                     //先生成cut格式的图片
-                    Image m = null;
+                    Image cropped = null;
                     Graphics g = null;
                     // from is the centered strip taken from the source, and to is where it lands
                     // in the intermediate bitmap, always at the origin and the same size.
@@ -98,39 +98,39 @@ namespace mscfg
                     {
                         // Math.Floor can make the strip one pixel shorter than exact; the final
                         // scale absorbs it.
-                        m = new Bitmap(imagmg.Width, (int)Math.Floor(imagmg.Width / bili));
-                        g = Graphics.FromImage(m);
+                        cropped = new Bitmap(sourceImage.Width, (int)Math.Floor(sourceImage.Width / bili));
+                        g = Graphics.FromImage(cropped);
                         from.X = 0;
-                        from.Y = (int)Math.Floor(((double)imagmg.Height - (double)imagmg.Width / bili) / 2);
-                        from.Width = imagmg.Width;
-                        from.Height = (int)Math.Floor(imagmg.Width / bili);
+                        from.Y = (int)Math.Floor(((double)sourceImage.Height - (double)sourceImage.Width / bili) / 2);
+                        from.Width = sourceImage.Width;
+                        from.Height = (int)Math.Floor(sourceImage.Width / bili);
 
                         to.X = 0;
                         to.Y = 0;
-                        to.Width = imagmg.Width;
-                        to.Height = (int)Math.Floor(imagmg.Width / bili);
+                        to.Width = sourceImage.Width;
+                        to.Height = (int)Math.Floor(sourceImage.Width / bili);
                     }
                     else
                     {
                         // The target is narrower than the source, so the full height is kept and
                         // the sides are trimmed. Example: 1200x600 into 300x300 gives a 600x600
                         // strip starting at x=300.
-                        m = new Bitmap((int)Math.Floor(imagmg.Height * bili), imagmg.Height);
-                        g = Graphics.FromImage(m);
-                        from.X = (int)Math.Floor(((double)imagmg.Width - (double)imagmg.Height * bili) / 2);
+                        cropped = new Bitmap((int)Math.Floor(sourceImage.Height * bili), sourceImage.Height);
+                        g = Graphics.FromImage(cropped);
+                        from.X = (int)Math.Floor(((double)sourceImage.Width - (double)sourceImage.Height * bili) / 2);
                         from.Y = 0;
-                        from.Width = (int)Math.Floor(imagmg.Height * bili);
-                        from.Height = imagmg.Height;
+                        from.Width = (int)Math.Floor(sourceImage.Height * bili);
+                        from.Height = sourceImage.Height;
 
                         to.X = 0;
                         to.Y = 0;
-                        to.Width = (int)Math.Floor(imagmg.Height * bili);
-                        to.Height = imagmg.Height;
+                        to.Width = (int)Math.Floor(sourceImage.Height * bili);
+                        to.Height = sourceImage.Height;
                     }
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.SmoothingMode = SmoothingMode.HighQuality;
                     //在指定位置并且按指定大小绘制原图片的指定部分
-                    g.DrawImage(imagmg, to, from, GraphicsUnit.Pixel);
+                    g.DrawImage(sourceImage, to, from, GraphicsUnit.Pixel);
 
                     // Second pass: scale the cropped strip to the exact target size on a white
                     // canvas.
@@ -148,17 +148,17 @@ namespace mscfg
                     bg.Clear(Color.White);
 
                     //在指定位置并且按指定大小绘制原图片的指定部分
-                    bg.DrawImage(m, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, m.Width, m.Height), GraphicsUnit.Pixel);
+                    bg.DrawImage(cropped, new Rectangle(0, 0, maxWidth, maxHeight), new Rectangle(0, 0, cropped.Width, cropped.Height), GraphicsUnit.Pixel);
                     // The graphics objects and bitmaps are released after saving.
                     b.Save(savePath, ici, parm);
                     bg.Dispose();
                     b.Dispose();
                     g.Dispose();
-                    m.Dispose();
+                    cropped.Dispose();
                 }
             }
 
-            imagmg.Dispose();
+            sourceImage.Dispose();
         }
         #region 等比压缩图片
         /// <summary>
@@ -199,11 +199,11 @@ namespace mscfg
                 // The watermark image is skipped when the path is empty or the file is missing.
                 if (watermarkImage != "" && File.Exists(watermarkImage))//添加水印图片
                 {
-                    using (System.Drawing.Image WatermarkImage = Image.FromFile(watermarkImage))
+                    using (System.Drawing.Image watermark = Image.FromFile(watermarkImage))
                     {
                         // The mark is drawn only when it fits wholly inside the photo, so its
                         // bottom-right placement never has a negative offset.
-                        if (img.Width >= WatermarkImage.Width && img.Height >= WatermarkImage.Height)
+                        if (img.Width >= watermark.Width && img.Height >= watermark.Height)
                         {
                             Graphics gWater = Graphics.FromImage(img);
 
@@ -227,11 +227,11 @@ namespace mscfg
                             ColorMatrix wmColorMatrix = new ColorMatrix(colorMatrixElements);
                             imgAttributes.SetColorMatrix(wmColorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-                            gWater.DrawImage(WatermarkImage, new System.Drawing.Rectangle(img.Width - WatermarkImage.Width, img.Height - WatermarkImage.Height, WatermarkImage.Width, WatermarkImage.Height), 0, 0, WatermarkImage.Width, WatermarkImage.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
+                            gWater.DrawImage(watermark, new System.Drawing.Rectangle(img.Width - watermark.Width, img.Height - watermark.Height, watermark.Width, watermark.Height), 0, 0, watermark.Width, watermark.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
                             imgAttributes.Dispose();
                             gWater.Dispose();
                         }
-                        WatermarkImage.Dispose();
+                        watermark.Dispose();
                     }
                 }
                 img.Save(savePath, ImageFormat.Jpeg);
@@ -287,9 +287,9 @@ namespace mscfg
                 }
                 if (watermarkImage != "" && File.Exists(watermarkImage))//添加水印图片
                 {
-                    using (System.Drawing.Image WatermarkImage = Image.FromFile(watermarkImage))
+                    using (System.Drawing.Image watermark = Image.FromFile(watermarkImage))
                     {
-                        if (bitmap.Width >= WatermarkImage.Width && bitmap.Height >= WatermarkImage.Height)
+                        if (bitmap.Width >= watermark.Width && bitmap.Height >= watermark.Height)
                         {
                             Graphics gWater = Graphics.FromImage(bitmap);
 
@@ -309,11 +309,11 @@ namespace mscfg
                             ColorMatrix wmColorMatrix = new ColorMatrix(colorMatrixElements);
                             imgAttributes.SetColorMatrix(wmColorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-                            gWater.DrawImage(WatermarkImage, new System.Drawing.Rectangle(bitmap.Width - WatermarkImage.Width, bitmap.Height - WatermarkImage.Height, WatermarkImage.Width, WatermarkImage.Height), 0, 0, WatermarkImage.Width, WatermarkImage.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
+                            gWater.DrawImage(watermark, new System.Drawing.Rectangle(bitmap.Width - watermark.Width, bitmap.Height - watermark.Height, watermark.Width, watermark.Height), 0, 0, watermark.Width, watermark.Height, System.Drawing.GraphicsUnit.Pixel, imgAttributes);
                             imgAttributes.Dispose();
                             gWater.Dispose();
                         }
-                        WatermarkImage.Dispose();
+                        watermark.Dispose();
                     }
                 }
                 #endregion
@@ -321,10 +321,10 @@ namespace mscfg
                 EncoderParameters ep = new EncoderParameters();
                 // The quality applies only to the resized output.
                 ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, level);//设置压缩的比例1-100   
-                ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
+                ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
                 ImageCodecInfo ici = null;
                 //找到jpg类型对应的编码解码信息
-                foreach (ImageCodecInfo encoder in info)
+                foreach (ImageCodecInfo encoder in encoders)
                 {
                     if (encoder.MimeType == "image/jpeg")
                         ici = encoder;
