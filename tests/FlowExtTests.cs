@@ -40,7 +40,7 @@ namespace altaTec.Tests
             return All("select jdid,jsrid,dl,bdlrid from XT_LCRW where jlid=? order by jdid", recordId);
         }
 
-        // W6, W7: each vote is kept; the last one of the group sends on by itself through the pass-through node 4004
+        // each vote is kept; the last one of the group sends on by itself through the pass-through node 4004
         [Fact]
         public void CountersignGroupVotesAndTheFlowMovesOnByItself()
         {
@@ -61,7 +61,7 @@ namespace altaTec.Tests
             Assert.Equal("张三", All("select JSR from XT_XX where ZT='会签流程(会签一)'"));
         }
 
-        // W6: a group with a rejection goes back by itself; the group's votes are cleared
+        // a group with a rejection goes back by itself; the group's votes are cleared
         [Fact]
         public void CountersignRejectionReturnsTheFlow()
         {
@@ -89,7 +89,7 @@ namespace altaTec.Tests
             flow.SubmitFlowData();
         }
 
-        // W10: 李四's task goes to his delegate 张三; 王五's delegation holds only under its condition;
+        // 李四's task goes to his delegate 张三; 王五's delegation holds only under its condition;
         // the delegate then votes for 李四: the vote is 李四's, the opinion says so
         [Fact]
         public void DelegatedTaskReachesTheDelegate()
@@ -106,7 +106,7 @@ namespace altaTec.Tests
             Assert.Equal("4003/4/0/4", Tasks("4104"));
         }
 
-        // W10: a send on behalf of the user whose task it is logs the acting user and the one acted for
+        // a send on behalf of the user whose task it is logs the acting user and the one acted for
         [Fact]
         public void SendOnBehalfIsLoggedAsSo()
         {
@@ -117,7 +117,7 @@ namespace altaTec.Tests
             Assert.Equal("1", All("select STATE from XT_LCSL where JLID=4103"));
         }
 
-        // W12: with send_message_default on (App.config), leaving 4001 sends WeChat/DingTalk to each receiver;
+        // with send_message_default on (App.config), leaving 4001 sends WeChat/DingTalk to each receiver;
         // arriving at 4002 sends the receiver a message and copies the task to system 7
         [Fact]
         public void SendNotifiesByTheNodeSettings()
@@ -133,7 +133,7 @@ namespace altaTec.Tests
             Assert.Equal("2", All("select count(*) from XT_LCRW_SQL where sysid=7 and sql like ?", task.Replace("params=", "").Replace("&", "")));
         }
 
-        // W12: with it off, the leaving settings of 4001 apply: message, mail (title from TZMS1) and SMS to the
+        // with it off, the leaving settings of 4001 apply: message, mail (title from TZMS1) and SMS to the
         // starter, SMS to each receiver
         [Fact]
         public void SendWithoutTheDefaultFollowsTheLeavingSettings()
@@ -156,7 +156,7 @@ namespace altaTec.Tests
             Assert.Equal("", All("select SENDTO from XT_WX_Outbox where WXCONTENT like ?", "%params=" + task2));
         }
 
-        // W12: copies of a task on other systems, their removal, the SMS rule by user setting and online state
+        // copies of a task on other systems, their removal, the SMS rule by user setting and online state
         [Fact]
         public void TasksAreSynchronisedAcrossSystems()
         {
@@ -181,7 +181,7 @@ namespace altaTec.Tests
             Assert.Equal("True True False False True", string.Join(" ", new[] { "1", "3", "4901", "4902", "4903" }.Select(flow.AllowSendSms)));
         }
 
-        // W11: 系统管理员 at 4005 asks 李四 for an opinion: his own opinion, the invitation under it, a to-do task,
+        // 系统管理员 at 4005 asks 李四 for an opinion: his own opinion, the invitation under it, a to-do task,
         // the invitee's notifications (4005's invitation settings); then 李四 answers
         [Fact]
         public void InvitationForAnOpinionReachesTheInvitee()
@@ -206,7 +206,7 @@ namespace altaTec.Tests
             Assert.Equal("1/同意/可以", All("select zt,spjg,spyj from XT_LCSL_SPYJ where hqid=4506"));
         }
 
-        // W11: the same into the caller's table, saved with SubmitData; an opinion with answers under it is kept
+        // the same into the caller's table, saved with SubmitData; an opinion with answers under it is kept
         // when opinions are deleted; a skipped node gets the node's latest opinion
         [Fact]
         public void OpinionsInTheCallersTableDeletionAndSkippedNodes()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace altaTec.Tests
 {
-    // workflow core (jobs W1-W5, W8, W9, W13-W15) called as a page calls it; data in tests/data/30_flow.sql
+    // workflow core called as a page calls it; data in tests/data/30_flow.sql
     [Collection("db")]
     public class FlowTests
     {
@@ -48,7 +48,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W4W5_RecordRunsFromStartThroughApprovalBackOnceAndToTheEnd()
+        public void RecordRunsFromStartThroughApprovalBackOnceAndToTheEnd()
         {
             // 张三 sends from the start node, whose work list comes from taskfilter (no task of his there)
             FlowManager flow = Open("300.31", "3701", "2", "张三");
@@ -91,7 +91,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W4W5_SendConditionAndWaitingNodeRefuseTheOperation()
+        public void SendConditionAndWaitingNodeRefuseTheOperation()
         {
             Assert.Equal("名称不能为空", Send(Open("300.31", "3702", "2", "张三"), "发送", "32", "3", ""));
             // node 32 waits (AW): neither a send nor a return may leave it
@@ -101,7 +101,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W2_DecisionSplitsToBothBranchesJoinWaitsAndReturnFromTheJoin()
+        public void DecisionSplitsToBothBranchesJoinWaitsAndReturnFromTheJoin()
         {
             // 紧急 and 20000: the decision node after the start leads to both approvals
             FlowManager flow = Open("3000.3001", "3721", "2", "张三");
@@ -133,7 +133,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W2_SplitTypesConditionalSplitAndRecursionGuard()
+        public void SplitTypesConditionalSplitAndRecursionGuard()
         {
             string[][] cases =
             {
@@ -157,7 +157,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W2_NodeStateString()
+        public void NodeStateString()
         {
             FlowManager flow = Open("300.32", "3702", "3", "李四", "111");
             Assert.Equal("P,AS,", string.Join(",", new[] { "31", "32", "33" }.Select(n => flow.GetNodeState("N31PN32AS", n))));
@@ -168,7 +168,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W3_CandidateUsersOfANode()
+        public void CandidateUsersOfANode()
         {
             FlowManager flow = Open("300.31", "3731", "2", "张三");
             Assert.Equal("3:李四", Values(flow.GetNodeUsers("发送", "3731", "300", "32")));
@@ -181,7 +181,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W3W14_FilterTypesOfUsersEndorsersAndWorkList()
+        public void FilterTypesOfUsersEndorsersAndWorkList()
         {
             // record 3711: department 1, applicant 张三 (2), SQSM 财务部, flow started by 李四 (3, department 2);
             // candidates by role: 张三, 李四. Per node: users, endorsers, who of 张三/李四 sees the record in the list
@@ -209,7 +209,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W14_WorkListOfAFlowNode()
+        public void WorkListOfAFlowNode()
         {
             // start node: taskfilter, the applicant's records waiting there
             var start = new InstanceManager(TestHost.Context(userId: "2", userCnName: "张三"), dm, "110");
@@ -225,7 +225,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W1_InstanceIsStartedOnFirstReadSavedAndDescribed()
+        public void InstanceIsStartedOnFirstReadSavedAndDescribed()
         {
             FlowManager flow = Open("300.31", "3751", "2", "张三");
             FlowInstanceInfo info = flow.FlowInstance;
@@ -253,7 +253,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W1W4_RecordOpenedInOneRequestIsSentInTheNext()
+        public void RecordOpenedInOneRequestIsSentInTheNext()
         {
             Assert.Equal("", Open("300.31", "3771", "2", "张三").FlowInstance.EndTime);
             Assert.Equal("", Send(Open("300.31", "3771", "2", "张三"), "发送", "32", "3", ""));
@@ -261,7 +261,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W4_SendWithoutTheTaskIsRefusedBeforeAnythingIsWritten()
+        public void SendWithoutTheTaskIsRefusedBeforeAnythingIsWritten()
         {
             FlowManager flow = Open("300.32", "3781", "4", "王五", "111");
             Assert.Equal("该工作已经处理！", Assert.Throws<Exception>(() => Send(flow, "发送", "33", "", "")).Message);
@@ -276,7 +276,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W8_AdministratorSendAndForcedState()
+        public void AdministratorSendAndForcedState()
         {
             FlowManager flow = Open("300.32", "3731", "1", "系统管理员", "111");
             Assert.Equal("", flow.AdministratorSend("1", "31", "2", "重新填写", ""));
@@ -293,7 +293,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W9_RecallTakesTheRecordBackToTheSender()
+        public void RecallTakesTheRecordBackToTheSender()
         {
             FlowManager flow = Open("300.31", "3741", "2", "张三");
             flow.SendCancel(flow.BussinessObject, "31", "3741", "", "2", new[] { "32" });
@@ -312,7 +312,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W13_FlowDataIsLoadedSubmittedAndListed()
+        public void FlowDataIsLoadedSubmittedAndListed()
         {
             FlowManager flow = Open("300.32", "3761", "3", "李四", "111");
             Assert.Equal("1,1,3,0", string.Join(",", flow.XT_LCRW.Rows.Count, flow.XT_LCSL_SPYJ.Rows.Count, flow.XT_LCRZ.Rows.Count, flow.XT_LCSL_HQ.Rows.Count));
@@ -330,7 +330,7 @@ namespace altaTec.Tests
         }
 
         [Fact]
-        public void W15_FlowDefinitionAndState()
+        public void FlowDefinitionAndState()
         {
             FlowManager flow = Open("300.32", "3702", "3", "李四", "111");
             Assert.Equal("测试申请流程,2013,测试申请流程", string.Join(",", flow.FlowName, flow.FlowVer, flow.GetTaskTabName()));

@@ -10,7 +10,7 @@ using Xunit;
 namespace altaTec.Tests
 {
     /// <summary>
-    /// Edit forms (jobs P4-P11) as a page drives them; data in tests/data/20_forms.sql and 00_base.sql.
+    /// Edit forms as a page drives them; data in tests/data/20_forms.sql and 00_base.sql.
     /// </summary>
     [Collection("db")]
     public class FormTests

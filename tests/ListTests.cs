@@ -7,7 +7,7 @@ using Xunit;
 namespace altaTec.Tests
 {
     /// <summary>
-    /// Jobs P1 (program definition), P2 (toolbar), P3 (list records), P12 (tags), S2 (cached lookups).
+    /// Program definition, toolbar, list records, tags, cached lookups.
     /// The list tests read only records 1001-1005 of department 1000 (tests/data/10_lists.sql).
     /// </summary>
     [Collection("db")]

@@ -6,7 +6,7 @@ using static altaTec.Tests.FlowExtTests;
 namespace altaTec.Tests
 {
     /// <summary>
-    /// S1: internal message, WeChat/DingTalk, e-mail and SMS outboxes, one by one and in a caller's DataSet.
+    /// Internal message, WeChat/DingTalk, e-mail and SMS outboxes, one by one and in a caller's DataSet.
     /// </summary>
     [Collection("db")]
     public class MessagingTests
